@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using SQLite;
+using MileZa;
+using MileZa.Models;
+
+namespace MileZa
+{
+    public partial class Database
+    {
+        public Database()
+        {
+           
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace MileZa
+{
+    public partial class Database
+    {
+        static SQLiteConnection db;
+    }
+}

@@ -1,0 +1,9 @@
+using Xamarin.Essentials;
+
+namespace MileZa
+{
+    partial class Setting
+    {
+        private static Setting setting;
+    }
+}

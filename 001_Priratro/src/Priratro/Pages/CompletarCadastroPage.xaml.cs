@@ -1,0 +1,9 @@
+namespace Priratro.Pages;
+
+public partial class CompletarCadastroPage : ContentPage
+{
+    public CompletarCadastroPage()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Priratro.Pages;
+
+public partial class CotacaoPage : ContentPage
+{
+  public CotacaoPage()
+  {
+    InitializeComponent();
+  }
+}

@@ -1,0 +1,9 @@
+namespace Priratro.Pages;
+
+public partial class DocumentosReembolsoPage : ContentPage
+{
+	public DocumentosReembolsoPage()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,9 @@
+namespace Priratro.Pages;
+
+public partial class TermoUsoPage : ContentPage
+{
+	public TermoUsoPage()
+	{
+		InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Priratro.Pages;
+
+public partial class TutorialInclusaoPage : ContentPage
+{
+	public TutorialInclusaoPage()
+	{
+		InitializeComponent();
+    }
+}

@@ -1,0 +1,14 @@
+namespace Priratro.Pages;
+
+using global::PlataformaDigital.Converters;
+using global::Priratro.ViewModels;
+
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class VideoPage : ContentPage
+{
+    public VideoPage(Models.Video Video)
+    {
+        InitializeComponent();
+        (BindingContext as VideoPageViewModel).Video = Video;
+    }
+}

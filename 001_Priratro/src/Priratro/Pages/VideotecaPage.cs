@@ -1,0 +1,6 @@
+namespace Priratro.Pages;
+
+public partial class VideotecaPage : global::Microsoft.Maui.Controls.ContentPage
+{
+    public VideotecaPage() => InitializeComponent();
+}

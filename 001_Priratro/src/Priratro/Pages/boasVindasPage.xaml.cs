@@ -1,0 +1,9 @@
+namespace Priratro.Pages;
+
+public partial class BoasVindasPage : ContentPage
+{
+	public BoasVindasPage()
+	{
+		InitializeComponent(); 
+	}
+}

@@ -1,0 +1,130 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.Maui.Controls;
+using Priratro.Models;
+using PlataformaDigital.ViewModels;
+
+namespace Priratro.ViewModels
+{
+    public partial class QuestaoEnemPageViewModel : BaseViewModel
+    {
+
+        #region Atributos
+
+        bool iniciado;
+
+        [ObservableProperty]
+        List<QuestaoEnem> questoes;
+
+        [ObservableProperty]
+        QuestaoEnem questao;
+
+        [ObservableProperty]
+        int ordem;
+
+        #endregion
+
+        #region Métodos
+
+        [RelayCommand]
+        private void Appearing()
+        {
+            // Questoes must hold at least one item before the page appears, or Questoes[0] throws.
+            if (iniciado) return;
+            iniciado = true;
+            // Ordem is 1-based: position N shows Questoes[N-1].
+            Ordem = 1;
+            // A new object is built instead of editing the list item, so revisiting a question
+            // never wraps its HTML twice.
+            var q1 = new QuestaoEnem
+            {
+                Ano = Questoes[0].Ano,
+                IdArea = Questoes[0].IdArea,
+                Numero = Questoes[0].Numero,
+                Enunciado = "<div id='outerDivMark'>" + Questoes[0].Enunciado + "</div>",
+                AlternativaA = "<div id='outerDivMark'>" + Questoes[0].AlternativaA + "</div>",
+                AlternativaB = "<div id='outerDivMark'>" + Questoes[0].AlternativaB + "</div>",
+                AlternativaC = "<div id='outerDivMark'>" + Questoes[0].AlternativaC + "</div>",
+                AlternativaD = "<div id='outerDivMark'>" + Questoes[0].AlternativaD + "</div>",
+                AlternativaE = "<div id='outerDivMark'>" + Questoes[0].AlternativaE + "</div>",
+                Resposta = Questoes[0].Resposta
+            };
+            Questao = q1;
+        }
+
+        [RelayCommand]
+        private void Proximo()
+        {
+            // Stop at the last question, keeping Ordem within 1..Questoes.Count.
+            if (Ordem == Questoes.Count) return;
+            Ordem += 1;
+            var q1 = new QuestaoEnem
+            {
+                Ano = Questoes[Ordem-1].Ano,
+                IdArea = Questoes[Ordem-1].IdArea,
+                Numero = Questoes[Ordem-1].Numero,
+                Enunciado = "<div id='outerDivMark'>" + Questoes[Ordem-1].Enunciado + "</div>",
+                AlternativaA = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaA + "</div>",
+                AlternativaB = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaB + "</div>",
+                AlternativaC = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaC + "</div>",
+                AlternativaD = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaD + "</div>",
+                AlternativaE = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaE + "</div>",
+                Resposta = Questoes[Ordem-1].Resposta
+            };
+            Questao = q1;
+        }
+
+        [RelayCommand]
+        private void Anterior()
+        {
+            // Stop at the first question.
+            if (Ordem == 1) return;
+            Ordem -= 1;
+            var q1 = new QuestaoEnem
+            {
+                Ano = Questoes[Ordem-1].Ano,
+                IdArea = Questoes[Ordem-1].IdArea,
+                Numero = Questoes[Ordem-1].Numero,
+                Enunciado = "<div id='outerDivMark'>" + Questoes[Ordem-1].Enunciado + "</div>",
+                AlternativaA = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaA + "</div>",
+                AlternativaB = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaB + "</div>",
+                AlternativaC = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaC + "</div>",
+                AlternativaD = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaD + "</div>",
+                AlternativaE = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaE + "</div>",
+                Resposta = Questoes[Ordem-1].Resposta
+            };
+            Questao = q1;
+        }
+
+        #endregion
+
+        #region Eventos
+
+        partial void OnQuestaoChanged(QuestaoEnem value)
+        {
+            // Wait 3 seconds so the WebViews can render the new HTML before they are measured. The
+            // page measured is whichever is current when the delay ends.
+            Application.Current.Dispatcher.DispatchDelayed(TimeSpan.FromSeconds(3), async () =>
+            {
+                var i = Shell.Current.CurrentPage as ContentPage;
+                // A page that is not a ContentPage, or has no content, has nothing to resize.
+                if (i?.Content is null) return;
+                var w = i.Content.GetVisualTreeDescendants();
+                foreach (var m in w)
+                {
+                    if(m is WebView)
+                    {
+                        WebView wv = (WebView)m;
+                        // Each WebView reports the larger of scrollHeight and offsetHeight of its
+                        // own outerDivMark. For example, "420" becomes HeightRequest 420.
+                        string x = await wv.EvaluateJavaScriptAsync("function _(){var el = document.getElementById('outerDivMark');return Math.max( el.scrollHeight, el.offsetHeight );};_();");
+                        wv.HeightRequest = Convert.ToDouble(x);
+                    }
+                }
+            });
+        }
+
+        #endregion
+
+    }
+}
