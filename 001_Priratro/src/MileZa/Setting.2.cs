@@ -4,9 +4,9 @@ namespace MileZa
 {
     partial class Setting
     {
-        public bool ExibiuMensagemModoDark { get; set; }
+        public bool ExibiuMensagemModoDark { get; set { field = value; Salva(); } }
 
-        public bool ExibiuMensagemCarteirinha { get; set; }
+        public bool ExibiuMensagemCarteirinha { get; set { field = value; Salva(); } }
 
         public int AnoLetivo { get; private set; }
 
@@ -16,11 +16,11 @@ namespace MileZa
 
         public string SoapNS { get; private set; }
 
-        public bool ModoAluno { get; set; }
+        public bool ModoAluno { get; set { field = value; Salva(); } }
 
-        public int IdAlunoSelecionado { get; set; }
+        public int IdAlunoSelecionado { get; set { field = value; Salva(); } }
 
-        public string NomeAlunoSelecionado { get; set; }
+        public string NomeAlunoSelecionado { get; set { field = value; Salva(); } }
 
         public string CodigoFixo { get; private set; }
 

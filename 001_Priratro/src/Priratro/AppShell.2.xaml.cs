@@ -10,8 +10,10 @@ namespace Priratro
         {
             InitializeComponent();
 
-            // Registro de rotas para navegação
-            Routing.RegisterRoute(nameof(RelResultadoPage), typeof(RelResultadoPage));
+            FlyoutHeaderTemplate = CreateFlyoutHeaderTemplate();
+            FlyoutFooter = CriarRodapeMenu();
+            ItemTemplate = CreateMenuItemTemplate();
+            BindingContext = this;
         }
 
         // Cabeçalho do menu com logo e nome da instituição

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using Priratro.Datos;
 using Priratro.ViewModels;
 using Priratro.Pages;
 
 
 namespace Priratro;
 
-[Microsoft.Maui.Controls.Xaml.XamlFilePath("AppShell.xaml")]
 public partial class AppShell : Shell
 {
     private StackLayout CriarRodapeMenu()

@@ -5,9 +5,7 @@ using PlataformaDigital.Models;
 using Newtonsoft.Json;
 using Priratro.Models;
 using Priratro.Services;
-using Priratro.Services.Api;
 using Refit;
-using Priratro.Services.ApiPriratro;
 
 namespace Priratro;
 

@@ -12,6 +12,8 @@ namespace MileZa.Models
         public int ID { get; set; }
         [MaxLength(8)]
         public string CodigoInstituicao { get; set; }
+        [MaxLength(80)]
+        public string NomeInstituicao { get; set; }
         [MaxLength(7)]
         public string Seguradora { get; set; }
         [MaxLength(20)]

@@ -40,7 +40,7 @@ namespace MileZa.Pages {
                 UpdateData.Resultados resultado = await UpdateData.Instance.Run(UpdateData.Elementos.Eventos);
                 Device.BeginInvokeOnMainThread(async () => {
                     await PopupNavigation.Instance.PopAllAsync(true);
-                    if (resultado == UpdateData.Resultados.Falha) {
+                    if (resultado == UpdateData.Resultados.Erro) {
                         CrossMessage.Current.ShortAlert("Não foi possível atualizar o conteúdo, verifique sua conexão com a internet.");
                     }
                     if (DateTime.Today.Year == Setting.Current.AnoLetivo) {
@@ -90,6 +90,13 @@ namespace MileZa.Pages {
                 ((ListItem)item).Editavel = false;
             }
             selecionado.Editavel = true;
+        }
+        
+        private async void OnEditButtonTapped(object sender, EventArgs e) {
+            ListItem item = (ListItem)((ImageButton)sender).BindingContext;
+            Lista.SelectedItem = item;
+            DateTime data = new DateTime(Setting.Current.AnoLetivo, Mes.SelectedIndex + 1, int.Parse(item.Id));
+            await PopupNavigation.Instance.PushAsync(new EditarAgenda(data, this), true);
         }
         
         public void Update() {

@@ -56,7 +56,7 @@ namespace MileZa.Pages
 
                     await PopupNavigation.Instance.PopAllAsync();
 
-                    if (resultado == UpdateData.Resultados.Cancelar)
+                    if (resultado == UpdateData.Resultados.Erro)
                     {
                         CrossMessage.Current.ShortAlert("Não foi possível atualizar o conteúdo, verifique sua conexão com a internet.");
                     }
@@ -96,7 +96,7 @@ namespace MileZa.Pages
                     Titulo = diasSemana[(int)data.DayOfWeek].Substring(0, 3),
                     Texto = Texto,
                     Novo = frequencia == null ? false : frequencia.Novo,
-                    MaisInformacoes = new LazyValue<string>(frequencia == null ? "" : frequencia.Hora)
+                    MaisInformacoes = new Observavel<string>(frequencia == null ? "" : frequencia.Hora)
                 };
 
                 lista.Add(item);

@@ -61,7 +61,7 @@ namespace MileZa.Pages
 
                         await PopupNavigation.Instance.PopAllAsync();
 
-                        if (resultado == UpdateData.Resultados.SemResposta)
+                        if (resultado == UpdateData.Resultados.Erro)
                         {
                             CrossMessage.Current.ShortAlert("Não foi possível atualizar o conteúdo, verifique sua conexão com a internet.");
                         }

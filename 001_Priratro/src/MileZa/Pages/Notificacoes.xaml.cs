@@ -51,7 +51,7 @@ namespace MileZa.Pages
 
                     await PopupNavigation.Instance.PopAllAsync();
 
-                    if (resultado == UpdateData.Resultados.SemInternet)
+                    if (resultado == UpdateData.Resultados.Erro)
                     {
                         CrossMessage.Current.ShortAlert("Não foi possível atualizar o conteúdo, verifique sua conexão com a internet.");
                     }

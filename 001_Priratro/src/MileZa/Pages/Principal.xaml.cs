@@ -21,7 +21,7 @@ namespace MileZa.Pages
                 Icon = "icon_menu.png";
             Master = new Menu();
 
-            var usuario = App.Database.Connection.Table<Usuario>().FirstOrDefault();
+            var usuario = Database.Connection.Table<Usuario>().FirstOrDefault();
             // Student mode, no user row, students and staff all get the card page; guardians get
             // Filhos; any other type gets Inicio.
             if (Setting.Current.ModoAluno || usuario == null || usuario.Tipo == Usuario.Tipos.Aluno || usuario.Tipo == Usuario.Tipos.Funcionario)
@@ -60,7 +60,7 @@ namespace MileZa.Pages
                 // the block check below then uses the last stored flag.
                 try
                 {
-                    var usuario = App.Database.Connection.Table<Usuario>().FirstOrDefault();
+                    var usuario = Database.Connection.Table<Usuario>().FirstOrDefault();
 
                     var client = new SoapClient();
                     var response = await client.PostAsyncAsString(
@@ -91,20 +91,20 @@ namespace MileZa.Pages
                         var bloqueado = data.Element("Dados").Value;
                         // Keeps a single BLOQUEADO row: insert on the first block, otherwise
                         // overwrite its value.
-                        var parametro = App.Database.Connection.Table<Parametro>().FirstOrDefault(_ => _.Nome == "BLOQUEADO");
+                        var parametro = Database.Connection.Table<Parametro>().FirstOrDefault(_ => _.Nome == "BLOQUEADO");
                         if (parametro == null)
-                            App.Database.Connection.Insert(new Parametro { Nome = "BLOQUEADO", Valor = bloqueado });
+                            Database.Connection.Insert(new Parametro { Nome = "BLOQUEADO", Valor = bloqueado });
                         else
                         {
                             parametro.Valor = bloqueado;
-                            App.Database.Connection.Update(parametro);
+                            Database.Connection.Update(parametro);
                         }
                     }
                 }
                 catch (System.Exception)
                 { }
 
-                var parametroBloqueado = App.Database.Connection.Table<Parametro>().FirstOrDefault(_ => _.Nome == "BLOQUEADO");
+                var parametroBloqueado = Database.Connection.Table<Parametro>().FirstOrDefault(_ => _.Nome == "BLOQUEADO");
                 // The row's presence alone blocks the app; its value is not checked.
                 if (parametroBloqueado != null)
                     Application.Current.MainPage = new Bloqueado();
@@ -112,7 +112,7 @@ namespace MileZa.Pages
                 {
                     // Any student whose current card year differs from the available one goes to
                     // renewal, and reminders are skipped.
-                    var alunos = App.Database.Connection.Table<Aluno>().FirstOrDefault(_ => _.AnoCarteirinhaAtual != _.AnoCarteirinhaDisponivel);
+                    var alunos = Database.Connection.Table<Aluno>().FirstOrDefault(_ => _.AnoCarteirinhaAtual != _.AnoCarteirinhaDisponivel);
                     if (alunos != null)
                     {
                         Application.Current.MainPage = new AutenticaAlunos();
@@ -124,13 +124,13 @@ namespace MileZa.Pages
                         // Agenda dates are compared as yyyy-MM-dd text, so stored values must use
                         // this exact format.
                         var dataAgenda = System.DateTime.Today.ToString("yyyy-MM-dd");
-                        var agenda = App.Database.Connection.Table<Agenda>().FirstOrDefault(_ =>
+                        var agenda = Database.Connection.Table<Agenda>().FirstOrDefault(_ =>
                             _.Data == dataAgenda
                             && _.AvisarDia);
                         alertar = agenda != null;
 
                         dataAgenda = System.DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
-                        agenda = App.Database.Connection.Table<Agenda>().FirstOrDefault(_ =>
+                        agenda = Database.Connection.Table<Agenda>().FirstOrDefault(_ =>
                             _.Data == dataAgenda
                             && _.AvisarVespera);
                         alertar = alertar || agenda != null;

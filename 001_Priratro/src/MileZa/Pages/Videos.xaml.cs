@@ -62,9 +62,9 @@ namespace MileZa.Pages
                             Lista.ItemsSource = valores.ToArray();
                         }
                         await PopupNavigation.Instance.PopAllAsync();
-                        // Nenhum means the refresh failed; whatever was already stored is still
+                        // Erro means the refresh failed; whatever was already stored is still
                         // listed above, with only a warning shown.
-                        if (resultado == UpdateData.Resultados.Nenhum)
+                        if (resultado == UpdateData.Resultados.Erro)
                         {
                             CrossMessage.Current.ShortAlert("Não foi possível atualizar o conteúdo, verifique sua conexão com a internet.");
                         }

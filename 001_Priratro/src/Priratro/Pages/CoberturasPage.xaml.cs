@@ -1,5 +1,4 @@
 using Maui.PDFView;
-using Priratro.Util;
 namespace Priratro.Pages;
 public partial class CoberturasPage : ContentPage
 {

@@ -8,6 +8,8 @@ namespace Priratro.Services;
 
 static class ApiPriratro
 {
+    private static readonly string Endereco = Environment.GetEnvironmentVariable("PRIRATRO_API") ?? "https://matricula-app.example/site/api/aplicativo";
+
     public static readonly IApiPriratro Service;
 
     private static HttpClient client = new HttpClient()
@@ -19,7 +21,7 @@ static class ApiPriratro
     {
         Service = Refit.RestService.For<IApiPriratro>(new HttpClient()
         {
-            BaseAddress = new Uri("https://matricula-app.example/site/api/aplicativo"),
+            BaseAddress = new Uri(Endereco),
             Timeout = TimeSpan.FromSeconds(20)
         });
     }
@@ -32,7 +34,7 @@ static class ApiPriratro
 
         try
         {
-            Result = await client.GetAsync("https://matricula-app.example/site/api/aplicativo/1.0/configuracao");
+            Result = await client.GetAsync(Endereco + "/1.0/configuracao");
         }
         catch (WebException ex)
         {
@@ -81,7 +83,7 @@ static class ApiPriratro
                 Encoding.UTF8,
                 "application/json");
 
-            Result = await client.PostAsync($"https://matricula-app.example/site/api/aplicativo/1.0/login?plataforma={plataforma}&versao={versao}",
+            Result = await client.PostAsync($"{Endereco}/1.0/login?plataforma={plataforma}&versao={versao}",
                 Content);
         }
         catch (WebException ex)
@@ -129,7 +131,7 @@ static class ApiPriratro
                 Encoding.UTF8,
                 "application/json");
 
-            Result = await client.PostAsync($"https://matricula-app.example/site/api/aplicativo/1.0/instituicoes/{instituicao}/usuarios/{usuario}/acesso?plataforma={plataforma}&versao={versao}",
+            Result = await client.PostAsync($"{Endereco}/1.0/instituicoes/{instituicao}/usuarios/{usuario}/acesso?plataforma={plataforma}&versao={versao}",
                 Content);
         }
         catch (WebException ex)
@@ -169,7 +171,7 @@ static class ApiPriratro
 
         try
         {
-            Result = await client.GetAsync("https://matricula-app.example/site/api/aplicativo/1.0/instituicoes/" + codigo);
+            Result = await client.GetAsync(Endereco + "/1.0/instituicoes/" + codigo);
         }
         catch (WebException ex)
         {
@@ -214,7 +216,7 @@ static class ApiPriratro
 
         try
         {
-            Result = await client.GetAsync("https://matricula-app.example/site/api/aplicativo/1.0/instituicoes/" + CodigoInstituicao + "/segurados/" + Matricula);
+            Result = await client.GetAsync(Endereco + "/1.0/instituicoes/" + CodigoInstituicao + "/segurados/" + Matricula);
         }
         catch (WebException ex)
         {
@@ -259,7 +261,7 @@ static class ApiPriratro
 
         try
         {
-            Result = await client.GetAsync("https://matricula-app.example/site/api/aplicativo/1.0/instituicoes/" + instituicao + "/usuarios/" + codigo);
+            Result = await client.GetAsync(Endereco + "/1.0/instituicoes/" + instituicao + "/usuarios/" + codigo);
         }
         catch (WebException ex)
         {
@@ -304,7 +306,7 @@ static class ApiPriratro
 
         try
         {
-            Result = await client.GetAsync("https://matricula-app.example/site/api/aplicativo/1.0/corretores/" + codigo);
+            Result = await client.GetAsync(Endereco + "/1.0/corretores/" + codigo);
         }
         catch (WebException ex)
         {

@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
 using Priratro.Models;
 using Priratro.Pages;
-using Priratro.Services.ApiPriratro;
+using Priratro.Services;
 using PlataformaDigital.Controls;
 using PlataformaDigital.ViewModels;
 using System.Collections.ObjectModel;

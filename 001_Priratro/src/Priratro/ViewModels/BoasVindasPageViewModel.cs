@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Priratro.Services.ApiPriratro;
+using Priratro.Services;
 using PlataformaDigital.Controls;
 using PlataformaDigital.ViewModels;
 

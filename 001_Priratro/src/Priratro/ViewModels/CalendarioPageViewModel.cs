@@ -7,7 +7,7 @@ using PlataformaDigital.Controls;
 using System.Threading.Tasks;
 using Priratro.Models;
 using Priratro.Pages;
-using Priratro.Services.ApiPriratro;
+using Priratro.Services;
 using System.Collections.ObjectModel;
 using System.IO;
 

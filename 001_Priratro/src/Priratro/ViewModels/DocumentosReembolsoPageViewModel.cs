@@ -1,4 +1,6 @@
+#if ANDROID
 using Android.OS;
+#endif
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
@@ -81,10 +83,14 @@ public partial class DocumentosReembolsoPageViewModel : BaseViewModel
 			var conteudo = await ApiPriratro.Service.GetDocumentoReembolso(Global.SeguradoCorrente.CodigoInstituicao, Documento.Id);
 			var data = await conteudo.ReadAsByteArrayAsync();
 
-			var pasta = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads);
+#if ANDROID
+			var pasta = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads)?.AbsolutePath;
+#else
+			var pasta = Directory.CreateDirectory(Path.Combine(FileSystem.AppDataDirectory, "Downloads")).FullName;
+#endif
 			// The file name from Content-Disposition is cut to its last segment. The resolved path
 			// must then sit directly in Downloads, or the write is refused.
-			var pastaDestino = Path.TrimEndingDirectorySeparator(Path.GetFullPath(pasta?.AbsolutePath));
+			var pastaDestino = Path.TrimEndingDirectorySeparator(Path.GetFullPath(pasta));
 			var path = Path.GetFullPath(Path.Combine(pastaDestino, Path.GetFileName(conteudo.Headers.ContentDisposition.FileName)));
 			if (!string.Equals(Path.GetDirectoryName(path), pastaDestino, StringComparison.Ordinal))
 			{

@@ -4,7 +4,7 @@ using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
 using Priratro.Models;
 using Priratro.Pages;
-using Priratro.Services.ApiPriratro;
+using static Priratro.Services.ApiPriratro;
 using PlataformaDigital.Controls;
 using PlataformaDigital.ViewModels;
 

@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
 using Priratro.Models;
-using Priratro.Services.ApiPriratro;
+using static Priratro.Services.ApiPriratro;
 using PlataformaDigital.Controls;
 using PlataformaDigital.ViewModels;
 

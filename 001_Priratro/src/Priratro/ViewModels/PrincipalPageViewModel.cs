@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
 using Priratro.Models;
-using Priratro.Services.ApiPriratro;
+using Priratro.Services;
 using PlataformaDigital.Controls;
 using PlataformaDigital.ViewModels;
 

@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
-using Priratro.Services.ApiPriratro;
+using Priratro.Services;
 using PlataformaDigital.Controls;
 using PlataformaDigital.ViewModels;
 

@@ -1,0 +1,21 @@
+using SQLite;
+
+namespace MileZa.Models
+{
+    /// <summary>
+    /// Frequência de um aluno num dia (Data "yyyy-MM-dd"); IdSituacao 1 presente, 2 atrasado, 3 faltou.
+    /// </summary>
+    [Table("Frequencias")]
+    public class Frequencia
+    {
+        [AutoIncrement, PrimaryKey]
+        public int ID { get; set; }
+        public int IdAluno { get; set; }
+        [MaxLength(10)]
+        public string Data { get; set; }
+        [MaxLength(20)]
+        public string Hora { get; set; }
+        public int IdSituacao { get; set; }
+        public bool Novo { get; set; }
+    }
+}

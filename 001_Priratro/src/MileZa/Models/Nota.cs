@@ -1,0 +1,21 @@
+using SQLite;
+
+namespace MileZa.Models
+{
+    /// <summary>
+    /// Nota de um aluno numa disciplina; Avaliacao é o Id da Avaliacao (a coluna do boletim).
+    /// </summary>
+    [Table("Notas")]
+    public class Nota
+    {
+        [AutoIncrement, PrimaryKey]
+        public int ID { get; set; }
+        public int IdAluno { get; set; }
+        public int Avaliacao { get; set; }
+        [MaxLength(80)]
+        public string Disciplina { get; set; }
+        [MaxLength(20)]
+        public string Valor { get; set; }
+        public bool Novo { get; set; }
+    }
+}

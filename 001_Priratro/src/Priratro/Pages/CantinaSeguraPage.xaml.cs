@@ -1,0 +1,9 @@
+namespace Priratro.Pages;
+
+public partial class CantinaSeguraPage : ContentPage
+{
+    public CantinaSeguraPage()
+    {
+        InitializeComponent();
+    }
+}

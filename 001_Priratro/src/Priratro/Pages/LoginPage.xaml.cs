@@ -1,0 +1,9 @@
+namespace Priratro.Pages;
+
+public partial class LoginPage : ContentPage
+{
+    public LoginPage()
+    {
+        InitializeComponent();
+    }
+}

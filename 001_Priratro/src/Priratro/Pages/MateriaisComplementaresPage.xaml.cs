@@ -1,0 +1,9 @@
+namespace Priratro.Pages;
+
+public partial class MateriaisComplementaresPage : ContentPage
+{
+    public MateriaisComplementaresPage()
+    {
+        InitializeComponent();
+    }
+}
