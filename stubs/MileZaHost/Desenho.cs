@@ -58,6 +58,9 @@ public sealed partial class Telefone
             case Button b:
                 Linha(recuo, $"({b.Text})", b.IsEnabled ? b.SendClicked : null);
                 break;
+            case ImageButton ib:
+                Linha(recuo, "(imagem)", ib.IsEnabled ? ib.SendClicked : null);
+                break;
             case InputView c and (Entry or Editor):
                 var texto = c is Entry { IsPassword: true } ? new string('*', c.Text?.Length ?? 0) : c.Text;
                 Linha(recuo, $"{(c is Entry ? "entry" : "editor")}{Rotulo(c.Placeholder)}: {texto}{(c.IsEnabled ? "" : " (desativado)")}",
@@ -83,6 +86,7 @@ public sealed partial class Telefone
                     HtmlWebViewSource h => $"web html: {(h.Html.Length > 80 ? h.Html[..80] + "…" : h.Html)}",
                     _ => "web: (vazio)",
                 }, tocar);
+                foreach (var link in Links(w)) Linha(recuo + "  ", $"link: {link}", () => Seguir(w, link));
                 break;
             case PDFView pdf:
                 Linha(recuo, $"pdf: {pdf.Uri} ({(File.Exists(pdf.Uri) ? new FileInfo(pdf.Uri).Length + " bytes" : "arquivo ausente")})", tocar);
@@ -114,6 +118,25 @@ public sealed partial class Telefone
                 foreach (var filho in e.LogicalChildren) Andar(filho, recuo, tocar);
                 break;
         }
+    }
+
+    // The links of the page a web view shows (HTML text or a local file); a tap follows one as the browser engine does.
+    static IEnumerable<string> Links(WebView w)
+    {
+        var html = w.Source switch
+        {
+            HtmlWebViewSource h => h.Html,
+            UrlWebViewSource { Url: { } u } when u.StartsWith("file:") && u.EndsWith(".html") && File.Exists(new Uri(u).LocalPath) => File.ReadAllText(new Uri(u).LocalPath),
+            _ => "",
+        };
+        return System.Text.RegularExpressions.Regex.Matches(html, "href=\"([^\"]+)\"").Select(m => m.Groups[1].Value).Distinct();
+    }
+
+    static void Seguir(WebView w, string link)
+    {
+        var a = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, w.Source, link);
+        w.SendNavigating(a);
+        if (!a.Cancel) w.Source = new UrlWebViewSource { Url = link };
     }
 
     static string Rotulo(string texto) => string.IsNullOrEmpty(texto) ? "" : $" \"{texto}\"";

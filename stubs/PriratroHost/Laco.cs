@@ -20,6 +20,8 @@ sealed class Laco : SynchronizationContext, IDispatcher, IDispatcherProvider
     void Rodar()
     {
         SetSynchronizationContext(this);
+        // The phone's language and region.
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = new("pt-BR");
         foreach (var (acao, conta) in fila.GetConsumingEnumerable())
         {
             try { acao(); }
@@ -56,9 +58,11 @@ sealed class Laco : SynchronizationContext, IDispatcher, IDispatcherProvider
     public void Adiar(TimeSpan espera, Action acao, bool conta = true)
     {
         if (conta) Interlocked.Increment(ref pendentes);
-        Timer t = null;
-        t = new Timer(_ => { t.Dispose(); Enfileirar(acao); if (conta) Interlocked.Decrement(ref pendentes); }, null, Timeout.Infinite, Timeout.Infinite);
-        t.Change(espera < TimeSpan.Zero ? TimeSpan.Zero : espera, Timeout.InfiniteTimeSpan);
+        Task.Delay(espera < TimeSpan.Zero ? TimeSpan.Zero : espera).ContinueWith(_ =>
+        {
+            Enfileirar(acao);
+            if (conta) Interlocked.Decrement(ref pendentes);
+        });
     }
 
     public void Parar()

@@ -40,6 +40,8 @@ public sealed partial class Telefone
                 Linha(0, Num(new Alvo(((IMenuItemController)t).Activate)), $"({t.Text})");
             Ver(pagina, 0);
         }
+        // Views laid over the whole window (PlataformaDigital's AguardarControl).
+        foreach (var v in ((IElementController)janela).LogicalChildren.OfType<View>()) Ver(v, 0);
         foreach (var l in saida.Tirar()) sb.AppendLine(l);
         foreach (var a in alertas) sb.AppendLine($"! {a.Texto} — answer: {string.Join(" | ", a.Botoes)}");
         return sb.ToString().TrimEnd();
@@ -52,7 +54,7 @@ public sealed partial class Telefone
         if (controle.FlyoutHeader is View cabecalho) Ver(cabecalho, 0);
         foreach (var grupo in controle.GenerateFlyoutGrouping())
             foreach (var item in grupo)
-                Linha(0, Num(new Alvo(() => controle.OnFlyoutItemSelected(item))), (item as BaseShellItem)?.Title ?? (item as MenuItem)?.Text);
+                Linha(0, Num(new Alvo(() => { shell.FlyoutIsPresented = false; controle.OnFlyoutItemSelected(item); })), (item as BaseShellItem)?.Title ?? (item as MenuItem)?.Text);
         if (controle.FlyoutFooter is View rodape) Ver(rodape, 0);
     }
 
@@ -87,7 +89,7 @@ public sealed partial class Telefone
         if (e.GetType().Name == "PdfView")
         {
             var arquivo = Prop(e, "Uri") as string;
-            Linha(nivel, null, $"pdf: {arquivo} ({(File.Exists(arquivo) ? new FileInfo(arquivo).Length + " bytes" : "arquivo não encontrado")})");
+            Linha(nivel, null, $"pdf: {arquivo} ({(File.Exists(arquivo) ? $"{new FileInfo(arquivo).Length} bytes, {Prop(e, "Paginas")} páginas" : "arquivo não encontrado")})");
             return;
         }
         if (tocar != null) { Bloco(e, tocar, nivel); return; }
@@ -98,12 +100,25 @@ public sealed partial class Telefone
     void Bloco(Element e, Alvo alvo, int nivel)
     {
         if (!Filhos(e).Any(Interativo))
-            Linha(nivel, alvo == null ? null : Num(alvo), (alvo == null ? "- " : "") + string.Join(" | ", Textos(e)));
+            Linha(nivel, alvo == null ? null : Num(alvo), (alvo == null ? "- " : "") + string.Join(" | ", Textos(e).Where(t => !string.IsNullOrWhiteSpace(t))));
+        else if (alvo == null)
+            foreach (var f in Filhos(e)) Ver(f, nivel);
         else
         {
-            Linha(nivel, alvo == null ? null : Num(alvo), alvo == null ? "-" : "▸");
-            foreach (var f in Filhos(e)) Ver(f, nivel + 1);
+            var textos = new List<string>();
+            var controles = new List<Element>();
+            Separar(e, textos, controles);
+            Linha(nivel, Num(alvo), "▸ " + string.Join(" | ", textos.Where(t => !string.IsNullOrWhiteSpace(t))));
+            foreach (var c in controles) Ver(c, nivel + 1);
         }
+    }
+
+    static void Separar(Element e, List<string> textos, List<Element> controles)
+    {
+        foreach (var f in Filhos(e).Where(f => f is not VisualElement { IsVisible: false }))
+            if (Controle(f)) controles.Add(f);
+            else if (Filhos(f).Any(Interativo)) Separar(f, textos, controles);
+            else textos.AddRange(Textos(f));
     }
 
     void Itens(ItemsView iv, int nivel)
@@ -148,8 +163,10 @@ public sealed partial class Telefone
         return filhos.Count == 0 && e is ContentView { Content: View c } ? new[] { c } : filhos;
     }
 
-    static bool Interativo(Element e) => e is VisualElement { IsVisible: true } &&
-        (e is Button or ImageButton or InputView or Switch or CheckBox or Picker or ItemsView || (e as View)?.GestureRecognizers.Count > 0 || Filhos(e).Any(Interativo));
+    static bool Controle(Element e) =>
+        e is Button or ImageButton or InputView or Switch or CheckBox or Picker or ItemsView || (e as View)?.GestureRecognizers.Count > 0;
+
+    static bool Interativo(Element e) => e is VisualElement { IsVisible: true } && (Controle(e) || Filhos(e).Any(Interativo));
 
     static IEnumerable<string> Textos(Element e) => e is VisualElement { IsVisible: false } ? [] :
         e is Label l ? [Texto(l)] : e is Image i && Imagem(i.Source) is string n ? [$"<{n}>"] : Filhos(e).SelectMany(Textos);
@@ -158,26 +175,35 @@ public sealed partial class Telefone
     {
         var t = l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
         if (l.TextType == TextType.Html) t = Limpar(t);
-        if (!string.IsNullOrEmpty(t) && t.All(c => c >= '\uE000' && c <= '\uF8FF'))
-            return $"<ícone {string.Join(" ", t.Select(c => ((int)c).ToString("x")))}{(l.FontFamily != null ? " " + l.FontFamily : "")}>";
-        return t;
+        return !string.IsNullOrEmpty(t) && t.All(c => c >= '\uE000' && c <= '\uF8FF') ? $"<{Icone(t)}>" : t;
     }
 
     static string Imagem(ImageSource s) => s switch
     {
         FileImageSource f => Path.GetFileName(f.File),
         UriImageSource u => u.Uri?.ToString(),
-        FontImageSource f => $"ícone {string.Join(" ", (f.Glyph ?? "").Select(c => ((int)c).ToString("x")))}",
+        FontImageSource f => Icone(f.Glyph ?? ""),
         null => null,
         _ => "imagem"
     };
 
-    static string Web(WebViewSource s) => s switch
+    // Icon-font glyphs (Font Awesome) by their names.
+    static readonly Dictionary<char, string> icones = new()
     {
-        UrlWebViewSource u => u.Url,
-        HtmlWebViewSource h => Limpar(h.Html) is var t && t.Length > 300 ? t[..300] + "…" : Limpar(h.Html),
-        _ => ""
+        ['\uF16D'] = "instagram", ['\uF082'] = "facebook", ['\uF0AC'] = "globo", ['\uF040'] = "lápis",
+        ['\uF005'] = "estrela", ['\uF56D'] = "baixar arquivo", ['\uF00D'] = "fechar"
     };
+
+    static string Icone(string glifos) =>
+        "ícone " + string.Join(" ", glifos.Select(c => icones.TryGetValue(c, out var n) ? n : ((int)c).ToString("x")));
+
+    static string Web(WebViewSource s)
+    {
+        var html = (s as HtmlWebViewSource)?.Html;
+        var t = html == null ? (s as UrlWebViewSource)?.Url : Limpar(html);
+        if (html != null && t.Length == 0 && html.Contains("<img", StringComparison.OrdinalIgnoreCase)) t = "<imagem>";
+        return t?.Length > 300 ? t[..300] + "…" : t;
+    }
 
     static string Limpar(string html)
     {

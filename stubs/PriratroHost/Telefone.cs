@@ -16,6 +16,7 @@ public sealed partial class Telefone : IDisposable
     MauiApp mauiApp;
     Window janela;
     Shell shellVisto;
+    bool descartado;
     readonly List<Alerta> alertas = new();
 
     // An open alert, action sheet or prompt: its text, its buttons, and what an answer does.
@@ -28,7 +29,8 @@ public sealed partial class Telefone : IDisposable
         saida.Tirar();
         var t = new Telefone();
         t.laco.AoFalhar = e => { Console.Error.WriteLine(e); Console.WriteLine($"[erro] {e.GetType().Name}: {e.Message}"); };
-        t.laco.Invocar(() => { t.Montar(criar); return 0; });
+        try { t.laco.Invocar(() => { t.Montar(criar); return 0; }); }
+        catch { t.laco.Parar(); throw; }
         t.Esperar(true);
         return t;
     }
@@ -78,11 +80,13 @@ public sealed partial class Telefone : IDisposable
 
     public void Dispose()
     {
+        if (descartado) return;
+        descartado = true;
         try
         {
             laco.Invocar(() =>
             {
-                foreach (var a in alertas.ToArray()) a.Responder(a.Botoes.LastOrDefault());
+                foreach (var a in alertas.ToArray()) a.Responder(null);
                 if (Application.Current == janela?.Parent) Application.Current = null;
                 mauiApp?.Dispose();
                 return 0;
@@ -118,7 +122,8 @@ public sealed partial class Telefone : IDisposable
                 if (!alerta.Responder(texto)) return $"o alerta não tem \"{texto}\"";
                 alertas.Remove(alerta); return null;
             case "menu":
-                if (shell == null || ((IFlyoutView)shell).FlyoutBehavior != FlyoutBehavior.Flyout) return "sem menu nesta tela";
+                if (shell == null || janela.Navigation.ModalStack.Count > 0 || ((IFlyoutView)shell).FlyoutBehavior == FlyoutBehavior.Disabled)
+                    return "sem menu nesta tela";
                 shell.FlyoutIsPresented = true; return null;
             case "back":
                 if (alerta != null) { alerta.Responder(null); alertas.Remove(alerta); return null; }
@@ -137,18 +142,17 @@ public sealed partial class Telefone : IDisposable
         for (int quieto = 0; quieto < 4 && DateTime.UtcNow < fim;)
         {
             Thread.Sleep(50);
-            var livre = laco.Pendentes == 0 && (soFila || laco.Operacoes <= 0 || laco.Operacoes <= laco.Invocar(EsperasUsuario));
+            var livre = laco.Invocar(() =>
+            {
+                Atualizar();
+                return laco.Pendentes == 0 && (soFila || laco.Operacoes <= EsperasUsuario());
+            });
             quieto = livre ? quieto + 1 : 0;
         }
     }
 
     // Each open alert, dialog (PlataformaDigital's DialogoControl) or popup (the toolkit's ShowPopupAsync) holds one await.
-    int EsperasUsuario() => alertas.Count + janela.Navigation.ModalStack.Sum(p => p.GetType().Name switch
-    {
-        "PaginaPopup" => 1,
-        "CamadaModal" => ((p as ContentPage)?.Content as Layout)?.Children.Count(c => c.GetType().Name == "Dialogo") ?? 0,
-        _ => 0
-    });
+    int EsperasUsuario() => alertas.Count + janela.Navigation.ModalStack.Count(p => p.GetType().Name is "Dialogo" or "PaginaPopup");
 
     Task<T> Abrir<T>(string texto, string[] botoes, Func<string, T> resultado, bool livre = false)
     {
@@ -178,7 +182,7 @@ public sealed partial class Telefone : IDisposable
             "Microsoft.Maui.Controls.DisplayActionSheet" => new Func<Page, ActionSheetArguments, Task<string>>((_, a) =>
                 tel.Abrir(a.Title, a.Buttons.Append(a.Destruction).Append(a.Cancel).ToArray(), b => b)),
             "Microsoft.Maui.Controls.DisplayPrompt" => new Func<Page, PromptArguments, Task<string>>((_, a) =>
-                tel.Abrir($"{a.Title}: {a.Message} (answer TEXTO | {a.Cancel})", new[] { a.Cancel }, b => b == a.Cancel ? null : b, true)),
+                tel.Abrir($"{a.Title}: {a.Message} [{a.Placeholder}]", new[] { "TEXTO", a.Cancel }, b => b == a.Cancel ? null : b, true)),
             _ => (sp as IKeyedServiceProvider)?.GetKeyedService(tipo, chave)
         };
     }

@@ -38,6 +38,7 @@ public class Dados
     public List<Acesso> Acessos { get; set; } = [];
     public List<Foto> Fotos { get; set; } = [];
     public List<Token> Tokens { get; set; } = [];
+    public List<RespostaProva> RespostasProva { get; set; } = [];
 
     public static Dados Carregar(string arquivo)
     {
@@ -347,4 +348,14 @@ public class Token
     public string CodigoInstituicao { get; set; }
     public string Login { get; set; }
     public string Valor { get; set; }
+}
+
+/// <summary>A user's answers to an online test, as MileZa sends them (one letter a question, empty if unanswered).</summary>
+public class RespostaProva
+{
+    public string CodigoInstituicao { get; set; }
+    public string Login { get; set; }
+    public int Id { get; set; }
+    public List<string> Respostas { get; set; }
+    public DateTime Data { get; set; }
 }

@@ -107,13 +107,18 @@ public static class Soap
                 new XElement("TempoResolucao", (x.Tempo ?? TimeSpan.Zero).ToString("hh\\:mm", Inv)),
                 new XElement("DataLimite", (x.Limite ?? x.Termino ?? x.Data).ToString(DiaHora, Inv)), new XElement("Categoria", 0))))
             : SemInstituicao,
-        ["ProvaDisponivel"] = (d, p) =>
+        ["ProvaDisponivel"] = (d, p) => Indisponivel(d, p, out _) is { } erro ? FalhaProva(erro) : Ok(),
+        ["QuestoesProva"] = (d, p) => Indisponivel(d, p, out var x) is { } erro ? FalhaProva(erro)
+            : Ok(x.Questoes.OrderBy(q => q.Ordem).Select(q => Questao(q.Numero, q.Enunciado, q.AlternativaA, q.AlternativaB, q.AlternativaC, q.AlternativaD, q.AlternativaE))),
+        ["RespostasProva"] = (d, p) =>
         {
-            var x = Inst(d, p["CodigoInstituicao"]) is { } i ? d.Provas.FirstOrDefault(y => Igual(y.CodigoInstituicao, i.Codigo) && y.Id == p.Int("Id")) : null;
-            string erro = x == null ? "Teste não encontrado."
-                : DateTime.Now < x.Inicio ? $"Este teste estará disponível a partir de {x.Inicio:dd/MM/yyyy HH:mm}."
-                : DateTime.Now > (x.Limite ?? x.Termino) ? $"O prazo para responder este teste terminou em {x.Limite ?? x.Termino:dd/MM/yyyy HH:mm}." : null;
-            return erro == null ? Ok() : new object[] { new XElement("Sucesso", false), new XElement("Erro", erro) };
+            if (Indisponivel(d, p, out var x) is { } erro)
+                return FalhaProva(erro);
+            var respostas = p.Lista("Respostas").ToList();
+            if (respostas.Count != x.Questoes.Count || respostas.Any(r => r is not ("" or "A" or "B" or "C" or "D" or "E")))
+                return FalhaProva("Respostas inválidas.");
+            d.RespostasProva.Add(new RespostaProva { CodigoInstituicao = x.CodigoInstituicao, Login = p["Login"], Id = x.Id, Respostas = respostas, Data = DateTime.Now });
+            return Ok();
         },
         ["Notificacoes"] = (d, p) => Inst(d, p["CodigoInstituicao"]) is { } i
             ? Ok(d.Notificacoes.Where(n => Mudou(p) && Igual(n.CodigoInstituicao, i.Codigo) && n.Matricula == p["Matricula"]).Select(n => new XElement("Notificacao",
@@ -133,6 +138,9 @@ public static class Soap
         ["AssuntosEnem"] = (d, p) => Ok(d.AssuntosEnem
             .Where(x => x.Pai == p.Int("Disciplina") && d.QuestoesEnem.Any(q => q.Ano == p.Int("Ano") && q.IdArea == p.Int("Area") && q.IdDisciplina == x.Pai && q.IdAssunto == x.Id))
             .Select(x => new XElement("Assunto", x.Nome))),
+        ["QuestoesEnem"] = (d, p) => Ok(d.QuestoesEnem.Where(q => q.Ano == p.Int("Ano") && q.IdArea == p.Int("Area")
+                && (p["Disciplina"] == null || q.IdDisciplina == p.Int("Disciplina")) && (p["Assunto"] == null || d.AssuntosEnem.Any(x => x.Id == q.IdAssunto && x.Nome == p["Assunto"])))
+            .OrderBy(q => q.Numero).Select(q => Questao(q.Numero, q.Enunciado, q.AlternativaA, q.AlternativaB, q.AlternativaC, q.AlternativaD, q.AlternativaE, q.Resposta))),
         ["EstadosCredenciados"] = (d, p) => Ok(Rede(d, p).Select(c => c.Estado).Distinct().Order().Select(e => new XElement("Estado", e))),
         ["CidadesCredenciados"] = (d, p) => Ok(Rede(d, p).Where(c => c.Estado == p["Estado"]).Select(c => c.Cidade).Distinct().Order().Select(c => new XElement("Cidade", c))),
         ["Credenciados"] = (d, p) => Ok(Rede(d, p).Where(c => c.Estado == p["Estado"] && c.Cidade == p["Cidade"]).DistinctBy(c => c.Nome).OrderBy(c => c.Nome)
@@ -211,6 +219,25 @@ public static class Soap
         u == null ? Falha("3")
         : u.Bloqueado ? Falha(u.Confirmado ? "2" : "1")
         : u.Tipo != 4 && !u.Matriculas.Any(m => d.Segurado(u.CodigoInstituicao, m) is { Ativo: true }) ? Falha("3") : Ok("");
+
+    /// <summary>Why the user may not answer the test now (unknown user or test, not open yet, closed), or null.</summary>
+    static string Indisponivel(Dados d, Par p, out Prova x)
+    {
+        x = Inst(d, p["CodigoInstituicao"]) is { } i && Achar(d, p["CodigoInstituicao"], p.Int("Tipo"), p["Login"]) != null
+            ? d.Provas.FirstOrDefault(y => Igual(y.CodigoInstituicao, i.Codigo) && y.Id == p.Int("Id")) : null;
+        return x == null ? "Teste não encontrado."
+            : DateTime.Now < x.Inicio ? $"Este teste estará disponível a partir de {x.Inicio:dd/MM/yyyy HH:mm}."
+            : DateTime.Now > (x.Limite ?? x.Termino) ? $"O prazo para responder este teste terminou em {x.Limite ?? x.Termino:dd/MM/yyyy HH:mm}." : null;
+    }
+
+    static object[] FalhaProva(string erro) => [new XElement("Sucesso", false), new XElement("Erro", erro)];
+
+    /// <summary>A question as the app's text labels show it: the HTML of the seed reduced to its text.</summary>
+    static XElement Questao(int numero, string enunciado, params string[] alternativas) => new("Questao", new XElement("Numero", numero),
+        new XElement("Enunciado", Texto(enunciado)), alternativas.Take(5).Select((a, k) => new XElement("Alternativa" + "ABCDE"[k], Texto(a))),
+        alternativas.Skip(5).Select(r => new XElement("Resposta", r)));
+
+    static string Texto(string html) => System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(html ?? "", "<[^>]+>", ""));
 
     static object Documentos(Dados d, Par p, List<Documento> lista, string elemento) => Inst(d, p["CodigoInstituicao"]) is { } i
         ? Ok(lista.Where(x => DaTurma(p, i, x.CodigoInstituicao, x.Turma)).Select(x => new XElement(elemento, new XElement("Id", x.Id),

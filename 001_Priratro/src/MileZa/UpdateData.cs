@@ -550,7 +550,7 @@ namespace MileZa
                         || usuario.UsaMaterial != crtExibeMaterial
                         || usuario.UsaVideos != crtExibeVideos
                         || usuario.UsaProvas != crtExibeProvas
-                        || usuario.SiteInstituicao != site)
+                        || usuario.ExibeSite != exibeSite || usuario.UsaNotificacao != crtExibeNotificacao)
                     {
                         resultado = Resultados.Atualizado;
                         usuario.Nome = nome;
@@ -572,7 +572,7 @@ namespace MileZa
                         || usuario.UsaMaterial != crtExibeMaterial
                         || usuario.UsaVideos != crtExibeVideos
                         || usuario.UsaProvas != crtExibeProvas
-                        || usuario.SiteInstituicao != site)
+                        || usuario.ExibeSite != exibeSite || usuario.UsaNotificacao != crtExibeNotificacao)
                         {
                             atualizarMenu = true;
                             usuario.SiteInstituicao = site;
@@ -991,6 +991,7 @@ namespace MileZa
             }
             catch (Exception ex)
             {
+                resultado = Resultados.Erro;
                 Connection.Rollback();
             }
             return resultado;
@@ -1081,6 +1082,7 @@ namespace MileZa
             }
             catch (Exception ex)
             {
+                resultado = Resultados.Erro;
                 Connection.Rollback();
             }
             return resultado;

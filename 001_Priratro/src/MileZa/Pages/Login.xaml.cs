@@ -26,7 +26,7 @@ namespace MileZa.Pages
         {
             get
             {
-                return !msgSusep.IsVisible && !msgNome.IsVisible && !msgCpf.IsVisible && !msgCodigoPriratro.IsVisible && !msgTipo.IsVisible && !msgMatricula.IsVisible && !msgNascimento.IsVisible && !msgEmail.IsVisible && !msgConcordo.IsVisible;
+                return !msgSusep.IsVisible && !msgSenha.IsVisible && !msgNome.IsVisible && !msgCpf.IsVisible && !msgCodigoPriratro.IsVisible && !msgTipo.IsVisible && !msgMatricula.IsVisible && !msgNascimento.IsVisible && !msgEmail.IsVisible && !msgConcordo.IsVisible;
             }
         }
 
@@ -386,6 +386,7 @@ namespace MileZa.Pages
 
                         aluno = Database.Connection.Table<Aluno>().Where(_ => _.Ativo).OrderByDescending(_ => _.Nome).First();
                         Setting.Current.IdAlunoSelecionado = aluno.ID;
+                        Setting.Current.NomeAlunoSelecionado = aluno.Nome;
 
                         var topicos = new List<string>();
                         if (tipo == Usuario.Tipos.Aluno.GetHashCode())

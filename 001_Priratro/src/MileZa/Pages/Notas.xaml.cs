@@ -23,6 +23,9 @@ namespace MileZa.Pages
         {
             base.OnAppearing();
 
+            if (Grade.Children.Count > 1)
+                return;
+
             await PopupNavigation.Instance.PushAsync(new Aguardar(), true);
 
             await Task.Factory.StartNew(async () =>

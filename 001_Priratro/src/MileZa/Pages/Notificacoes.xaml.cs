@@ -25,7 +25,7 @@ namespace MileZa.Pages
             await PopupNavigation.Instance.PushAsync(new Aguardar());
             await Task.Factory.StartNew(async () =>
             {
-                UpdateData.Resultados resultado = await UpdateData.Instance.Run(UpdateData.Elementos.Circulares);
+                UpdateData.Resultados resultado = await UpdateData.Instance.Run(UpdateData.Elementos.Notificacoes);
 
                 List<ListItem> notificacoes = new List<ListItem>();
                 if (Database.Connection.Table<MileZa.Models.Notificacao>().FirstOrDefault() != null)

@@ -5,8 +5,9 @@ using PlataformaDigital.Services;
 namespace PlataformaDigital.Controls
 {
     /// <summary>
-    /// Aviso de espera sobre a tela inteira enquanto o aplicativo trabalha. Show com o aviso já visível troca só
-    /// o texto; Hide sem aviso não faz nada.
+    /// Aviso de espera sobre a janela inteira enquanto o aplicativo trabalha. Fica fora da navegação, como filho
+    /// da janela, para que as páginas abertas enquanto ele aparece entrem por baixo dele. Show com o aviso já
+    /// visível troca só o texto; Hide sem aviso não faz nada.
     /// </summary>
     public static class AguardarControl
     {
@@ -20,18 +21,16 @@ namespace PlataformaDigital.Controls
                 return;
             }
             aviso = new Aguardar(texto);
-            _ = CamadaModal.Adicionar(aviso, false);
+            Janela.Atual.AddLogicalChild(aviso);
         }
 
         public static void Hide()
         {
-            if (aviso == null)
-                return;
-            _ = CamadaModal.Remover(aviso, false);
+            (aviso?.Parent as Element)?.RemoveLogicalChild(aviso);
             aviso = null;
         }
 
-        private sealed class Aguardar : Grid, IDispensavel
+        private sealed class Aguardar : Grid
         {
             public readonly Label Texto;
 
@@ -43,13 +42,6 @@ namespace PlataformaDigital.Controls
                 var indicador = new ActivityIndicator { IsRunning = true };
                 indicador.SetDynamicResource(ActivityIndicator.ColorProperty, "TextoAguardar");
                 Add(new VerticalStackLayout { VerticalOptions = LayoutOptions.Center, Spacing = 10, Children = { indicador, Texto } });
-            }
-
-            // A camada saiu da tela por fora: o aviso já não está visível.
-            public void Dispensar()
-            {
-                if (aviso == this)
-                    aviso = null;
             }
         }
     }

@@ -16,17 +16,18 @@ namespace PlataformaDigital.Controls
 
         public static Task<int?> Open(string titulo, string texto, bool animado) => Abrir(titulo, texto, null, animado);
 
-        private static Task<int?> Abrir(string titulo, string texto, string[] botoes, bool animado)
+        private static async Task<int?> Abrir(string titulo, string texto, string[] botoes, bool animado)
         {
             var dialogo = new Dialogo(titulo, texto, botoes?.Length > 0 ? botoes : new[] { "OK" }, animado);
-            _ = CamadaModal.Adicionar(dialogo, animado);
-            return dialogo.Resultado.Task;
+            await Janela.Atual.Navigation.PushModalAsync(dialogo, animado);
+            return await dialogo.Resultado.Task;
         }
 
-        private sealed class Dialogo : Grid, IDispensavel
+        private sealed class Dialogo : ContentPage
         {
             public readonly TaskCompletionSource<int?> Resultado = new TaskCompletionSource<int?>();
             private readonly bool animado;
+            private bool fechando;
 
             public Dialogo(string titulo, string texto, string[] botoes, bool animado)
             {
@@ -53,22 +54,39 @@ namespace PlataformaDigital.Controls
                 conteudo.Add(area);
 
                 // Frame, porque é o tipo do estilo DialogoFundo do App.xaml.
-                Add(new Frame { Content = conteudo, StyleClass = new[] { "DialogoFundo" }, VerticalOptions = LayoutOptions.Center });
+                Content = new Frame { Content = conteudo, StyleClass = new[] { "DialogoFundo" }, VerticalOptions = LayoutOptions.Center };
             }
-
-            public void Dispensar() => Fechar(null);
 
             private async void Fechar(int? indice)
             {
-                if (Resultado.Task.IsCompleted)
+                if (fechando)
                     return;
+                fechando = true;
                 try
                 {
-                    await CamadaModal.Remover(this, animado);
+                    if (Navigation.ModalStack.LastOrDefault() == this)
+                        await Navigation.PopModalAsync(animado);
                 }
                 finally
                 {
                     Resultado.TrySetResult(indice);
+                }
+            }
+
+            protected override bool OnBackButtonPressed()
+            {
+                Fechar(null);
+                return true;
+            }
+
+            protected override void OnDisappearing()
+            {
+                base.OnDisappearing();
+                // Retirado da pilha por fora, p. ex. por uma navegação do Shell: dispensado.
+                if (!fechando && !Navigation.ModalStack.Contains(this))
+                {
+                    fechando = true;
+                    Resultado.TrySetResult(null);
                 }
             }
         }
