@@ -36,9 +36,19 @@ public class SoapClientTests
             contexto.Response.Close();
             return (corpo, acao);
         });
-        string retorno = await chamar(new Uri($"http://127.0.0.1:{porta}/aplicativo/v2/aplicativo.asmx"));
-        var (c, a) = await servidor;
-        return (retorno, c, a);
+        // The MileZa collection's fixture points MILEZA_SOAP at the server stand-in for the whole process.
+        var soap = Environment.GetEnvironmentVariable("MILEZA_SOAP");
+        Environment.SetEnvironmentVariable("MILEZA_SOAP", null);
+        try
+        {
+            string retorno = await chamar(new Uri($"http://127.0.0.1:{porta}/aplicativo/v2/aplicativo.asmx"));
+            var (c, a) = await servidor;
+            return (retorno, c, a);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("MILEZA_SOAP", soap);
+        }
     }
 
     static string Resposta(string acao, string resultado) =>
