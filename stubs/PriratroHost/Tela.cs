@@ -77,7 +77,12 @@ public sealed partial class Telefone
                 Linha(nivel, Num(new Alvo(null, null, t => Escolher(p.Items, t, i => p.SelectedIndex = i))),
                     $"picker \"{p.Title}\": {(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")} {Opcoes(p.Items)}");
                 return;
-            case WebView w: Linha(nivel, null, "web: " + Web(w.Source)); return;
+            case WebView w:
+                Linha(nivel, null, "web: " + Web(w.Source));
+                // A link in the page: tapping it is the user's tap in the web view (the app may cancel it), else the view goes there.
+                foreach (var a in Regex.Matches((w.Source as HtmlWebViewSource)?.Html ?? "", "(?i)<a [^>]*href=\"([^\"]+)\"").Select(m => m.Groups[1].Value))
+                    Linha(nivel + 1, Num(new Alvo(() => { if (!((IWebView)w).Navigating(WebNavigationEvent.NewPage, a)) w.Source = a; })), "link: " + a);
+                return;
             case Image i: Linha(nivel, tocar == null ? null : Num(tocar), Imagem(i.Source) is string nome ? $"<{nome}>" : null); return;
             case ItemsView iv: Itens(iv, nivel); return;
         }
@@ -202,6 +207,7 @@ public sealed partial class Telefone
         var html = (s as HtmlWebViewSource)?.Html;
         var t = html == null ? (s as UrlWebViewSource)?.Url : Limpar(html);
         if (html != null && t.Length == 0 && html.Contains("<img", StringComparison.OrdinalIgnoreCase)) t = "<imagem>";
+        if (html != null && t.Length == 0 && Regex.Match(html, "(?i)<iframe [^>]*src=\"([^\"]*)\"") is { Success: true } f) t = $"<vídeo {f.Groups[1].Value}>";
         return t?.Length > 300 ? t[..300] + "…" : t;
     }
 

@@ -145,13 +145,14 @@ public sealed partial class Telefone : IDisposable
             var livre = laco.Invocar(() =>
             {
                 Atualizar();
-                return laco.Pendentes == 0 && (soFila || laco.Operacoes <= EsperasUsuario());
+                return laco.Pendentes == 0 && (soFila || laco.Operacoes <= 2 * EsperasUsuario());
             });
             quieto = livre ? quieto + 1 : 0;
         }
     }
 
-    // Each open alert, dialog (PlataformaDigital's DialogoControl) or popup (the toolkit's ShowPopupAsync) holds one await.
+    // Each open alert, dialog (PlataformaDigital's DialogoControl) or popup (the toolkit's ShowPopupAsync) holds the awaits
+    // of the code that opened it: one, or two for an async command (the toolkit's AsyncRelayCommand watches its task too).
     int EsperasUsuario() => alertas.Count + janela.Navigation.ModalStack.Count(p => p.GetType().Name is "Dialogo" or "PaginaPopup");
 
     Task<T> Abrir<T>(string texto, string[] botoes, Func<string, T> resultado, bool livre = false)

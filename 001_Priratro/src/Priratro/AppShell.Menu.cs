@@ -34,9 +34,9 @@ public partial class AppShell
         var aluno = !corretor;
 
         ItemPrincipal.FlyoutItemIsVisible = corretor;
-        ItemCarteirinha.FlyoutItemIsVisible = aluno && tipo != (int)Login.TipoUsuario.Responsável;
+        ItemCarteirinha.FlyoutItemIsVisible = aluno;
         ItemDependentes.FlyoutItemIsVisible = tipo == (int)Login.TipoUsuario.Responsável;
-        ItemModoOperacao.FlyoutItemIsVisible = tipo == (int)Login.TipoUsuario.Corretor && conf.LoginDemoSimulado;
+        ItemModoOperacao.FlyoutItemIsVisible = tipo == (int)Login.TipoUsuario.Corretor;
         ItemProducao.FlyoutItemIsVisible = corretor && inst.ExibeProducao;
         ItemCotacao.FlyoutItemIsVisible = corretor;
         ItemManualCorretor.FlyoutItemIsVisible = corretor;

@@ -82,8 +82,8 @@ public partial class AppShell : Shell
             args.Cancel();
             Shell.Current.FlyoutIsPresented = false;
 
-            var dialogo = await DialogoControl.Open("Você será direcionado para o navegador padrão onde será aberto o site da " +
-                    "instituição. Deseja prosseguir?", new[] { "Sim", "Não" });
+            var dialogo = await DialogoControl.Open("Você será direcionado para o navegador padrão onde será aberto o site do " +
+                    "Priratro. Deseja prosseguir?", new[] { "Sim", "Não" });
 
             if (dialogo is 0)
             {

@@ -31,7 +31,8 @@ namespace PlataformaDigital.Validations
 
                 var erros = new List<ValidationResult>();
                 var contexto = new ValidationContext(this) { MemberName = propriedade.Name, DisplayName = propriedade.Name };
-                campo.IsValid = Validator.TryValidateValue(campo.Value, contexto, erros, propriedade.GetCustomAttributes<ValidationAttribute>());
+                // Um campo apagado ("") vale como vazio: só Required o recusa (EmailAddress recusaria "").
+                campo.IsValid = Validator.TryValidateValue(campo.Value is "" ? null : campo.Value, contexto, erros, propriedade.GetCustomAttributes<ValidationAttribute>());
                 campo.ErrorMessages = erros.Select(e => e.ErrorMessage).ToList();
                 campos.Add(campo);
             }

@@ -127,6 +127,8 @@ public partial class AberturaPageViewModel : BaseViewModel
                                 ExibeBoasVindas = Convert.ToBoolean(leitorDados.GetBoolean(20)),
                             };
 
+                            Global.Instituicao = instituicao;
+
                             File.WriteAllText(Path.Combine(FileSystem.AppDataDirectory, "data", "instituicao.json"), JsonConvert.SerializeObject(instituicao));
                         }
 
@@ -390,6 +392,8 @@ public partial class AberturaPageViewModel : BaseViewModel
                             if (exception.StatusCode == HttpStatusCode.NotFound)
                                 seg.Ativo = false;
                         }
+                        catch
+                        { }
 
                         // Every student stays in the list in its original order, active or not.
                         // Only the Ativo flag changes.

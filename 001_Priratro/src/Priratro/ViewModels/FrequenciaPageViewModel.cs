@@ -70,6 +70,7 @@ public partial class FrequenciaPageViewModel : BaseViewModel
 		try
 		{
 			frequencias = await ApiPriratro.Service.GetFrequencia(Global.SeguradoCorrente.CodigoInstituicao, Global.SeguradoCorrente.Matricula, Mes.Id, Global.AnoLetivo);
+			File.WriteAllText(arquivo, JsonConvert.SerializeObject(frequencias));
 		}
 		catch
 		{

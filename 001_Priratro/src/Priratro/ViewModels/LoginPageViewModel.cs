@@ -155,6 +155,8 @@ namespace Priratro.ViewModels
                     else
                         await Shell.Current.GoToAsync("//PrincipalPage");
 
+                    validar = false;
+                    Dados = new Login();
                     LegendaMatricula = "";
                     LegendaNascimento = "";
                     LegendaEmail = "E-mail:";

@@ -45,7 +45,17 @@ public partial class NotasPageViewModel : BaseViewModel
             Boletim = await ApiPriratro.Service.GetBoletim(Global.SeguradoCorrente.CodigoInstituicao, Global.SeguradoCorrente.Matricula, Global.AnoLetivo);
 
             File.WriteAllText(arquivo, JsonConvert.SerializeObject(Boletim));
+        }
+        catch
+        {
+            if (File.Exists(arquivo))
+            {
+                Boletim = JsonConvert.DeserializeObject<Boletim>(File.ReadAllText(arquivo));
+            }
+        }
 
+        if (Boletim != null)
+        {
             // Row 0 is the header and column 0 holds subject names, so evaluation columns start at
             // 1.
             var coluna = 1;
@@ -83,13 +93,6 @@ public partial class NotasPageViewModel : BaseViewModel
                 }
 
                 linha++;
-            }
-        }
-        catch
-        {
-            if (File.Exists(arquivo))
-            {
-                Boletim = JsonConvert.DeserializeObject<Boletim>(File.ReadAllText(arquivo));
             }
         }
 

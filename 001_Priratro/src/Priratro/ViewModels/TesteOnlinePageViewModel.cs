@@ -75,7 +75,7 @@ public partial class TesteOnlinePageViewModel : BaseViewModel
         AguardarControl.Show("Aguarde");
         try
         {
-            var lista = await ApiPriratro.Service.GetQuestoesProva(Global.SeguradoCorrente.CodigoInstituicao, Global.SeguradoCorrente.Matricula, Global.AnoLetivo);
+            var lista = await ApiPriratro.Service.GetQuestoesProva(Global.SeguradoCorrente.CodigoInstituicao, Global.SeguradoCorrente.Matricula, Prova.Id);
             await Shell.Current.Navigation.PushAsync(new QuestaoProvaPage(lista));
         }
         catch
