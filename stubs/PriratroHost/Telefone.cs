@@ -63,6 +63,8 @@ public sealed partial class Telefone : IDisposable
             (shellVisto.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent();
         foreach (var p in new[] { janela.Page, (janela.Page as Shell)?.CurrentPage }.Concat(janela.Navigation.ModalStack))
             if (p != null) p.IsPlatformEnabled = true;
+        foreach (var w in ((IVisualTreeElement)shellVisto?.CurrentPage)?.GetVisualTreeDescendants().OfType<WebView>() ?? [])
+            w.Handler ??= new NavegadorHandler();
     }
 
     public static Telefone Iniciar() => Iniciar(CriarApp);
@@ -186,6 +188,24 @@ public sealed partial class Telefone : IDisposable
                 tel.Abrir($"{a.Title}: {a.Message} [{a.Placeholder}]", new[] { "TEXTO", a.Cancel }, b => b == a.Cancel ? null : b, true)),
             _ => (sp as IKeyedServiceProvider)?.GetKeyedService(tipo, chave)
         };
+    }
+
+    // A web view's platform side: the page is shown as text and no script runs, so a script's value is null.
+    sealed class NavegadorHandler : IViewHandler
+    {
+        public IMauiContext MauiContext { get; private set; }
+        public object PlatformView => null;
+        public object ContainerView => null;
+        public bool HasContainer { get; set; }
+        public IView VirtualView { get; private set; }
+        IElement IElementHandler.VirtualView => VirtualView;
+        public void SetMauiContext(IMauiContext c) => MauiContext = c;
+        public void SetVirtualView(IElement v) => VirtualView = (IView)v;
+        public void UpdateValue(string propriedade) { }
+        public void Invoke(string comando, object argumentos = null) => (argumentos as EvaluateJavaScriptAsyncRequest)?.SetResult(null);
+        public void DisconnectHandler() { }
+        public Size GetDesiredSize(double largura, double altura) => Size.Zero;
+        public void PlatformArrange(Rect quadro) { }
     }
 
     // The window's platform side: no native view, only the MauiContext pages are made with.
