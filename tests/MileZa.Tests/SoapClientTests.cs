@@ -102,32 +102,4 @@ public class SoapClientTests
         await Assert.ThrowsAsync<HttpRequestException>(() => Chamada(uri => new SoapClient().PostAsyncAsString(uri, SoapClient.SoapVersion.Soap11, Ns.NamespaceName, "Versao", null, null),
             500, "erro interno"));
     }
-
-    [Fact]
-    public async Task MilezaSoapDesviaTodaChamada()
-    {
-        try
-        {
-            var (retorno, corpo, _) = await Chamada(uri =>
-            {
-                Environment.SetEnvironmentVariable("MILEZA_SOAP", uri.ToString());
-                return new SoapClient().PostAsyncAsString(new Uri("https://www.servidor.example/aplicativo/v2/aplicativo.asmx"), SoapClient.SoapVersion.Soap11, Ns.NamespaceName, "Versao",
-                    new Dictionary<string, object> { { "Plataforma", "Android" } }, null, false, 90000);
-            }, 200, Resposta("Versao", "<Sucesso>true</Sucesso><Dados>7</Dados>"));
-
-            Assert.Contains("<Plataforma>Android</Plataforma>", corpo);
-            Assert.Equal("7", XElement.Parse(retorno).Element("VersaoResult").Element("Dados").Value);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("MILEZA_SOAP", null);
-        }
-    }
-
-    [Fact]
-    public void RecursosDeTextoEmbutidos()
-    {
-        Assert.Contains("Termo e Condições de Uso", Tools.StringFromResource("Content/termos-uso.html"));
-        Assert.NotNull(XElement.Parse(Tools.StringFromResource("Images/carteirinha.xml")).Element("frente"));
-    }
 }

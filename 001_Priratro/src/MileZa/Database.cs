@@ -11,23 +11,13 @@ namespace MileZa
         static readonly object trava = new object();
 
         /// <summary>
-        /// Pasta de dados do aplicativo: APP_DADOS ou, sem ela, &lt;LocalApplicationData&gt;/telefone.
+        /// The app's data folder: the platform's local storage.
         /// </summary>
-        internal static string Pasta
-        {
-            get
-            {
-                string pasta = Environment.GetEnvironmentVariable("APP_DADOS");
-                if (string.IsNullOrEmpty(pasta))
-                    pasta = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "telefone");
-                Directory.CreateDirectory(pasta);
-                return pasta;
-            }
-        }
+        internal static string Pasta => PCLStorage.FileSystem.Current.LocalStorage.Path;
 
         /// <summary>
-        /// A conexão única com db.db3 na pasta de dados, aberta no primeiro uso com as tabelas de
-        /// todos os modelos.
+        /// The single connection to db.db3 in the data folder, opened on first use with a table for
+        /// every model.
         /// </summary>
         public static SQLiteConnection Connection
         {

@@ -1,7 +1,7 @@
 namespace MileZa
 {
     /// <summary>
-    /// Par código/nome das listas de escolha; mostra o nome.
+    /// Code/name pair for choice lists; displays the name.
     /// </summary>
     public class KeyValueItem
     {

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 namespace MileZa
 {
     /// <summary>
-    /// Item das listas e da escolha de tipo de usuário; avisa as mudanças para a tela.
+    /// Item of the lists and of the user-type choice; notifies the screen of changes.
     /// </summary>
     public class ListItem : INotifyPropertyChanged
     {

@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace MileZa
 {
     /// <summary>
-    /// Valor ligado à tela pelo caminho "Texto", que avisa quando muda.
+    /// Value bound to the screen through the "Texto" path; notifies when it changes.
     /// </summary>
     public class Observavel<T> : INotifyPropertyChanged
     {

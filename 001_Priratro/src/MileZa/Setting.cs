@@ -14,8 +14,8 @@ namespace MileZa
         private static string Arquivo => Path.Combine(Database.Pasta, "setting.xml");
 
         /// <summary>
-        /// A instância única: o ano letivo corrente, o serviço SOAP do login e, lidas de
-        /// setting.xml na pasta de dados, as escolhas que valem entre execuções.
+        /// The single instance: the current school year, the login SOAP service and, read from
+        /// setting.xml in the data folder, the choices kept between runs.
         /// </summary>
         public static Setting Current
         {

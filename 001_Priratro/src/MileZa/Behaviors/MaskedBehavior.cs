@@ -4,8 +4,8 @@ using Xamarin.Forms;
 namespace MileZa.Behaviors
 {
     /// <summary>
-    /// Máscara de digitação: cada 'X' de Mask recebe um dígito e os outros caracteres são
-    /// inseridos sozinhos (ex.: "XXX.XXX.XXX-XX").
+    /// Typing mask: each 'X' in Mask takes a digit and the other characters are inserted
+    /// automatically (e.g. "XXX.XXX.XXX-XX").
     /// </summary>
     public class MaskedBehavior : Behavior<Entry>
     {

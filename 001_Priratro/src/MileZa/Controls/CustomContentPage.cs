@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace MileZa.Controls
 {
     /// <summary>
-    /// Página base do player de vídeo.
+    /// Base page of the video player.
     /// </summary>
     public class CustomContentPage : ContentPage
     {

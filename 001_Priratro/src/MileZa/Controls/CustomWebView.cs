@@ -4,8 +4,8 @@ using Xamarin.Forms;
 namespace MileZa.Controls
 {
     /// <summary>
-    /// WebView que mostra um arquivo local (Uri com o caminho) ou um texto HTML (Uri começando
-    /// por '&lt;') e repassa cada navegação em BeginNavigate, onde ela pode ser cancelada.
+    /// WebView showing a local file (Uri is its path) or HTML text (Uri starting with '&lt;');
+    /// each navigation is passed to BeginNavigate, where it can be cancelled.
     /// </summary>
     public class CustomWebView : WebView
     {

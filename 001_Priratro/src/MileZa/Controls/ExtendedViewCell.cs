@@ -3,9 +3,8 @@ using Xamarin.Forms;
 namespace MileZa.Controls
 {
     /// <summary>
-    /// Célula com cor de fundo e cor de seleção. O toque avisa "IsSelected" e o
-    /// ExtendedViewCellRenderer (Android) alterna IsSelected e pinta o fundo; por isso o setter
-    /// não avisa a mudança.
+    /// Cell with background and selection colours. A tap raises "IsSelected"; the Android
+    /// ExtendedViewCellRenderer toggles it and paints the background, so the setter does not notify.
     /// </summary>
     public class ExtendedViewCell : ViewCell
     {

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace MileZa.Controls
 {
     /// <summary>
-    /// Visualizador de PDF desenhado pelo PDFViewRenderer (Android); Uri é o caminho do arquivo local.
+    /// PDF viewer drawn by the Android PDFViewRenderer; Uri is the local file path.
     /// </summary>
     public class PDFView : View
     {

@@ -6,9 +6,8 @@ using Xamarin.Forms;
 namespace MileZa.Controls
 {
     /// <summary>
-    /// Caixa de escolha desenhada pelo PickerboxRenderer (Android): mostra o item escolhido ou o
-    /// Placeholder e abre a lista em ShowItems(). Os itens vêm de ItemsSource (pelo ToString) ou,
-    /// sem ele, de Items.
+    /// Choice box drawn by the Android PickerboxRenderer: shows the chosen item or Placeholder, and
+    /// ShowItems() opens the list. Items come from ItemsSource (by ToString) or, without it, Items.
     /// </summary>
     public class Pickerbox : View
     {
@@ -73,7 +72,7 @@ namespace MileZa.Controls
         }
 
         /// <summary>
-        /// Pede ao renderer que abra a lista de itens.
+        /// Asks the renderer to open the item list.
         /// </summary>
         public void ShowItems()
         {

@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 namespace MileZa.Extensions
 {
     /// <summary>
-    /// Imagem embutida no assembly, pelo nome do recurso (ex.: MileZa.Resources.Images.icone_novo.png).
+    /// Image embedded in the assembly, by resource name (e.g. MileZa.Resources.Images.icone_novo.png).
     /// </summary>
     [ContentProperty(nameof(Source))]
     public class ImageResourceExtension : IMarkupExtension<ImageSource>

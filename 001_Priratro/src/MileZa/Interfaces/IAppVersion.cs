@@ -1,7 +1,7 @@
 namespace MileZa.Interfaces
 {
     /// <summary>
-    /// Número da compilação instalada, dado pela plataforma via DependencyService.
+    /// Installed build number, supplied by the platform through DependencyService.
     /// </summary>
     public interface IAppVersion
     {

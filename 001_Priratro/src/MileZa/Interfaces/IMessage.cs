@@ -1,7 +1,7 @@
 namespace MileZa.Interfaces
 {
     /// <summary>
-    /// Mensagem curta na tela (toast), dada pela plataforma via DependencyService.
+    /// Short on-screen message (toast), supplied by the platform through DependencyService.
     /// </summary>
     public interface IMessage
     {

@@ -3,7 +3,7 @@ using SQLite;
 namespace MileZa.Models
 {
     /// <summary>
-    /// Frequência de um aluno num dia (Data "yyyy-MM-dd"); IdSituacao 1 presente, 2 atrasado, 3 faltou.
+    /// A student's attendance on one day (Data "yyyy-MM-dd"); IdSituacao 1 present, 2 late, 3 absent.
     /// </summary>
     [Table("Frequencias")]
     public class Frequencia

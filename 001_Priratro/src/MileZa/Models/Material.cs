@@ -3,7 +3,7 @@ using SQLite;
 namespace MileZa.Models
 {
     /// <summary>
-    /// Material complementar; Arquivo é o nome do arquivo baixado na pasta "arquivos".
+    /// Supplementary material; Arquivo is the name of the downloaded file in the "arquivos" folder.
     /// </summary>
     [Table("Materiais")]
     public class Material

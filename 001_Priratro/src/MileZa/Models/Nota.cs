@@ -3,7 +3,7 @@ using SQLite;
 namespace MileZa.Models
 {
     /// <summary>
-    /// Nota de um aluno numa disciplina; Avaliacao é o Id da Avaliacao (a coluna do boletim).
+    /// A student's grade in a subject; Avaliacao is the Id of the Avaliacao (the report-card column).
     /// </summary>
     [Table("Notas")]
     public class Nota

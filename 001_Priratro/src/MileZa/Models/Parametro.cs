@@ -3,7 +3,7 @@ using SQLite;
 namespace MileZa.Models
 {
     /// <summary>
-    /// Valor guardado por nome, como "BLOQUEADO" e "ULTIMA_ATUALIZACAO".
+    /// Value stored by name, such as "BLOQUEADO" and "ULTIMA_ATUALIZACAO".
     /// </summary>
     [Table("Parametros")]
     public class Parametro

@@ -3,8 +3,8 @@ using SQLite;
 namespace MileZa.Models
 {
     /// <summary>
-    /// Teste online. DataInicio e DataTermino ("yyyy-MM-dd HH:mm") são só do aparelho: quando o
-    /// aluno começou e quando enviou as respostas.
+    /// Online test. DataInicio and DataTermino ("yyyy-MM-dd HH:mm") exist only on the device: when the
+    /// student started and when the answers were sent.
     /// </summary>
     [Table("Provas")]
     public class Prova

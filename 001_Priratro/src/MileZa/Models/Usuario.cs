@@ -3,14 +3,14 @@ using SQLite;
 namespace MileZa.Models
 {
     /// <summary>
-    /// O usuário conectado (uma linha) com as opções da instituição. As colunas seguem o que a
-    /// migração do app MAUI lê de db.db3.
+    /// The signed-in user (one row) with the institution's options. The columns follow what the
+    /// MAUI app's migration reads from db.db3.
     /// </summary>
     [Table("Usuarios")]
     public class Usuario
     {
         /// <summary>
-        /// Os números vão para o servidor como "Tipo".
+        /// The numbers are sent to the server as "Tipo".
         /// </summary>
         public enum Tipos
         {

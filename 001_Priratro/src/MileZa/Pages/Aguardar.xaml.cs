@@ -4,7 +4,7 @@ using Xamarin.Forms.Xaml;
 namespace MileZa.Pages
 {
     /// <summary>
-    /// Aviso de espera mostrado enquanto o aplicativo fala com o servidor.
+    /// Waiting notice shown while the app talks to the server.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Aguardar : PopupPage

@@ -7,8 +7,8 @@ using Xamarin.Forms.Xaml;
 namespace MileZa.Pages
 {
     /// <summary>
-    /// Renovação anual da carteirinha: para cada aluno com carteirinha de ano novo disponível, o
-    /// usuário confirma a data de nascimento e o ano atual passa a ser o disponível.
+    /// Yearly student-card renewal: for each student with a new year's card available, the user
+    /// confirms the birth date and the available year becomes the current one.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AutenticaAlunos : ContentPage

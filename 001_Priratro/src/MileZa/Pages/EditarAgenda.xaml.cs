@@ -7,8 +7,8 @@ using Xamarin.Forms.Xaml;
 namespace MileZa.Pages
 {
     /// <summary>
-    /// Anotação pessoal de um dia do calendário, com os lembretes da véspera e do dia; sem
-    /// texto, a anotação é apagada.
+    /// Personal note for a calendar day, with reminders the day before and on the day; saving it
+    /// without text deletes the note.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditarAgenda : PopupPage

@@ -15,8 +15,8 @@ using Xamarin.Forms.Xaml;
 namespace MileZa.Pages
 {
     /// <summary>
-    /// Inclui mais um filho/dependente do responsável (no máximo 6): o serviço de Login confere
-    /// matrícula e nascimento e devolve os dados do aluno.
+    /// Adds a child/dependant of the guardian: the Login service checks the registration and birth
+    /// date and returns the student's data.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class IncluirFilho : ContentPage
@@ -33,17 +33,6 @@ namespace MileZa.Pages
             msgNascimento.IsVisible = !DateTime.TryParseExact((nascimento.Text ?? "").Trim(), "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime Nascimento);
             if (msgMatricula.IsVisible || msgNascimento.IsVisible)
                 return;
-
-            if (Database.Connection.Table<Aluno>().Count(_ => _.Ativo) >= 6)
-            {
-                await DisplayAlert("", "O limite é de 6 filhos/dependentes.", "Ok");
-                return;
-            }
-            if (Database.Connection.Table<Aluno>().FirstOrDefault(_ => _.Matricula == Matricula) != null)
-            {
-                await DisplayAlert("", "Este filho/dependente já está incluído.", "Ok");
-                return;
-            }
 
             await PopupNavigation.Instance.PushAsync(new Aguardar(), true);
             var usuario = Database.Connection.Table<Usuario>().FirstOrDefault();

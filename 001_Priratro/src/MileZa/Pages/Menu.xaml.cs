@@ -11,8 +11,8 @@ using Xamarin.Forms.Xaml;
 namespace MileZa.Pages
 {
     /// <summary>
-    /// Menu lateral da Principal: uma entrada para cada página que só o menu abre, conforme as
-    /// opções do usuário, com a contagem de novidades de cada uma.
+    /// Side menu of Principal: one entry per page that only the menu opens, following the user's
+    /// options, each with its count of new items.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Menu : ContentPage
@@ -69,8 +69,8 @@ namespace MileZa.Pages
         }
 
         /// <summary>
-        /// Acrescenta ou tira as entradas conforme as opções do usuário, na thread da tela;
-        /// Calendário e Notificações ficam sempre, pois a atualização conta as novidades deles.
+        /// Adds or removes entries to match the user's options, on the UI thread; Calendário and
+        /// Notificações always stay, since the update counts their new items.
         /// </summary>
         public void ConfiguraMenu()
         {
@@ -117,7 +117,7 @@ namespace MileZa.Pages
         }
 
         /// <summary>
-        /// Mostra o logotipo da instituição, ou o do aplicativo quando não há um.
+        /// Shows the institution's logo, or the app's own when there is none.
         /// </summary>
         public void ConfiguraLogo()
         {

@@ -10,7 +10,7 @@ using Xamarin.Forms.Xaml;
 namespace MileZa.Pages
 {
     /// <summary>
-    /// Questões do Enem do filtro escolhido, uma por vez, com a resposta certa quando pedida.
+    /// Enem questions for the chosen filter, one at a time, with the right answer on request.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class QuestoesEnem : ContentPage

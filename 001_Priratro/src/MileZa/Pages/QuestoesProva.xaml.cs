@@ -12,8 +12,8 @@ using Xamarin.Forms.Xaml;
 namespace MileZa.Pages
 {
     /// <summary>
-    /// Responde um teste online: as questões vêm do serviço, uma por vez; as respostas (uma letra
-    /// por questão, vazia se não respondida) são enviadas juntas e o envio marca DataTermino.
+    /// Takes an online test: questions come from the service, one at a time; the answers (one letter
+    /// per question, empty if unanswered) are sent together, and sending sets DataTermino.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class QuestoesProva : ContentPage

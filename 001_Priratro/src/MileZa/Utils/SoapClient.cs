@@ -9,8 +9,8 @@ using System.Xml.Linq;
 namespace MileZa.Utils
 {
     /// <summary>
-    /// Chama uma operação SOAP e devolve o XML do elemento &lt;acaoResponse&gt; sem namespaces.
-    /// Com a variável de ambiente MILEZA_SOAP definida, toda chamada vai para esse endereço.
+    /// Calls a SOAP operation and returns the XML of the &lt;acaoResponse&gt; element without namespaces.
+    /// When the MILEZA_SOAP environment variable is set, every call goes to that address.
     /// </summary>
     public class SoapClient
     {
@@ -23,7 +23,7 @@ namespace MileZa.Utils
         private static readonly XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
 
         /// <summary>
-        /// Com throwExceptions falso, uma falha de rede, de tempo ou de formato devolve null.
+        /// With throwExceptions false, a network, timeout or format failure returns null.
         /// </summary>
         public async Task<string> PostAsyncAsString(Uri uri, SoapVersion version, string ns, string action,
             Dictionary<string, object> parameters, Dictionary<string, object> headers,
@@ -72,8 +72,8 @@ namespace MileZa.Utils
         }
 
         /// <summary>
-        /// null vira xsi:nil, uma lista de textos vira &lt;string&gt; por item, um par vira um elemento
-        /// filho; int, bool e DateTime seguem o formato XML (invariante, "yyyy-MM-ddTHH:mm:ss").
+        /// null becomes xsi:nil, a list of strings one &lt;string&gt; per item, a pair a child element;
+        /// int, bool and DateTime use XML format (invariant, "yyyy-MM-ddTHH:mm:ss").
         /// </summary>
         private static XElement Elemento(XNamespace n, string nome, object valor)
         {

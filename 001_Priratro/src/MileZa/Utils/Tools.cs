@@ -6,7 +6,7 @@ namespace MileZa.Utils
     public static class Tools
     {
         /// <summary>
-        /// Texto de um recurso embutido em Resources, pelo caminho com '/' (ex.: "Content/termos-uso.html").
+        /// Text of a resource embedded under Resources, by its '/' path (e.g. "Content/termos-uso.html").
         /// </summary>
         public static string StringFromResource(string path)
         {

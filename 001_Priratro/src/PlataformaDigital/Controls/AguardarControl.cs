@@ -5,9 +5,8 @@ using PlataformaDigital.Services;
 namespace PlataformaDigital.Controls
 {
     /// <summary>
-    /// Aviso de espera sobre a janela inteira enquanto o aplicativo trabalha. Fica fora da navegação, como filho
-    /// da janela, para que as páginas abertas enquanto ele aparece entrem por baixo dele. Show com o aviso já
-    /// visível troca só o texto; Hide sem aviso não faz nada.
+    /// Waiting notice over the whole window, a window child outside navigation so pages opened meanwhile
+    /// go beneath it. Show while it is visible only changes the text; Hide without it does nothing.
     /// </summary>
     public static class AguardarControl
     {

@@ -5,8 +5,8 @@ using PlataformaDigital.Services;
 namespace PlataformaDigital.Controls
 {
     /// <summary>
-    /// Mensagem modal com botões. Devolve o índice (a partir de 0) do botão tocado, ou null quando a mensagem
-    /// é dispensada sem botão (voltar). Sem botões, mostra um único "OK". <c>animado</c> anima a entrada e a saída.
+    /// Modal message with buttons. Returns the tapped button's 0-based index, or null when dismissed without
+    /// a button (back). With no buttons, shows a single "OK". <c>animado</c> animates opening and closing.
     /// </summary>
     public static class DialogoControl
     {

@@ -6,9 +6,8 @@ using Microsoft.Maui.Graphics;
 namespace PlataformaDigital.Controls
 {
     /// <summary>
-    /// Campo de seleção sobre um <see cref="Picker"/>: mostra o membro <see cref="DisplayMember"/> de cada item e
-    /// executa <see cref="CurrentItemChangedCommand"/> somente quando o usuário escolhe um item, não quando o
-    /// <see cref="CurrentItem"/> muda pelo código.
+    /// Selection field over a <see cref="Picker"/> showing each item's <see cref="DisplayMember"/>; runs
+    /// <see cref="CurrentItemChangedCommand"/> only when the user picks an item, not when code sets <see cref="CurrentItem"/>.
     /// </summary>
     public class PickerControl : ContentView
     {
@@ -46,7 +45,7 @@ namespace PlataformaDigital.Controls
         public ICommand CurrentItemChangedCommand { get => (ICommand)GetValue(CurrentItemChangedCommandProperty); set => SetValue(CurrentItemChangedCommandProperty, value); }
 
         /// <summary>
-        /// A escolha do usuário: torna <paramref name="item"/> o item atual e executa o comando.
+        /// The user's choice: makes <paramref name="item"/> the current item and runs the command.
         /// </summary>
         public void Escolher(object item)
         {

@@ -4,7 +4,7 @@ using Microsoft.Maui.Controls;
 namespace PlataformaDigital.Converters
 {
     /// <summary>
-    /// Converte um texto HTML na fonte de um WebView.
+    /// Turns HTML text into a WebView source.
     /// </summary>
     public class StringToHtmlSourceConverter : IValueConverter
     {

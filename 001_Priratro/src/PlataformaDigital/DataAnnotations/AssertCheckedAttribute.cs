@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 namespace PlataformaDigital.DataAnnotations
 {
     /// <summary>
-    /// Caixa que precisa estar marcada (valor true).
+    /// Checkbox that must be checked (value true).
     /// </summary>
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public class AssertCheckedAttribute : ValidationAttribute

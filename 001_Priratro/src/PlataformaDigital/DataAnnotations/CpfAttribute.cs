@@ -3,8 +3,8 @@ using System.ComponentModel.DataAnnotations;
 namespace PlataformaDigital.DataAnnotations
 {
     /// <summary>
-    /// CPF com 11 dígitos e dígitos verificadores corretos, com ou sem máscara (000.000.000-00).
-    /// Vazio é válido: a obrigatoriedade fica com [Required].
+    /// CPF with 11 digits and correct check digits, with or without mask (000.000.000-00).
+    /// Empty is valid: [Required] handles mandatory fields.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public class CpfAttribute : ValidationAttribute

@@ -4,7 +4,7 @@ using System.Globalization;
 namespace PlataformaDigital.DataAnnotations
 {
     /// <summary>
-    /// Data no formato dd/MM/yyyy. Vazio é válido: a obrigatoriedade fica com [Required].
+    /// Date in dd/MM/yyyy format. Empty is valid: [Required] handles mandatory fields.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public class DateAttribute : ValidationAttribute

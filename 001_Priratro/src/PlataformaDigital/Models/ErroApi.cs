@@ -1,7 +1,7 @@
 namespace PlataformaDigital.Models
 {
     /// <summary>
-    /// Corpo de erro da API com a mensagem para o usuário.
+    /// API error body with the message for the user.
     /// </summary>
     public class ErroApi
     {

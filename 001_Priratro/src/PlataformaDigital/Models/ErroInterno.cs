@@ -1,7 +1,7 @@
 namespace PlataformaDigital.Models
 {
     /// <summary>
-    /// Corpo de erro interno do servidor (HttpError do ASP.NET Web API).
+    /// Server internal error body (ASP.NET Web API HttpError).
     /// </summary>
     public class ErroInterno
     {

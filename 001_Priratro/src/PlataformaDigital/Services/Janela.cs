@@ -3,7 +3,7 @@ using Microsoft.Maui.Controls;
 namespace PlataformaDigital.Services
 {
     /// <summary>
-    /// A janela do aplicativo, onde os diálogos entram na pilha modal e o aviso de espera fica sobre tudo.
+    /// The app window: dialogs go on its modal stack and the waiting notice sits above everything.
     /// </summary>
     internal static class Janela
     {

@@ -5,7 +5,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 namespace PlataformaDigital.Validations
 {
     /// <summary>
-    /// Formulário cujos campos são <see cref="ValidatebleProperty{T}"/> com atributos de validação.
+    /// Form whose fields are <see cref="ValidatebleProperty{T}"/> with validation attributes.
     /// </summary>
     public class ValidatebleObject : ObservableValidator
     {
@@ -18,8 +18,8 @@ namespace PlataformaDigital.Validations
         }
 
         /// <summary>
-        /// Valida o valor de cada campo pelos atributos da sua propriedade e depois aplica a regra do
-        /// formulário, que pode ajustar os campos; sem regra, o formulário vale quando todos os campos valem.
+        /// Validates each field's value against its property's attributes, then applies the form rule, which
+        /// may adjust the fields; with no rule, the form is valid when every field is.
         /// </summary>
         public void Validate(Func<bool> regra)
         {

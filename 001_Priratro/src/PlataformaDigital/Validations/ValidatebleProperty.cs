@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 namespace PlataformaDigital.Validations
 {
     /// <summary>
-    /// Valor de um campo de formulário com o resultado da sua validação, para binding.
+    /// A form field's value with the result of its validation, for binding.
     /// </summary>
     public class ValidatebleProperty<T> : ObservableObject, IValidatebleProperty
     {
@@ -39,7 +39,7 @@ namespace PlataformaDigital.Validations
     }
 
     /// <summary>
-    /// Acesso ao valor de uma <see cref="ValidatebleProperty{T}"/> sem conhecer o tipo.
+    /// Access to the value of a <see cref="ValidatebleProperty{T}"/> without knowing its type.
     /// </summary>
     internal interface IValidatebleProperty
     {

@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 namespace PlataformaDigital.ViewModels
 {
     /// <summary>
-    /// Base de todos os view models: notificação de mudanças e o título da página.
+    /// Base of all view models: change notification and the page title.
     /// </summary>
     public class BaseViewModel : ObservableObject
     {
