@@ -1,5 +1,6 @@
 // Stands in for the Android phone running a Xamarin.Forms app: starts it as a platform head does (no
 // Forms.Init here), raises Appearing/Disappearing as renderers do, shows alerts and takes the user's commands.
+using System.Diagnostics.Metrics;
 using System.Text;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
@@ -24,6 +25,20 @@ public sealed partial class Telefone : IDisposable
     int abertos;
 
     record Dialogo(string Texto, string[] Botoes, Action<string> Responder, bool Livre = false);
+
+    // The app's HTTP requests in flight and when the last one ended, read from System.Net.Http's own meter.
+    static int pedidos;
+    static DateTime ultimoPedido;
+    static readonly MeterListener rede = new()
+    {
+        InstrumentPublished = (i, o) => { if (i.Meter.Name == "System.Net.Http" && i.Name == "http.client.active_requests") o.EnableMeasurementEvents(i); }
+    };
+
+    static Telefone()
+    {
+        rede.SetMeasurementEventCallback<long>((_, n, _, _) => { Interlocked.Add(ref pedidos, (int)n); ultimoPedido = DateTime.UtcNow; });
+        rede.Start();
+    }
 
     internal static Telefone Iniciar(Func<Application> criar)
     {
@@ -65,7 +80,7 @@ public sealed partial class Telefone : IDisposable
         string erro;
         try { erro = NoLaco(() => Agir(comando)); }
         catch (Exception e) { erro = $"{e.GetType().Name}: {e.Message}"; }
-        Assentar(comando == "wait" ? Longo : Curto);
+        Assentar(comando == "wait" ? Longo : Curto, comando == "wait");
         return (erro == null ? "" : $"! {erro}\n") + Tela();
     }
 
@@ -242,13 +257,16 @@ public sealed partial class Telefone : IDisposable
         return mudou;
     }
 
-    void Assentar(TimeSpan horizonte)
+    // With `comRede`, also until no request is in flight and none ended in the last 400 ms (its reply
+    // may still be stored and shown from a background task the loop doesn't see).
+    void Assentar(TimeSpan horizonte, bool comRede = false)
     {
         var fim = DateTime.UtcNow + Maximo;
         do
         {
             for (var estavel = 0; estavel < 3 && DateTime.UtcNow < fim; Thread.Sleep(10))
-                estavel = laco.Ocioso(horizonte) ? estavel + 1 : 0;
+                estavel = laco.Ocioso(horizonte) && (!comRede || Volatile.Read(ref pedidos) == 0 && DateTime.UtcNow - ultimoPedido > TimeSpan.FromMilliseconds(400))
+                    ? estavel + 1 : 0;
         }
         while (NoLaco(Sincronizar) && DateTime.UtcNow < fim);
     }

@@ -23,8 +23,6 @@ public class Credencial
 
 public static class Api
 {
-    const int MaximoDependentes = 6;
-
     public static void Mapear(WebApplication app)
     {
         var api = app.MapGroup("/site/api/aplicativo/1.0");
@@ -35,7 +33,7 @@ public static class Api
             d.Instituicao(inst) is { } i ? Results.Ok(Sem(i, "Seguradora", "Avaliacoes", "Carteirinha", "AnoCarteirinha", "Protecoes", "BoasVindas"))
             : Erro(404, "Instituição não encontrada."));
         api.MapGet("/instituicoes/{inst}/usuarios/{usuario}", (Dados d, string inst, string usuario) =>
-            Vista(UsuarioDe(d, inst, usuario.Replace("~", "."), 1, 2, 3)));
+            Vista(UsuarioDe(d, inst, usuario, 1, 2, 3)));
         api.MapPost("/instituicoes/{inst}/usuarios/{usuario}", (Dados d, string inst, string usuario, Credencial c) =>
         {
             var u = UsuarioDe(d, inst, usuario, 1, 2, 3, 4);
@@ -54,27 +52,11 @@ public static class Api
                 d.Acessos.Add(new Acesso { CodigoInstituicao = u.CodigoInstituicao, Login = u.Login, Tipo = c.Tipo, Plataforma = plataforma, Versao = versao, Data = DateTime.Now });
             return Results.NoContent();
         });
-        api.MapPost("/instituicoes/{inst}/usuarios/{usuario}/token", async (Dados d, string inst, string usuario, HttpRequest req) =>
-        {
-            var u = UsuarioDe(d, inst, usuario, 1, 2, 3, 4);
-            if (u == null)
-                return Erro(404, "Usuário não encontrado.");
-            string valor = (await new StreamReader(req.Body).ReadToEndAsync()).Trim().Trim('"');
-            if (valor.Length == 0)
-                return Erro(400, "Token não informado.");
-            lock (d)
-            {
-                d.Tokens.RemoveAll(t => t.CodigoInstituicao == u.CodigoInstituicao && t.Login == u.Login);
-                d.Tokens.Add(new Token { CodigoInstituicao = u.CodigoInstituicao, Login = u.Login, Valor = valor });
-            }
-            return Results.NoContent();
-        });
         api.MapPost("/instituicoes/{inst}/usuarios/{usuario}/dependentes", (Dados d, string inst, string usuario, Credencial c) => IncluirDependente(d, inst, usuario, c));
         api.MapGet("/corretores/manual", (Dados d) => Arquivo(d.ManualCorretor));
         api.MapGet("/corretores/tutorialinclusao", (Dados d) => Arquivo(d.TutorialInclusao));
         api.MapGet("/corretores/{corretor}", (Dados d, string corretor) =>
-            Vista(d.Usuarios.FirstOrDefault(u => u.Tipo == 4 && u.Login == corretor)));
-        api.MapGet("/banco", (Dados d) => Arquivo(d.Banco));
+            Vista(d.Usuario(null, corretor, 4)));
         api.MapGet("/termouso", (Dados d) => d.TermoUso);
         api.MapGet("/noticias", (Dados d) => d.Noticias.OrderByDescending(n => n.Data).Select(n => Sem(n, "TituloInterno", "Texto")));
         api.MapGet("/noticias/{id:int}", (Dados d, int id, int? origem) =>
@@ -95,8 +77,6 @@ public static class Api
             var bytes = new byte[foto.Length];
             using (var ms = new MemoryStream(bytes))
                 await foto.CopyToAsync(ms);
-            if (!(bytes.Length > 3 && ((bytes[0] == 0xFF && bytes[1] == 0xD8) || (bytes[0] == 0x89 && bytes[1] == 'P' && bytes[2] == 'N' && bytes[3] == 'G'))))
-                return Erro(400, "O arquivo enviado não é uma foto.");
             lock (d)
             {
                 if (MotivoFoto(d, s) is { } motivo)
@@ -174,91 +154,35 @@ public static class Api
                 }));
     }
 
-    /// <summary>Login: Aluno/Funcionário by matrícula and birth date; Responsável by the student's matrícula, birth date and CPF;
-    /// Corretor by Susep and password. Contact data sent with it is stored.</summary>
+    /// <summary>Login by the rule both apps share; a blocked user is refused here, MileZa learns it from Liberado.
+    /// Contact data sent with it is stored.</summary>
     static IResult Entrar(Dados d, Credencial c)
     {
-        var inst = d.Instituicao(c.CodigoInstituicao?.Trim());
-        if (inst == null)
-            return NaoInstituicao();
-        Usuario u;
         lock (d)
         {
-            if (c.Tipo == 4)
-            {
-                u = d.Usuarios.FirstOrDefault(x => x.Tipo == 4 && Igual(x.CodigoInstituicao, inst.Codigo) && x.Susep == c.Susep?.Trim() && x.Senha == c.Senha);
-                if (u == null)
-                    return Erro(401, "Susep ou senha inválidos.");
-            }
-            else if (c.Tipo is >= 1 and <= 3)
-            {
-                var s = Ativo(d, inst.Codigo, c.Matricula);
-                if (s == null)
-                    return Erro(404, "Matrícula não encontrada.");
-                if (c.DataNascimento?.Date != s.DataNascimento.Date)
-                    return Erro(401, "A data de nascimento não confere com a matrícula.");
-                if (!string.IsNullOrEmpty(c.CpfAluno) && s.Cpf != null && Dados.Digitos(c.CpfAluno) != Dados.Digitos(s.Cpf))
-                    return Erro(401, "O CPF do aluno não confere com a matrícula.");
-                if (c.Tipo == 3)
-                {
-                    if (string.IsNullOrEmpty(c.CpfAluno))
-                        return Erro(400, "Informe o CPF do aluno.");
-                    string cpf = Dados.Digitos(c.CpfResponsavel);
-                    var responsaveis = d.Usuarios.Where(x => x.Tipo == 3 && Igual(x.CodigoInstituicao, inst.Codigo));
-                    u = string.IsNullOrEmpty(cpf) ? responsaveis.FirstOrDefault(x => x.Matriculas.Contains(s.Matricula))
-                        : responsaveis.FirstOrDefault(x => Dados.Digitos(x.Cpf) == cpf);
-                    if (u == null && string.IsNullOrEmpty(cpf))
-                        return Erro(404, "Nenhum responsável cadastrado para este aluno. Informe o nome e o CPF do responsável.");
-                    if (u == null)
-                    {
-                        u = new Usuario { Tipo = 3, CodigoInstituicao = inst.Codigo, Login = cpf, Cpf = c.CpfResponsavel, Nome = c.NomeResponsavel?.Trim(), Email = "", Telefone = "" };
-                        d.Usuarios.Add(u);
-                    }
-                    if (!u.Matriculas.Contains(s.Matricula))
-                    {
-                        if (u.Matriculas.Count >= MaximoDependentes)
-                            return Erro(400, $"Máximo de {MaximoDependentes} dependentes de uma mesma escola.");
-                        u.Matriculas.Add(s.Matricula);
-                    }
-                }
-                else
-                {
-                    u = d.Usuarios.FirstOrDefault(x => x.Tipo == c.Tipo && Igual(x.CodigoInstituicao, inst.Codigo) && x.Matriculas.Contains(s.Matricula));
-                    if (u == null)
-                        return Erro(404, c.Tipo == 1 ? "Esta matrícula não é de um aluno." : "Esta matrícula não é de um funcionário.");
-                }
-            }
-            else
-                return Erro(400, "Tipo de usuário inválido.");
+            var (u, _, status, erro) = d.Entrar(c);
+            if (erro != null)
+                return Erro(status, erro);
             if (u.Bloqueado)
                 return Bloqueado();
             Contato(u, c);
+            return Vista(u);
         }
-        return Vista(u);
     }
 
+    /// <summary>A dependant is added by the guardian's login rule, as MileZa adds one.</summary>
     static IResult IncluirDependente(Dados d, string inst, string usuario, Credencial c)
     {
-        var u = UsuarioDe(d, inst, usuario, 3);
-        if (u == null)
-            return Erro(404, "Responsável não encontrado.");
-        var s = Ativo(d, u.CodigoInstituicao, c.Matricula);
-        if (s == null)
-            return Erro(404, "Matrícula não encontrada.");
-        if (c.DataNascimento?.Date != s.DataNascimento.Date)
-            return Erro(400, "A data de nascimento não confere com a matrícula.");
-        if (s.Cpf != null && Dados.Digitos(c.CpfAluno) != Dados.Digitos(s.Cpf))
-            return Erro(400, "O CPF do aluno não confere com a matrícula.");
         lock (d)
         {
-            if (!u.Matriculas.Contains(s.Matricula))
+            if (UsuarioDe(d, inst, usuario, 3) is not { } u)
+                return Erro(404, "Responsável não encontrado.");
+            var (_, s, status, erro) = d.Entrar(new Credencial
             {
-                if (u.Matriculas.Count(m => Ativo(d, u.CodigoInstituicao, m) != null) >= MaximoDependentes)
-                    return Erro(400, $"Máximo de {MaximoDependentes} dependentes de uma mesma escola.");
-                u.Matriculas.Add(s.Matricula);
-            }
+                CodigoInstituicao = u.CodigoInstituicao, Tipo = 3, Matricula = c.Matricula, DataNascimento = c.DataNascimento, CpfAluno = c.CpfAluno, CpfResponsavel = u.Login
+            });
+            return erro != null ? Erro(status, erro) : Results.Ok(Vista(d, s));
         }
-        return Results.Ok(Vista(d, s));
     }
 
     static void Contato(Usuario u, Credencial c)
@@ -272,8 +196,8 @@ public static class Api
         }
     }
 
-    static Usuario UsuarioDe(Dados d, string inst, string login, params int[] tipos) =>
-        d.Usuarios.FirstOrDefault(u => tipos.Contains(u.Tipo) && Igual(u.CodigoInstituicao, inst) && u.Login == login);
+    /// <summary>The app sends a login's dots as '~' in some routes.</summary>
+    static Usuario UsuarioDe(Dados d, string inst, string login, params int[] tipos) => d.Usuario(inst, login.Replace("~", "."), tipos);
 
     static IResult Vista(Usuario u) =>
         u == null ? Erro(404, "Usuário não encontrado.") : u.Bloqueado ? Bloqueado()

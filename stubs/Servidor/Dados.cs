@@ -6,8 +6,8 @@ namespace Servidor;
 
 public class Dados
 {
-    public static Dados Atual { get; private set; }
-
+    /// <summary>The seed's school year; at load its dates move by whole years so that it is the current year.</summary>
+    public int AnoLetivo { get; set; }
     public Configuracao Configuracao { get; set; }
     public TermoUso TermoUso { get; set; }
     public List<Instituicao> Instituicoes { get; set; } = [];
@@ -30,20 +30,32 @@ public class Dados
     public List<QuestaoEnem> QuestoesEnem { get; set; } = [];
     public string ManualCorretor { get; set; }
     public string TutorialInclusao { get; set; }
-    public string Banco { get; set; }
     /// <summary>Store build per platform ("Android", "iOS"), answered to MileZa's version check.</summary>
     public Dictionary<string, int> VersoesLoja { get; set; } = [];
+    /// <summary>Lowest app build that may still be used; an older one must be updated from the store.</summary>
+    public int VersaoMinima { get; set; }
 
     // Kept in memory for the run.
     public List<Acesso> Acessos { get; set; } = [];
     public List<Foto> Fotos { get; set; } = [];
-    public List<Token> Tokens { get; set; } = [];
     public List<RespostaProva> RespostasProva { get; set; } = [];
 
     public static Dados Carregar(string arquivo)
     {
-        Atual = JsonSerializer.Deserialize<Dados>(File.ReadAllText(arquivo), new JsonSerializerOptions(JsonSerializerDefaults.Web));
-        return Atual;
+        var d = JsonSerializer.Deserialize<Dados>(File.ReadAllText(arquivo), new JsonSerializerOptions(JsonSerializerDefaults.Web));
+        // Birth dates and ENEM exam years stay as they are.
+        int anos = DateTime.Today.Year - d.AnoLetivo;
+        d.AnoLetivo += anos;
+        d.Instituicoes.ForEach(i => i.AnoCarteirinha += anos);
+        d.Notas.ForEach(n => n.Ano += anos);
+        d.Frequencias.ForEach(f => (f.Data, f.Hora) = (f.Data.AddYears(anos), f.Hora?.AddYears(anos)));
+        d.Calendario.ForEach(e => e.Data = e.Data.AddYears(anos));
+        d.Avisos.Concat(d.Materiais).ToList().ForEach(x => x.Data = x.Data?.AddYears(anos));
+        d.Videos.ForEach(v => v.Data = v.Data.AddYears(anos));
+        d.Provas.ForEach(p => (p.Data, p.Inicio, p.Termino, p.Limite) = (p.Data.AddYears(anos), p.Inicio?.AddYears(anos), p.Termino?.AddYears(anos), p.Limite?.AddYears(anos)));
+        d.Notificacoes.Concat(d.Mural).ToList().ForEach(m => m.Data = m.Data?.AddYears(anos));
+        d.Noticias.ForEach(n => n.Data = n.Data.AddYears(anos));
+        return d;
     }
 
     /// <summary>Bytes of a file kept in the "arquivos" folder beside dados.json.</summary>
@@ -51,10 +63,61 @@ public class Dados
         nome == null || nome != Path.GetFileName(nome) ? null : File.Exists(Path.Combine(AppContext.BaseDirectory, "arquivos", nome))
             ? File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "arquivos", nome)) : null;
 
-    public Instituicao Instituicao(string codigo) => Instituicoes.FirstOrDefault(i => string.Equals(i.Codigo, codigo, StringComparison.OrdinalIgnoreCase));
+    /// <summary>The institution by its code, or a broker's institution by the broker's code (MileZa keeps that as its code).</summary>
+    public Instituicao Instituicao(string codigo) => Instituicoes.FirstOrDefault(i => Igual(i.Codigo, codigo))
+        ?? Instituicoes.FirstOrDefault(i => Igual(i.Codigo, Usuario(null, codigo, 4)?.CodigoInstituicao));
+
+    /// <summary>A user of one of the types by login: a broker by its code alone, a guardian by the CPF's digits
+    /// (MileZa keeps it masked), others as they are, within the institution.</summary>
+    public Usuario Usuario(string instituicao, string login, params int[] tipos) => string.IsNullOrEmpty(login) ? null
+        : Usuarios.FirstOrDefault(u => tipos.Contains(u.Tipo) && (u.Tipo == 4 ? Igual(u.Login, login)
+            : Igual(u.CodigoInstituicao, instituicao) && (u.Tipo == 3 ? Digitos(u.Login) == Digitos(login) : u.Login == login)));
+
+    /// <summary>Login, for both apps: Aluno/Funcionário by matrícula and birth date; Responsável by the student's matrícula,
+    /// birth date and CPF (when given) and the guardian's CPF (registered on first access), or without it the student's guardian;
+    /// Corretor by Susep and password. Gives the user and the insured, or the status and message of the refusal.</summary>
+    public (Usuario Usuario, Segurado Segurado, int Status, string Erro) Entrar(Credencial c)
+    {
+        var inst = Instituicao(c.CodigoInstituicao?.Trim());
+        if (inst == null)
+            return (null, null, 404, "Instituição não encontrada.");
+        if (c.Tipo == 4)
+            return Usuarios.FirstOrDefault(x => x.Tipo == 4 && Igual(x.CodigoInstituicao, inst.Codigo) && x.Susep == c.Susep?.Trim() && x.Senha == c.Senha) is { } corretor
+                ? (corretor, null, 200, null) : (null, null, 401, "Susep ou senha inválidos.");
+        if (c.Tipo is < 1 or > 3)
+            return (null, null, 400, "Tipo de usuário inválido.");
+        var s = Segurado(inst.Codigo, c.Matricula);
+        if (s is not { Ativo: true })
+            return (null, null, 404, "Matrícula não encontrada.");
+        if (c.DataNascimento?.Date != s.DataNascimento.Date)
+            return (null, null, 401, "A data de nascimento não confere com a matrícula.");
+        if (!string.IsNullOrEmpty(c.CpfAluno) && s.Cpf != null && Digitos(c.CpfAluno) != Digitos(s.Cpf))
+            return (null, null, 401, "O CPF do aluno não confere com a matrícula.");
+        if (c.Tipo != 3)
+            return Usuarios.FirstOrDefault(x => x.Tipo == c.Tipo && Igual(x.CodigoInstituicao, inst.Codigo) && x.Matriculas.Contains(s.Matricula)) is { } u
+                ? (u, s, 200, null) : (null, null, 404, c.Tipo == 1 ? "Esta matrícula não é de um aluno." : "Esta matrícula não é de um funcionário.");
+        string cpf = Digitos(c.CpfResponsavel);
+        var responsavel = string.IsNullOrEmpty(cpf) ? Usuarios.FirstOrDefault(x => x.Tipo == 3 && Igual(x.CodigoInstituicao, inst.Codigo) && x.Matriculas.Contains(s.Matricula))
+            : Usuario(inst.Codigo, cpf, 3);
+        if (responsavel == null && string.IsNullOrEmpty(cpf))
+            return (null, null, 404, "Nenhum responsável cadastrado para este aluno. Informe o nome e o CPF do responsável.");
+        if (responsavel == null)
+            Usuarios.Add(responsavel = new Usuario { Tipo = 3, CodigoInstituicao = inst.Codigo, Login = cpf, Cpf = c.CpfResponsavel, Nome = c.NomeResponsavel?.Trim(), Email = "", Telefone = "" });
+        if (!responsavel.Matriculas.Contains(s.Matricula))
+        {
+            if (responsavel.Matriculas.Count(m => Segurado(inst.Codigo, m) is { Ativo: true }) >= MaximoDependentes)
+                return (null, null, 400, $"Máximo de {MaximoDependentes} dependentes de uma mesma escola.");
+            responsavel.Matriculas.Add(s.Matricula);
+        }
+        return (responsavel, s, 200, null);
+    }
+
+    const int MaximoDependentes = 6;
+
+    static bool Igual(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
     public Segurado Segurado(string instituicao, string matricula) =>
-        Segurados.FirstOrDefault(s => string.Equals(s.CodigoInstituicao, instituicao, StringComparison.OrdinalIgnoreCase) && s.Matricula == matricula?.Trim());
+        Segurados.FirstOrDefault(s => Igual(s.CodigoInstituicao, instituicao) && s.Matricula == matricula?.Trim());
 
     /// <summary>The institution's card template filled with the insured's data; null when there is none.</summary>
     public Carteirinha CarteirinhaDe(Segurado segurado)
@@ -341,13 +404,6 @@ public class Foto
     public string Matricula { get; set; }
     public byte[] Conteudo { get; set; }
     public DateTime Data { get; set; }
-}
-
-public class Token
-{
-    public string CodigoInstituicao { get; set; }
-    public string Login { get; set; }
-    public string Valor { get; set; }
 }
 
 /// <summary>A user's answers to an online test, as MileZa sends them (one letter a question, empty if unanswered).</summary>

@@ -61,23 +61,23 @@ public static class Soap
     {
         ["Login"] = Login,
         ["Usuario"] = Usuario,
-        ["Logo"] = (d, p) => Inst(d, p["CodigoInstituicao"]) is { } i ? Ok(i.Logo ?? "") : SemInstituicao,
-        ["Propaganda"] = (d, p) => Inst(d, p["CodigoInstituicao"]) is { } i
+        ["Logo"] = (d, p) => d.Instituicao(p["CodigoInstituicao"]) is { } i ? Ok(i.Logo ?? "") : SemInstituicao,
+        ["Propaganda"] = (d, p) => d.Instituicao(p["CodigoInstituicao"]) is { } i
             ? Ok(new XElement("Imagem", i.Propaganda ?? ""), new XElement("Url", i.PropagandaUrl ?? "")) : SemInstituicao,
         ["Acessado"] = (d, p) =>
         {
-            var u = Achar(d, p["CodigoInstituicao"], p.Int("Tipo"), p["Login"]);
+            var u = d.Usuario(p["CodigoInstituicao"], p["Login"], p.Int("Tipo"));
             if (u != null)
                 d.Acessos.Add(new Acesso { CodigoInstituicao = u.CodigoInstituicao, Login = u.Login, Tipo = u.Tipo, Plataforma = p["Plataforma"], Versao = p["Versao"], Data = DateTime.Now });
-            return Liberado(d, u);
+            return Liberado(d, u, p);
         },
-        ["Liberado"] = (d, p) => Liberado(d, Achar(d, p["CodigoInstituicao"], p.Int("Tipo"), p["Login"])),
-        ["ReenviarEmail"] = (d, p) => Achar(d, p["CodigoInstituicao"], p.Int("Tipo"), p["Login"]) is { Email.Length: > 0 } u
+        ["Liberado"] = (d, p) => Liberado(d, d.Usuario(p["CodigoInstituicao"], p["Login"], p.Int("Tipo")), p),
+        ["ReenviarEmail"] = (d, p) => d.Usuario(p["CodigoInstituicao"], p["Login"], p.Int("Tipo")) is { Email.Length: > 0 } u
             ? Ok(u.Email) : Falha("Usuário sem e-mail cadastrado."),
         ["Carteirinha"] = (d, p) => Segurado(d, p) is { } s && d.CarteirinhaDe(s) is { } c
             ? Ok(new XElement("Frente", c.Frente), new XElement("Verso", c.Verso), new XElement("Ano", d.Instituicao(s.CodigoInstituicao).AnoCarteirinha))
             : Falha("Carteirinha indisponível."),
-        ["Eventos"] = (d, p) => Inst(d, p["CodigoInstituicao"]) is { } i
+        ["Eventos"] = (d, p) => d.Instituicao(p["CodigoInstituicao"]) is { } i
             ? Ok(d.Calendario.Where(e => Mudou(p) && Igual(e.CodigoInstituicao, i.Codigo)).OrderBy(e => e.Data).Select(e => new XElement("Evento",
                 new XElement("Data", e.Data.ToString(Dia, Inv)), new XElement("Descricao", e.Titulo), new XElement("Tipo", e.Tipo))))
             : SemInstituicao,
@@ -97,11 +97,11 @@ public static class Soap
             : SemSegurado,
         ["Circulares"] = (d, p) => Documentos(d, p, d.Avisos, "Circular"),
         ["Materiais"] = (d, p) => Documentos(d, p, d.Materiais, "Material"),
-        ["Videos"] = (d, p) => Inst(d, p["CodigoInstituicao"]) is { } i
+        ["Videos"] = (d, p) => d.Instituicao(p["CodigoInstituicao"]) is { } i
             ? Ok(d.Videos.Where(v => DaTurma(p, i, v.CodigoInstituicao, v.Turma)).Select(v => new XElement("Video", new XElement("Id", v.Id),
                 new XElement("Data", v.Data.ToString(DiaHora, Inv)), new XElement("Titulo", v.Titulo), new XElement("Assunto", v.Assunto ?? ""), new XElement("URL", v.Url))))
             : SemInstituicao,
-        ["Provas"] = (d, p) => Inst(d, p["CodigoInstituicao"]) is { } i
+        ["Provas"] = (d, p) => d.Instituicao(p["CodigoInstituicao"]) is { } i
             ? Ok(d.Provas.Where(x => DaTurma(p, i, x.CodigoInstituicao, x.Turma)).Select(x => new XElement("Prova", new XElement("Id", x.Id),
                 new XElement("Data", x.Data.ToString(DiaHora, Inv)), new XElement("Titulo", x.Titulo), new XElement("Assunto", x.Assunto ?? ""),
                 new XElement("TempoResolucao", (x.Tempo ?? TimeSpan.Zero).ToString("hh\\:mm", Inv)),
@@ -115,12 +115,12 @@ public static class Soap
             if (Indisponivel(d, p, out var x) is { } erro)
                 return FalhaProva(erro);
             var respostas = p.Lista("Respostas").ToList();
-            if (respostas.Count != x.Questoes.Count || respostas.Any(r => r is not ("" or "A" or "B" or "C" or "D" or "E")))
+            if (respostas.Count != x.Questoes.Count)
                 return FalhaProva("Respostas inválidas.");
             d.RespostasProva.Add(new RespostaProva { CodigoInstituicao = x.CodigoInstituicao, Login = p["Login"], Id = x.Id, Respostas = respostas, Data = DateTime.Now });
             return Ok();
         },
-        ["Notificacoes"] = (d, p) => Inst(d, p["CodigoInstituicao"]) is { } i
+        ["Notificacoes"] = (d, p) => d.Instituicao(p["CodigoInstituicao"]) is { } i
             ? Ok(d.Notificacoes.Where(n => Mudou(p) && Igual(n.CodigoInstituicao, i.Codigo) && n.Matricula == p["Matricula"]).Select(n => new XElement("Notificacao",
                 new XElement("Id", n.Id), new XElement("Data", (n.Data ?? Carga).ToString(DiaHora, Inv)), new XElement("Titulo", n.Titulo), new XElement("Texto", n.Mensagem))))
             : SemInstituicao,
@@ -148,35 +148,16 @@ public static class Soap
                 new XElement("Nome", c.Nome), new XElement("Tipo", c.Tipo.Replace(".", ""))))),
     };
 
-    /// <summary>Aluno/Funcionário by matrícula and birth date; Responsável by the student's matrícula and birth date and the CPF
-    /// (registered on first access); Corretor by its own code (the app sends it as Codigo), Susep and password.</summary>
+    /// <summary>Login by the rule both apps share (a broker sends its own code as Codigo); a broker is answered with an insured
+    /// of its institution.</summary>
     static object Login(Dados d, Par p)
     {
-        int tipo = p.Int("Tipo");
-        Usuario u = null;
-        Segurado s;
-        if (tipo == 4)
+        var (u, s, _, _) = d.Entrar(new Credencial
         {
-            u = d.Usuarios.FirstOrDefault(x => x.Tipo == 4 && Igual(x.Login, p["Codigo"]) && x.Susep == p["SUSEP"] && x.Senha == p["Senha"]);
-            s = u == null ? null : d.Segurados.FirstOrDefault(x => x.Ativo && Igual(x.CodigoInstituicao, u.CodigoInstituicao));
-        }
-        else if (d.Segurado(p["Codigo"], p["Matricula"]) is { Ativo: true } a && a.DataNascimento.Date == p.Data("Nascimento"))
-        {
-            s = a;
-            string cpf = Dados.Digitos(p["CPF"]);
-            if (tipo == 3 && !string.IsNullOrEmpty(cpf))
-            {
-                u = d.Usuarios.FirstOrDefault(x => x.Tipo == 3 && Igual(x.CodigoInstituicao, s.CodigoInstituicao) && Dados.Digitos(x.Login) == cpf);
-                if (u == null)
-                    d.Usuarios.Add(u = new Usuario { Tipo = 3, CodigoInstituicao = s.CodigoInstituicao, Login = cpf, Cpf = p["CPF"], Nome = p["Nome"], Email = "", Telefone = "" });
-                if (!u.Matriculas.Contains(s.Matricula))
-                    u.Matriculas.Add(s.Matricula);
-            }
-            else if (tipo is 1 or 2)
-                u = d.Usuarios.FirstOrDefault(x => x.Tipo == tipo && Igual(x.CodigoInstituicao, s.CodigoInstituicao) && x.Matriculas.Contains(s.Matricula));
-        }
-        else
-            s = null;
+            CodigoInstituicao = p["Codigo"], Tipo = p.Int("Tipo"), Matricula = p["Matricula"], DataNascimento = p.Data("Nascimento"),
+            NomeResponsavel = p["Nome"], CpfResponsavel = p["CPF"], Susep = p["SUSEP"], Senha = p["Senha"]
+        });
+        s ??= u == null ? null : d.Segurados.FirstOrDefault(x => x.Ativo && Igual(x.CodigoInstituicao, u.CodigoInstituicao));
         if (u == null || s == null)
             return Falha("Credenciais inválidas.");
         if (!string.IsNullOrWhiteSpace(p["Email"]))
@@ -187,7 +168,7 @@ public static class Soap
     /// <summary>The user's profile and flags, and of the registrations sent only those that are the user's.</summary>
     static object Usuario(Dados d, Par p)
     {
-        var u = Achar(d, p["Codigo"], p.Int("Tipo"), p["Login"]);
+        var u = d.Usuario(p["Codigo"], p["Login"], p.Int("Tipo"));
         if (u == null || (u.Tipo == 4 && u.Senha != p["Senha"]))
             return Falha("Usuário não encontrado.");
         var alunos = p.Lista("Matriculas").Distinct().Select(m => d.Segurado(u.CodigoInstituicao, m))
@@ -214,16 +195,17 @@ public static class Soap
         new XElement("Turma", s.Turma ?? ""), new XElement("Nascimento", s.DataNascimento.ToString(Dia, Inv)), new XElement("Ativo", s.Ativo));
 
     /// <summary>Block code kept for the user, as the Bloqueado page reads it: 1 e-mail not confirmed, 2 blocked,
-    /// 3 no longer in the institution's data (unknown user or no active insured).</summary>
-    static object Liberado(Dados d, Usuario u) =>
-        u == null ? Falha("3")
+    /// 3 no longer in the institution's data (unknown user or no active insured), 4 a build to update from the store.</summary>
+    static object Liberado(Dados d, Usuario u, Par p) =>
+        p.Int("Versao") < d.VersaoMinima ? Falha("4")
+        : u == null ? Falha("3")
         : u.Bloqueado ? Falha(u.Confirmado ? "2" : "1")
         : u.Tipo != 4 && !u.Matriculas.Any(m => d.Segurado(u.CodigoInstituicao, m) is { Ativo: true }) ? Falha("3") : Ok("");
 
     /// <summary>Why the user may not answer the test now (unknown user or test, not open yet, closed), or null.</summary>
     static string Indisponivel(Dados d, Par p, out Prova x)
     {
-        x = Inst(d, p["CodigoInstituicao"]) is { } i && Achar(d, p["CodigoInstituicao"], p.Int("Tipo"), p["Login"]) != null
+        x = d.Instituicao(p["CodigoInstituicao"]) is { } i && d.Usuario(p["CodigoInstituicao"], p["Login"], p.Int("Tipo")) != null
             ? d.Provas.FirstOrDefault(y => Igual(y.CodigoInstituicao, i.Codigo) && y.Id == p.Int("Id")) : null;
         return x == null ? "Teste não encontrado."
             : DateTime.Now < x.Inicio ? $"Este teste estará disponível a partir de {x.Inicio:dd/MM/yyyy HH:mm}."
@@ -239,7 +221,7 @@ public static class Soap
 
     static string Texto(string html) => System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(html ?? "", "<[^>]+>", ""));
 
-    static object Documentos(Dados d, Par p, List<Documento> lista, string elemento) => Inst(d, p["CodigoInstituicao"]) is { } i
+    static object Documentos(Dados d, Par p, List<Documento> lista, string elemento) => d.Instituicao(p["CodigoInstituicao"]) is { } i
         ? Ok(lista.Where(x => DaTurma(p, i, x.CodigoInstituicao, x.Turma)).Select(x => new XElement(elemento, new XElement("Id", x.Id),
             new XElement("Data", (x.Data ?? Carga).ToString(DiaHora, Inv)), new XElement("Titulo", x.Titulo),
             new XElement("Tipo", Path.GetExtension(x.Arquivo).ToLowerInvariant() switch { ".html" or ".htm" => 1, ".pdf" => 3, _ => 2 }))))
@@ -249,15 +231,7 @@ public static class Soap
     static IEnumerable<Credenciado> Rede(Dados d, Par p) =>
         d.Credenciados.Where(c => Igual(d.Instituicao(c.CodigoInstituicao)?.Seguradora, p["Seguradora"]));
 
-    /// <summary>The institution by its code, or a broker's institution by the broker's code (MileZa keeps that as its code).</summary>
-    static Instituicao Inst(Dados d, string codigo) =>
-        d.Instituicao(codigo) ?? d.Instituicao(d.Usuarios.FirstOrDefault(u => u.Tipo == 4 && Igual(u.Login, codigo))?.CodigoInstituicao);
-
-    static Segurado Segurado(Dados d, Par p) => d.Segurado(Inst(d, p["CodigoInstituicao"])?.Codigo, p["Matricula"]) is { Ativo: true } s ? s : null;
-
-    static Usuario Achar(Dados d, string codigo, int tipo, string login) => string.IsNullOrEmpty(login) ? null
-        : d.Usuarios.FirstOrDefault(u => u.Tipo == tipo && (tipo == 4 ? Igual(u.Login, login)
-            : Igual(u.CodigoInstituicao, codigo) && (tipo == 3 ? Dados.Digitos(u.Login) == Dados.Digitos(login) : u.Login == login)));
+    static Segurado Segurado(Dados d, Par p) => d.Segurado(d.Instituicao(p["CodigoInstituicao"])?.Codigo, p["Matricula"]) is { Ativo: true } s ? s : null;
 
     static bool DaTurma(Par p, Instituicao i, string codigo, string turma) => Mudou(p) && Igual(codigo, i.Codigo) && (turma == null || turma == p["Turma"]);
 

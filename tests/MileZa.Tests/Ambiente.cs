@@ -3,6 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using MileZa.Models;
 using MileZaHost;
 using Xunit;
@@ -20,6 +21,7 @@ public class Colecao : ICollectionFixture<Ambiente>
 public sealed class Ambiente : IDisposable
 {
     public readonly WebApplication Servidor;
+    public global::Servidor.Dados Dados => Servidor.Services.GetRequiredService<global::Servidor.Dados>();
     public readonly string Pasta = Path.Combine(Path.GetTempPath(), "mileza-testes-" + Guid.NewGuid().ToString("N"));
     // When set, rewrites the server's replies (a test's fault in one section).
     public Func<string, string> Alterar;

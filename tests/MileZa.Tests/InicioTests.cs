@@ -166,12 +166,17 @@ public class InicioTests(Ambiente a)
     [Fact]
     public void Bloqueado_mostra_os_botoes_de_cada_codigo()
     {
+        // A build older than the lowest the server accepts: the store.
         var t = a.Entrar(Usuario.Tipos.Aluno);
-        Guardar(new Parametro { Nome = "BLOQUEADO", Valor = "9" });
-        t = a.Reabrir(t);
-        Assert.Contains("NOVA VERSÃO DISPONÍVEL", t.Tela());
-        Assert.DoesNotContain("(Revalidar Acesso)", t.Tela());
-        Assert.Contains("[browser] https://play.google.com/", Toque(t, "(Ir para Loja)"));
+        lock (a.Dados) a.Dados.VersaoMinima = 99;
+        try
+        {
+            var tela = Avancar(t).Tela();
+            Assert.Contains("NOVA VERSÃO DISPONÍVEL", tela);
+            Assert.DoesNotContain("(Revalidar Acesso)", tela);
+            Assert.Contains("[browser] https://play.google.com/", Toque(t, "(Ir para Loja)"));
+        }
+        finally { lock (a.Dados) a.Dados.VersaoMinima = 0; }
         Guardar(new Parametro { Nome = "BLOQUEADO", Valor = "1" });
         using (t = a.Reabrir(t))
         {

@@ -10,6 +10,8 @@ namespace MileZa.Tests;
 [Collection(Colecao.Nome)]
 public class PaginasTests(Ambiente a)
 {
+    static readonly int Ano = DateTime.Today.Year;
+
     // The seed student logged in, past the advert, with the side menu's page `item` open.
     Telefone Abrir(string item, out string tela)
     {
@@ -29,15 +31,15 @@ public class PaginasTests(Ambiente a)
         tela = t.Executar($"pick {Numero(tela, "picker")} Dezembro");
         Assert.Contains("Confraternização", tela);
         tela = Tocar(t, "(imagem)", Tocar(t, "- 10", tela));
-        Assert.Contains("10/12/2026", tela);
+        Assert.Contains($"10/12/{Ano}", tela);
         tela = t.Executar($"type {Numero(tela, "editor")} Prova de física");
         tela = Tocar(t, "(Salvar)", t.Executar($"tap {Numero(tela, "switch")}"));
         Assert.Contains("Prova de física", tela);
-        Assert.True(Database.Connection.Find<Agenda>("2026-12-10").AvisarVespera);
+        Assert.True(Database.Connection.Find<Agenda>($"{Ano}-12-10").AvisarVespera);
 
         tela = t.Executar($"type {Numero(Tocar(t, "(imagem)", tela), "editor")} ");
         Assert.DoesNotContain("Prova de física", Tocar(t, "(Salvar)", tela));
-        Assert.Null(Database.Connection.Find<Agenda>("2026-12-10"));
+        Assert.Null(Database.Connection.Find<Agenda>($"{Ano}-12-10"));
     }
 
     [Fact]
@@ -73,10 +75,10 @@ public class PaginasTests(Ambiente a)
     public void Frequencia_por_mes()
     {
         using var t = Abrir("Frequência", out var tela);
-        Assert.Contains("Atrasado", tela);
-        Assert.Contains("07:42", tela);
-        tela = t.Executar($"pick {Numero(tela, "picker")} Março");
+        Assert.Contains(new DateTime(Ano, DateTime.Today.Month, 1).ToString("MMMM", new System.Globalization.CultureInfo("pt-BR")), tela, StringComparison.OrdinalIgnoreCase);
+        tela = t.Executar($"pick {Numero(tela, "picker")} Janeiro");
         Assert.Contains("Faltou", tela);
+        Assert.Contains("07:00", tela);
         Assert.DoesNotContain("Atrasado", tela);
     }
 
@@ -118,7 +120,7 @@ public class PaginasTests(Ambiente a)
     public void Provas_verifica_prazo_inicia_e_envia_respostas()
     {
         using var t = Abrir("Testes Online", out var tela);
-        Assert.Contains("O prazo para responder este teste terminou em 25/11/2026", Tocar(t, "Simulado de Português", tela));
+        Assert.Contains($"O prazo para responder este teste terminou em 05/10/{Ano - 1}", Tocar(t, "Simulado de História", tela));
         tela = Tocar(t, "Simulado de Matemática", t.Executar("answer Fechar"));
         Assert.Contains("Deseja iniciá-lo agora?", tela);
         tela = t.Executar("answer Sim");
@@ -128,7 +130,7 @@ public class PaginasTests(Ambiente a)
         Tocar(t, "(Enviar Respostas)", tela);
         Assert.Contains("Respostas enviadas com sucesso.", t.Executar("answer Sim"));
         Assert.Contains("- Simulado de Matemática", t.Executar("answer Ok"));
-        Assert.Equal(["C"], global::Servidor.Dados.Atual.RespostasProva.Last(r => r.Login == "133").Respostas);
+        Assert.Equal(["C"], a.Dados.RespostasProva.Last(r => r.Login == "133").Respostas);
         Assert.NotNull(Database.Connection.Find<Prova>(4).DataTermino);
     }
 

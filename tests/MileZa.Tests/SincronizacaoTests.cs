@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using Microsoft.Extensions.DependencyInjection;
 using MileZa.Models;
 using Xunit;
 
@@ -9,8 +8,6 @@ namespace MileZa.Tests;
 [Collection(Colecao.Nome)]
 public class SincronizacaoTests(Ambiente a)
 {
-    Servidor.Dados Dados => a.Servidor.Services.GetRequiredService<Servidor.Dados>();
-
     [Fact]
     public void Sincroniza_as_secoes_guarda_o_carimbo_e_avisa_versao_nova()
     {
@@ -18,7 +15,7 @@ public class SincronizacaoTests(Ambiente a)
         var db = Database.Connection;
         Assert.True(db.Table<Evento>().Count() > 0 && db.Table<Nota>().Count() > 0 && db.Table<Material>().Count() > 0 && db.Table<Notificacao>().Count() > 0);
         Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d$", db.Find<Parametro>("ULTIMA_ATUALIZACAO").Valor);
-        lock (Dados) Dados.VersoesLoja["Android"] = 99;
+        lock (a.Dados) a.Dados.VersoesLoja["Android"] = 99;
         try
         {
             using (t = a.Reabrir(t))
@@ -27,7 +24,7 @@ public class SincronizacaoTests(Ambiente a)
                 Assert.Contains("[notificacao] Nova versão disponível", t.Tela());
             }
         }
-        finally { lock (Dados) Dados.VersoesLoja["Android"] = 0; }
+        finally { lock (a.Dados) a.Dados.VersoesLoja["Android"] = 0; }
     }
 
     [Fact]
@@ -52,9 +49,9 @@ public class SincronizacaoTests(Ambiente a)
     [Fact]
     public void Usuario_percebe_quando_a_escola_tira_o_site()
     {
-        var escola = Dados.Instituicao("919MF111");
+        var escola = a.Dados.Instituicao("919MF111");
         var t = a.Entrar(Usuario.Tipos.Aluno);
-        lock (Dados) escola.ExibeSite = false;
+        lock (a.Dados) escola.ExibeSite = false;
         try
         {
             using (t = a.Reabrir(t))
@@ -64,6 +61,6 @@ public class SincronizacaoTests(Ambiente a)
                 Assert.DoesNotContain("Site da Instituição", t.Executar("menu"));
             }
         }
-        finally { lock (Dados) escola.ExibeSite = true; }
+        finally { lock (a.Dados) escola.ExibeSite = true; }
     }
 }

@@ -1,4 +1,7 @@
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using PriratroHost;
 using Xunit;
 
@@ -13,7 +16,7 @@ public class ColecaoApp : ICollectionFixture<Ambiente> { }
 /// </summary>
 public sealed class Ambiente
 {
-    static readonly Lazy<string> api = new(Subir);
+    static readonly Lazy<WebApplication> servidor = new(Subir);
     static readonly Dictionary<string, string> sessoes = new();
 
     public static readonly Dictionary<string, string[]> Usuarios = new()
@@ -25,7 +28,11 @@ public sealed class Ambiente
         ["Corretor"] = new[] { "Código SUSEP", "100200", "Senha", "priratro" },
     };
 
-    public string Api => api.Value;
+    /// <summary>O que o servidor guarda: o seu serviço Dados.</summary>
+    public Servidor.Dados DadosDoServidor => servidor.Value.Services.GetRequiredService<Servidor.Dados>();
+
+    /// <summary>Quando dado, o servidor falha (500) nas chamadas cujo caminho o contém.</summary>
+    public static string Falhar;
 
     /// <summary>A pasta de dados do telefone (APP_DADOS) e a sua subpasta data/.</summary>
     public string Pasta { get; } = Path.Combine(Path.GetTempPath(), "priratro-testes-" + Environment.ProcessId);
@@ -33,17 +40,21 @@ public sealed class Ambiente
 
     public Ambiente()
     {
-        _ = api.Value;
+        _ = servidor.Value;
         Environment.SetEnvironmentVariable("APP_DADOS", Pasta);
     }
 
-    static string Subir()
+    static WebApplication Subir()
     {
         var app = Servidor.Programa.Criar(new[] { "--urls", "http://127.0.0.1:0" });
+        app.Use(async (HttpContext c, RequestDelegate proximo) =>
+        {
+            if (Falhar != null && c.Request.Path.Value.Contains(Falhar)) throw new InvalidOperationException("Falha forçada no servidor.");
+            await proximo(c);
+        });
         app.StartAsync().GetAwaiter().GetResult();
-        var endereco = app.Urls.First().TrimEnd('/') + "/site/api/aplicativo";
-        Environment.SetEnvironmentVariable("PRIRATRO_API", endereco);
-        return endereco;
+        Environment.SetEnvironmentVariable("PRIRATRO_API", app.Urls.First().TrimEnd('/') + "/site/api/aplicativo");
+        return app;
     }
 
     /// <summary>Inicia o app com a pasta de dados limpa (preparar pode gravar arquivos em data/ antes) e espera a tela assentar.</summary>

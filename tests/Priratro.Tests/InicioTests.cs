@@ -192,6 +192,14 @@ public class InicioTests(Ambiente amb)
             Assert.Contains("=== CarteirinhaPage", t.Tela());
             Assert.Contains("carlos@example.org", File.ReadAllText(Path.Combine(amb.Dados, "usuario.json")));
         }
+        // A guardian migrated from the old app (its login is the CPF as typed there) and with no phone.
+        using (var t = amb.Iniciar("Responsável", d => Gravar(d, "usuario.json",
+            new Usuario { Tipo = 3, CodigoInstituicao = "919MF111", Login = "123.456.789-09", Nome = "MARTA DA SILVA" })))
+        {
+            Digitar(t, "E-mail", "marta@example.org");
+            Digitar(t, "Telefone", "11912345678");
+            Assert.Contains("=== DependentesPage", Tocar(t, "(CONFIRMAR)"));
+        }
     }
 
     [Fact]
@@ -215,14 +223,21 @@ public class InicioTests(Ambiente amb)
     [Fact]
     public void CorretorVeNotificacoesPendentesETrocaDeModo()
     {
-        using var t = amb.Iniciar("Corretor", d => Gravar(d, "notificacoes_pendentes.json",
-            new[] { new Notificacao { Titulo = "Renovação", Mensagem = "A apólice do próximo ano está disponível." } }));
+        using var t = amb.Iniciar("Corretor", d =>
+        {
+            Gravar(d, "notificacoes_pendentes.json", new[] { new Notificacao { Titulo = "Renovação", Mensagem = "A apólice do próximo ano está disponível." } });
+            // As the migration from the old app leaves a broker: its own code stands for the institution's.
+            Gravar(d, "usuario.json", new Usuario { Tipo = 4, CodigoInstituicao = "100200", Login = "100200", Susep = "100200", Nome = "CORRETORA EXEMPLO LTDA" });
+            Gravar(d, "instituicao.json", new Instituicao { Codigo = "100200" });
+        });
         var tela = t.Tela();
         Assert.Contains("=== Dialogo sobre PrincipalPage", tela);
         Assert.Contains("A apólice do próximo ano está disponível.", tela);
         Assert.Contains("CORRETORA EXEMPLO LTDA", Tocar(t, "(OK)"));
         Assert.Equal("[]", File.ReadAllText(Path.Combine(amb.Dados, "notificacoes_pendentes.json")));
 
+        Assert.Contains("<imagem>\nColégio Demonstração Priratro\n", t.Executar("menu"));
+        t.Executar("back");
         Assert.Contains("Deseja entrar no modo de demostração", Abrir(t, "Aplicativo do Aluno"));
         Tocar(t, "(Sim)");
         var menu = t.Executar("menu");

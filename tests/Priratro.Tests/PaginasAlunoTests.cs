@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Newtonsoft.Json;
@@ -15,6 +16,9 @@ namespace Priratro.Tests;
 public class PaginasAlunoTests(Ambiente amb)
 {
     static readonly int Ano = DateTime.Today.Year;
+
+    /// <summary>O começo da linha de um dia do mês, com o dia da semana como o app (pt-BR) o escreve.</summary>
+    static string Dia(int mes, int dia) => $"{dia:00} | {new DateTime(Ano, mes, dia).ToString("ddd", new CultureInfo("pt-BR"))} | ";
 
     /// <summary>A carteirinha desenhada na tela, lida como o aparelho a mostraria.</summary>
     static SKBitmap Cartao(Telefone t) => t.NoLaco(() =>
@@ -57,7 +61,9 @@ public class PaginasAlunoTests(Ambiente amb)
     [Fact]
     public void Dependentes_IncluirEEscolherUm()
     {
-        using var t = amb.Iniciar("Responsável");
+        // O responsável como o app antigo o guarda: o login é o CPF digitado, com a máscara.
+        using var t = amb.Iniciar("Responsável", d => Gravar(d, "usuario.json", new Usuario
+            { Tipo = 3, CodigoInstituicao = "919MF111", Login = "123.456.789-09", Nome = "MARTA DA SILVA", Email = "marta@example.org", Telefone = "(11)91234-5678" }));
         Assert.Matches(@"\[1\] JOÃO DA SILVA \| 133 \| <ícone estrela>", t.Tela());
         Tocar(t, "(Incluir Filho/Dependente)");
         Digitar(t, "Matrícula", "134");
@@ -112,7 +118,7 @@ public class PaginasAlunoTests(Ambiente amb)
     {
         using var t = amb.Iniciar("Aluno");
         var tela = Abrir(t, "Comunicados & Circulares");
-        Assert.Contains("Cardápio de dezembro | 12/12/2026 08:00", tela);
+        Assert.Contains($"Cardápio de dezembro | 12/12/{Ano} 08:00", tela);
         Assert.DoesNotContain("Passeio ao museu", tela);
         Assert.Matches(@"=== PdfPage: Reunião de pais ===\npdf: .*aviso_circular_00001.pdf \(\d+ bytes, 1 páginas\)", Tocar(t, "Reunião de pais"));
         t.Executar("back");
@@ -127,7 +133,7 @@ public class PaginasAlunoTests(Ambiente amb)
     {
         using var t = amb.Iniciar("Aluno");
         var tela = Abrir(t, "Materiais Complementares");
-        Assert.Contains("Mapa do Brasil | 17/11/2026 14:00", tela);
+        Assert.Contains($"Mapa do Brasil | 17/11/{Ano} 14:00", tela);
         Assert.DoesNotContain("Células", tela);
         Assert.Contains("web: Resumo de História O Brasil Colônia", Tocar(t, "Resumo de História"));
     }
@@ -145,7 +151,7 @@ public class PaginasAlunoTests(Ambiente amb)
     {
         using var t = amb.Iniciar("Aluno");
         var tela = Abrir(t, "Notificações");
-        Assert.Contains("Frequência registrada | 16/12/2026 07:01", tela);
+        Assert.Contains($"Frequência registrada | 16/12/{Ano} 07:01", tela);
         tela = Tocar(t, "Frequência registrada");
         Assert.Contains("Dialogo sobre NotificacoesPage", tela);
         Assert.Contains("João chegou à escola às 07:01.", tela);
@@ -175,10 +181,11 @@ public class PaginasAlunoTests(Ambiente amb)
         using var t = amb.Iniciar("Aluno");
         var tela = Abrir(t, "Frequência");
         var picker = Num(tela, "picker");
-        tela = t.Executar($"pick {picker} Março");
-        Assert.Contains("- 02 | seg. | Presente | 07:00\n- 03 | ter. | Falta\n", tela);
-        Assert.Contains("- 07 | sáb. | Sábado", tela);
-        Assert.True(File.Exists(Path.Combine(amb.Dados, $"frequencia_3_{Ano}.json")));
+        tela = t.Executar($"pick {picker} Janeiro");
+        Assert.Contains($"- {Dia(1, 2)}Presente | 07:00\n- {Dia(1, 3)}Falta\n", tela);
+        var sabado = Enumerable.Range(4, 7).First(d => new DateTime(Ano, 1, d).DayOfWeek == DayOfWeek.Saturday);
+        Assert.Contains($"- {Dia(1, sabado)}Sábado", tela);
+        Assert.True(File.Exists(Path.Combine(amb.Dados, $"frequencia_1_{Ano}.json")));
     }
 
     [Fact]
@@ -187,13 +194,13 @@ public class PaginasAlunoTests(Ambiente amb)
         using var t = amb.Iniciar("Aluno");
         Abrir(t, "Calendário & Agenda");
         var tela = t.Executar($"pick {Num(t.Tela(), "picker")} Dezembro");
-        Tocar(t, "18 | sex. | Confraternização");
+        Tocar(t, Dia(12, 18) + "Confraternização");
         tela = Tocar(t, "<ícone lápis>");
-        Assert.Contains("PaginaPopup sobre CalendarioPage ===\n18/12/2026", tela);
+        Assert.Contains($"PaginaPopup sobre CalendarioPage ===\n18/12/{Ano}", tela);
         Assert.DoesNotContain("(Excluir)", tela);
         Digitar(t, "Lembrete", "Levar bolo");
         tela = Tocar(t, "(Salvar)");
-        Assert.Contains("18 | sex. | Confraternização\nLevar bolo", tela);
+        Assert.Contains(Dia(12, 18) + "Confraternização\nLevar bolo", tela);
         var arquivo = Path.Combine(amb.Dados, "calendario_pessoal.json");
         Assert.Contains("Levar bolo", File.ReadAllText(arquivo));
 
@@ -213,15 +220,15 @@ public class PaginasAlunoTests(Ambiente amb)
         using var t = amb.Iniciar("Aluno");
         Abrir(t, "Notas");
         Abrir(t, "Frequência");
-        t.Executar($"pick {Num(t.Tela(), "picker")} Março");
+        t.Executar($"pick {Num(t.Tela(), "picker")} Janeiro");
         Abrir(t, "Comunicados & Circulares");
-        var aluno = Servidor.Dados.Atual.Segurados.First(s => s.CodigoInstituicao == "919MF111" && s.Matricula == "133");
+        var aluno = amb.DadosDoServidor.Segurados.First(s => s.CodigoInstituicao == "919MF111" && s.Matricula == "133");
         aluno.Ativo = false;
         try
         {
             Assert.Contains("Matemática\n8,5\n7,0", Abrir(t, "Notas"));
             Abrir(t, "Frequência");
-            Assert.Contains("- 02 | seg. | Presente | 07:00", t.Executar($"pick {Num(t.Tela(), "picker")} Março"));
+            Assert.Contains($"- {Dia(1, 2)}Presente | 07:00", t.Executar($"pick {Num(t.Tela(), "picker")} Janeiro"));
             Assert.Contains("Cardápio de dezembro", Abrir(t, "Comunicados & Circulares"));
             var tela = Tocar(t, "Reunião de pais");
             Assert.Contains("Infelizmente não foi possível baixar este conteúdo", tela);

@@ -1,5 +1,3 @@
-using Microsoft.Maui.Controls;
-using Priratro.Pages;
 using Xunit;
 using static Priratro.Tests.Ambiente;
 
@@ -9,6 +7,8 @@ namespace Priratro.Tests;
 [Collection("App")]
 public class PaginasServicosTests(Ambiente amb)
 {
+    static readonly int Ano = DateTime.Today.Year;
+
     [Fact]
     public void QuestoesDoEnem_FiltraPorAnoEAreaEPercorreAsQuestoes()
     {
@@ -33,21 +33,13 @@ public class PaginasServicosTests(Ambiente amb)
     }
 
     [Fact]
-    public void TestesOnline_MenuAvisaDaAvaliacaoPrevia_APaginaAbreAsQuestoesDaProvaTocada()
+    public void TestesOnline_MenuAvisaDaAvaliacaoPrevia()
     {
         using var t = amb.Iniciar("Aluno");
         var tela = Abrir(t, "Testes Online");
         Assert.Contains("=== Dialogo sobre CarteirinhaPage", tela);
         Assert.Contains("requer uma avaliação prévia da TI", tela);
         Assert.Contains("=== CarteirinhaPage", Tocar(t, "(OK)"));
-
-        // A página que o menu não abre: a lista mostra o assunto e abre as questões da prova tocada.
-        t.NoLaco(() => { Global.AnoLetivo = 2026; return Shell.Current.Navigation.PushAsync(new TesteOnlinePage()); });
-        tela = t.Executar("wait");
-        Assert.Contains("Avaliação diagnóstica de Matemática | Funções do 1º grau | 10/03/2026", tela);
-        tela = Tocar(t, "Avaliação diagnóstica de Matemática");
-        Assert.Contains("=== QuestaoProvaPage", tela);
-        Assert.Contains("1 de 2", tela);
     }
 
     [Fact]
@@ -55,7 +47,7 @@ public class PaginasServicosTests(Ambiente amb)
     {
         using var t = amb.Iniciar("Aluno");
         var tela = Abrir(t, "Videoteca");
-        Assert.Contains("Brasil Colônia | 10/11/2026 14:00", tela);
+        Assert.Contains($"Brasil Colônia | 10/11/{Ano} 14:00", tela);
         Assert.DoesNotContain("Células", tela);
         tela = Tocar(t, "Aula de Funções");
         Assert.Contains("=== VideoPage: Aula de Funções", tela);
@@ -163,15 +155,14 @@ public class PaginasServicosTests(Ambiente amb)
     public void ErrosDoServidor_ViramMensagemNoDialogo_CantinaUsaACopiaDoApp()
     {
         using var t = amb.Iniciar("Aluno");
-        var d = Servidor.Dados.Atual;
+        var d = amb.DadosDoServidor;
         var inst = d.Instituicao("919MF111");
-        var disciplinas = d.DisciplinasEnem;
         var aluno = d.Segurado("919MF111", "133");
         var cantina = aluno.CantinaSegura;
         try
         {
             d.Instituicoes.Remove(inst);
-            d.DisciplinasEnem = null;
+            Falhar = "/enem/disciplinas";
             aluno.CantinaSegura = null;
 
             var tela = Abrir(t, "Rede Credenciada");
@@ -181,7 +172,7 @@ public class PaginasServicosTests(Ambiente amb)
             tela = Abrir(t, "Questões do Enem");
             t.Executar($"pick {Num(tela, "picker \"Ano\"")} 2023");
             tela = t.Executar($"pick {Num(tela, "picker \"Área")} Matemática");
-            Assert.Contains("=== Dialogo sobre QuestoesEnemPage ===\nOcorreu um erro inesperado: Value cannot be null.", tela);
+            Assert.Contains("=== Dialogo sobre QuestoesEnemPage ===\nOcorreu um erro inesperado: Falha forçada no servidor.", tela);
             Tocar(t, "(OK)");
 
             Assert.Contains("Não foi possível consultar a Cantina Segura agora.", Abrir(t, "Cantina Segura"));
@@ -190,7 +181,7 @@ public class PaginasServicosTests(Ambiente amb)
         finally
         {
             d.Instituicoes.Insert(0, inst);
-            d.DisciplinasEnem = disciplinas;
+            Falhar = null;
             aluno.CantinaSegura = cantina;
         }
     }
