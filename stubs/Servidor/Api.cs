@@ -119,7 +119,7 @@ public static class Api
 
         // Institution-wide lists.
         api.MapGet("/instituicoes/{inst}/calendario", (Dados d, string inst, int ano) =>
-            d.Instituicao(inst) is { } i ? Results.Ok(d.Calendario.Where(e => Igual(e.CodigoInstituicao, i.Codigo) && e.Data.Year == ano).OrderBy(e => e.Data)
+            d.Instituicao(inst) is { } i ? Results.Ok(d.Calendario.Where(e => Dados.Igual(e.CodigoInstituicao, i.Codigo) && e.Data.Year == ano).OrderBy(e => e.Data)
                 .Select(e => new { e.Data, e.Titulo })) : NaoInstituicao());
         api.MapGet("/instituicoes/{inst}/boasvindas", (Dados d, string inst) => d.Instituicao(inst) is { } i ? Arquivo(i.BoasVindas) : NaoInstituicao());
         api.MapGet("/instituicoes/{inst}/credenciados/estados", (Dados d, string inst) =>
@@ -130,11 +130,11 @@ public static class Api
             d.Instituicao(inst) is { } i ? Results.Ok(Rede(d, i).Where(c => c.Estado == estado && c.Cidade == cidade).OrderBy(c => c.Nome)
                 .Select(c => new { c.Nome, c.Tipo, c.Bairro })) : NaoInstituicao());
         api.MapGet("/instituicoes/{inst}/documentosreembolso", (Dados d, string inst) =>
-            d.Instituicao(inst) is { } i ? Results.Ok(d.DocumentosReembolso.Where(r => Igual(r.CodigoInstituicao, i.Codigo)).Select(r => new { r.Id, r.Nome, r.Arquivo }))
+            d.Instituicao(inst) is { } i ? Results.Ok(d.DocumentosReembolso.Where(r => Dados.Igual(r.CodigoInstituicao, i.Codigo)).Select(r => new { r.Id, r.Nome, r.Arquivo }))
             : NaoInstituicao());
         api.MapGet("/instituicoes/{inst}/documentosreembolso/{id:int}", (Dados d, string inst, int id) =>
             d.Instituicao(inst) is not { } i ? NaoInstituicao()
-            : d.DocumentosReembolso.FirstOrDefault(r => Igual(r.CodigoInstituicao, i.Codigo) && r.Id == id) is { } r ? Arquivo(r.Arquivo, r.Arquivo)
+            : d.DocumentosReembolso.FirstOrDefault(r => Dados.Igual(r.CodigoInstituicao, i.Codigo) && r.Id == id) is { } r ? Arquivo(r.Arquivo, r.Arquivo)
             : Erro(404, "Documento não encontrado."));
 
         // ENEM question bank: subjects and topics are offered only where there are questions.
@@ -208,9 +208,7 @@ public static class Api
 
     static Segurado Ativo(Dados d, string inst, string mat) => d.Segurado(inst, mat) is { Ativo: true } s ? s : null;
 
-    static bool De(string inst, string mat, Segurado s) => Igual(inst, s.CodigoInstituicao) && mat == s.Matricula;
-
-    static bool Igual(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+    static bool De(string inst, string mat, Segurado s) => Dados.Igual(inst, s.CodigoInstituicao) && mat == s.Matricula;
 
     static string MotivoFoto(Dados d, Segurado s) =>
         !d.Instituicao(s.CodigoInstituicao).ExibeSelfie ? "A instituição não recebe fotos pelo aplicativo."
@@ -229,7 +227,7 @@ public static class Api
         : lista.FirstOrDefault(x => Dados.ParaTurma(x.CodigoInstituicao, x.Turma, s) && x.Id == id) is { } doc ? Arquivo(doc.Arquivo)
         : Erro(404, "Conteúdo não encontrado.");
 
-    static IEnumerable<Credenciado> Rede(Dados d, Instituicao i) => d.Credenciados.Where(c => Igual(c.CodigoInstituicao, i.Codigo));
+    static IEnumerable<Credenciado> Rede(Dados d, Instituicao i) => d.Credenciados.Where(c => Dados.Igual(c.CodigoInstituicao, i.Codigo));
 
     static IResult Arquivo(string nome, string nomeDownload = null)
     {

@@ -114,7 +114,8 @@ public class Dados
 
     const int MaximoDependentes = 6;
 
-    static bool Igual(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+    /// <summary>Codes compare without case.</summary>
+    public static bool Igual(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
     public Segurado Segurado(string instituicao, string matricula) =>
         Segurados.FirstOrDefault(s => Igual(s.CodigoInstituicao, instituicao) && s.Matricula == matricula?.Trim());

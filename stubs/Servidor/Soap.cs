@@ -78,20 +78,20 @@ public static class Soap
             ? Ok(new XElement("Frente", c.Frente), new XElement("Verso", c.Verso), new XElement("Ano", d.Instituicao(s.CodigoInstituicao).AnoCarteirinha))
             : Falha("Carteirinha indisponível."),
         ["Eventos"] = (d, p) => d.Instituicao(p["CodigoInstituicao"]) is { } i
-            ? Ok(d.Calendario.Where(e => Mudou(p) && Igual(e.CodigoInstituicao, i.Codigo)).OrderBy(e => e.Data).Select(e => new XElement("Evento",
+            ? Ok(d.Calendario.Where(e => Mudou(p) && Dados.Igual(e.CodigoInstituicao, i.Codigo)).OrderBy(e => e.Data).Select(e => new XElement("Evento",
                 new XElement("Data", e.Data.ToString(Dia, Inv)), new XElement("Descricao", e.Titulo), new XElement("Tipo", e.Tipo))))
             : SemInstituicao,
         ["Notas"] = (d, p) =>
         {
             if (Segurado(d, p) is not { } s)
                 return SemSegurado;
-            var notas = d.Notas.Where(n => Mudou(p) && Igual(n.CodigoInstituicao, s.CodigoInstituicao) && n.Matricula == s.Matricula).ToList();
+            var notas = d.Notas.Where(n => Mudou(p) && Dados.Igual(n.CodigoInstituicao, s.CodigoInstituicao) && n.Matricula == s.Matricula).ToList();
             int ano = notas.Count == 0 ? 0 : notas.Max(n => n.Ano);
             return Ok(notas.Where(n => n.Ano == ano).Select(n => new XElement("Nota",
                 new XElement("Avaliacao", n.Avaliacao), new XElement("Disciplina", n.Disciplina), new XElement("Valor", n.Valor))));
         },
         ["Frequencias"] = (d, p) => Segurado(d, p) is { } s
-            ? Ok(d.Frequencias.Where(f => Mudou(p) && Igual(f.CodigoInstituicao, s.CodigoInstituicao) && f.Matricula == s.Matricula).OrderBy(f => f.Data)
+            ? Ok(d.Frequencias.Where(f => Mudou(p) && Dados.Igual(f.CodigoInstituicao, s.CodigoInstituicao) && f.Matricula == s.Matricula).OrderBy(f => f.Data)
                 .Select(f => new XElement("Frequencia", new XElement("Data", f.Data.ToString(Dia, Inv)), new XElement("Hora", f.Hora?.ToString("HH:mm", Inv) ?? ""),
                     new XElement("Situacao", f.Situacao switch { "Presente" => 1, "Atraso" => 2, _ => 3 }))))
             : SemSegurado,
@@ -121,7 +121,7 @@ public static class Soap
             return Ok();
         },
         ["Notificacoes"] = (d, p) => d.Instituicao(p["CodigoInstituicao"]) is { } i
-            ? Ok(d.Notificacoes.Where(n => Mudou(p) && Igual(n.CodigoInstituicao, i.Codigo) && n.Matricula == p["Matricula"]).Select(n => new XElement("Notificacao",
+            ? Ok(d.Notificacoes.Where(n => Mudou(p) && Dados.Igual(n.CodigoInstituicao, i.Codigo) && n.Matricula == p["Matricula"]).Select(n => new XElement("Notificacao",
                 new XElement("Id", n.Id), new XElement("Data", (n.Data ?? Carga).ToString(DiaHora, Inv)), new XElement("Titulo", n.Titulo), new XElement("Texto", n.Mensagem))))
             : SemInstituicao,
         ["Versao"] = (d, p) => d.VersoesLoja.TryGetValue(p["Plataforma"] ?? "", out int v) ? Ok(v) : Falha("Plataforma desconhecida."),
@@ -157,7 +157,7 @@ public static class Soap
             CodigoInstituicao = p["Codigo"], Tipo = p.Int("Tipo"), Matricula = p["Matricula"], DataNascimento = p.Data("Nascimento"),
             NomeResponsavel = p["Nome"], CpfResponsavel = p["CPF"], Susep = p["SUSEP"], Senha = p["Senha"]
         });
-        s ??= u == null ? null : d.Segurados.FirstOrDefault(x => x.Ativo && Igual(x.CodigoInstituicao, u.CodigoInstituicao));
+        s ??= u == null ? null : d.Segurados.FirstOrDefault(x => x.Ativo && Dados.Igual(x.CodigoInstituicao, u.CodigoInstituicao));
         if (u == null || s == null)
             return Falha("Credenciais inválidas.");
         if (!string.IsNullOrWhiteSpace(p["Email"]))
@@ -206,7 +206,7 @@ public static class Soap
     static string Indisponivel(Dados d, Par p, out Prova x)
     {
         x = d.Instituicao(p["CodigoInstituicao"]) is { } i && d.Usuario(p["CodigoInstituicao"], p["Login"], p.Int("Tipo")) != null
-            ? d.Provas.FirstOrDefault(y => Igual(y.CodigoInstituicao, i.Codigo) && y.Id == p.Int("Id")) : null;
+            ? d.Provas.FirstOrDefault(y => Dados.Igual(y.CodigoInstituicao, i.Codigo) && y.Id == p.Int("Id")) : null;
         return x == null ? "Teste não encontrado."
             : DateTime.Now < x.Inicio ? $"Este teste estará disponível a partir de {x.Inicio:dd/MM/yyyy HH:mm}."
             : DateTime.Now > (x.Limite ?? x.Termino) ? $"O prazo para responder este teste terminou em {x.Limite ?? x.Termino:dd/MM/yyyy HH:mm}." : null;
@@ -229,16 +229,14 @@ public static class Soap
 
     /// <summary>Providers of the institutions insured by the given insurer.</summary>
     static IEnumerable<Credenciado> Rede(Dados d, Par p) =>
-        d.Credenciados.Where(c => Igual(d.Instituicao(c.CodigoInstituicao)?.Seguradora, p["Seguradora"]));
+        d.Credenciados.Where(c => Dados.Igual(d.Instituicao(c.CodigoInstituicao)?.Seguradora, p["Seguradora"]));
 
     static Segurado Segurado(Dados d, Par p) => d.Segurado(d.Instituicao(p["CodigoInstituicao"])?.Codigo, p["Matricula"]) is { Ativo: true } s ? s : null;
 
-    static bool DaTurma(Par p, Instituicao i, string codigo, string turma) => Mudou(p) && Igual(codigo, i.Codigo) && (turma == null || turma == p["Turma"]);
+    static bool DaTurma(Par p, Instituicao i, string codigo, string turma) => Mudou(p) && Dados.Igual(codigo, i.Codigo) && (turma == null || turma == p["Turma"]);
 
     /// <summary>UltimaAtualizacao: a list is sent again only when the data changed after the client's last sync.</summary>
     static bool Mudou(Par p) => !DateTime.TryParse(p["UltimaAtualizacao"], Inv, DateTimeStyles.None, out var desde) || Carga >= desde;
-
-    static bool Igual(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
     static object[] Ok(params object[] dados) => [new XElement("Sucesso", true), new XElement("Dados", dados)];
     static object[] Falha(string dados) => [new XElement("Sucesso", false), new XElement("Dados", dados)];
