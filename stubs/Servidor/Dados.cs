@@ -93,23 +93,23 @@ public class Dados
             return (null, null, 401, "A data de nascimento não confere com a matrícula.");
         if (!string.IsNullOrEmpty(c.CpfAluno) && s.Cpf != null && Digitos(c.CpfAluno) != Digitos(s.Cpf))
             return (null, null, 401, "O CPF do aluno não confere com a matrícula.");
-        if (c.Tipo != 3)
-            return Usuarios.FirstOrDefault(x => x.Tipo == c.Tipo && Igual(x.CodigoInstituicao, inst.Codigo) && x.Matriculas.Contains(s.Matricula)) is { } u
-                ? (u, s, 200, null) : (null, null, 404, c.Tipo == 1 ? "Esta matrícula não é de um aluno." : "Esta matrícula não é de um funcionário.");
-        string cpf = Digitos(c.CpfResponsavel);
-        var responsavel = string.IsNullOrEmpty(cpf) ? Usuarios.FirstOrDefault(x => x.Tipo == 3 && Igual(x.CodigoInstituicao, inst.Codigo) && x.Matriculas.Contains(s.Matricula))
+        string cpf = c.Tipo == 3 ? Digitos(c.CpfResponsavel) : null;
+        var u = string.IsNullOrEmpty(cpf) ? Usuarios.FirstOrDefault(x => x.Tipo == c.Tipo && Igual(x.CodigoInstituicao, inst.Codigo) && x.Matriculas.Contains(s.Matricula))
             : Usuario(inst.Codigo, cpf, 3);
-        if (responsavel == null && string.IsNullOrEmpty(cpf))
+        if (c.Tipo != 3)
+            return u != null ? (u, s, 200, null)
+                : (null, null, 404, c.Tipo == 1 ? "Esta matrícula não é de um aluno." : "Esta matrícula não é de um funcionário.");
+        if (u == null && string.IsNullOrEmpty(cpf))
             return (null, null, 404, "Nenhum responsável cadastrado para este aluno. Informe o nome e o CPF do responsável.");
-        if (responsavel == null)
-            Usuarios.Add(responsavel = new Usuario { Tipo = 3, CodigoInstituicao = inst.Codigo, Login = cpf, Cpf = c.CpfResponsavel, Nome = c.NomeResponsavel?.Trim(), Email = "", Telefone = "" });
-        if (!responsavel.Matriculas.Contains(s.Matricula))
+        if (u == null)
+            Usuarios.Add(u = new Usuario { Tipo = 3, CodigoInstituicao = inst.Codigo, Login = cpf, Cpf = c.CpfResponsavel, Nome = c.NomeResponsavel?.Trim(), Email = "", Telefone = "" });
+        if (!u.Matriculas.Contains(s.Matricula))
         {
-            if (responsavel.Matriculas.Count(m => Segurado(inst.Codigo, m) is { Ativo: true }) >= MaximoDependentes)
+            if (u.Matriculas.Count(m => Segurado(inst.Codigo, m) is { Ativo: true }) >= MaximoDependentes)
                 return (null, null, 400, $"Máximo de {MaximoDependentes} dependentes de uma mesma escola.");
-            responsavel.Matriculas.Add(s.Matricula);
+            u.Matriculas.Add(s.Matricula);
         }
-        return (responsavel, s, 200, null);
+        return (u, s, 200, null);
     }
 
     const int MaximoDependentes = 6;
