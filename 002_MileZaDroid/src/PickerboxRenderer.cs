@@ -155,10 +155,12 @@ namespace MileZa.Droid
 
                     // The wait gives the list time to create its rows before they are coloured.
                     // Only rows that exist as children are checked. Matching is by text, so every
-                    // row with the chosen text turns magenta.
-                    Timer timer = new Timer(300);
-                    timer.Elapsed += (a, b) =>
+                    // row with the chosen text turns magenta. The timer fires once, and the rows
+                    // are coloured on the UI thread.
+                    Timer timer = new Timer(300) { AutoReset = false };
+                    timer.Elapsed += (a, b) => listView.Post(() =>
                     {
+                        timer.Dispose();
                         for (int i = 0; i < listView.ChildCount; i++)
                         {
                             View child = listView.GetChildAt(i);
@@ -168,7 +170,7 @@ namespace MileZa.Droid
                                 childText.SetTextColor(Android.Graphics.Color.Magenta);
                             }
                         }
-                    };
+                    });
                     timer.Start();
                 }
 
@@ -183,6 +185,9 @@ namespace MileZa.Droid
         protected override void OnElementChanged(ElementChangedEventArgs<Pickerbox> e)
         {
             base.OnElementChanged(e);
+            // A detached renderer has no new element to draw.
+            if (e.NewElement == null)
+                return;
             var model = e.NewElement;
 
             // A new TextView is created each time the element changes, and it is built from

@@ -24,6 +24,16 @@ public class PaginasTests(Ambiente a)
     static string Tocar(Telefone t, string texto, string tela = null, string depois = null) =>
         t.Executar($"tap {Numero(tela ?? t.Tela(), texto, depois)}");
 
+    // Every stored row of T changed (a date the page cannot read), then the side menu's page `item`
+    // opened again: the waiting popup closes and the page says it could not update.
+    static void FalhaAoCarregar<T>(Telefone t, string item, Action<T> mudar) where T : new()
+    {
+        foreach (var linha in Database.Connection.Table<T>().ToList()) { mudar(linha); Database.Connection.Update(linha); }
+        var tela = Tocar(t, item, t.Executar("menu"));
+        Assert.DoesNotContain("-- popup --", tela);
+        Assert.Contains("[toast] Não foi possível atualizar o conteúdo", tela);
+    }
+
     [Fact]
     public void Calendario_mostra_eventos_do_mes_e_edita_anotacao()
     {
@@ -56,6 +66,7 @@ public class PaginasTests(Ambiente a)
         Assert.Contains("-- Frequência registrada: João chegou à escola às 07:01. --", tela);
         t.Executar("answer Fechar");
         Assert.False(Database.Connection.Find<Notificacao>(1).Novo);
+        FalhaAoCarregar<Notificacao>(t, "Notificações", n => n.Data = "ontem");
     }
 
     [Fact]
@@ -92,6 +103,7 @@ public class PaginasTests(Ambiente a)
         Tocar(t, "Mapa do Brasil", t.Executar("back"));
         Assert.Contains("web: file://", t.Executar("answer Sim"));
         Assert.Contains("material_00001.pdf", Tocar(t, "Lista de exercícios", t.Executar("back")));
+        FalhaAoCarregar<Material>(t, "Materiais", m => m.Data = "ontem");
     }
 
     [Fact]
@@ -114,6 +126,7 @@ public class PaginasTests(Ambiente a)
     {
         using var t = Abrir("Videoteca", out var tela);
         Assert.Contains("web: https://www.youtube.com/embed/aulafuncoes", Tocar(t, "Aula de Funções", tela));
+        FalhaAoCarregar<Video>(t, "Videoteca", v => v.Data = "ontem");
     }
 
     [Fact]
@@ -132,6 +145,7 @@ public class PaginasTests(Ambiente a)
         Assert.Contains("- Simulado de Matemática", t.Executar("answer Ok"));
         Assert.Equal(["C"], a.Dados.RespostasProva.Last(r => r.Login == "133").Respostas);
         Assert.NotNull(Database.Connection.Find<Prova>(4).DataTermino);
+        FalhaAoCarregar<Prova>(t, "Testes Online", p => p.DataLimite = "ontem");
     }
 
     [Fact]

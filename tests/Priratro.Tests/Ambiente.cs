@@ -34,6 +34,9 @@ public sealed class Ambiente
     /// <summary>Quando dado, o servidor falha (500) nas chamadas cujo caminho o contém.</summary>
     public static string Falhar;
 
+    /// <summary>Quando dado, a falha é a de um proxy: 502 com este corpo, que não é JSON (ou vazio).</summary>
+    public static string CorpoDaFalha;
+
     /// <summary>A pasta de dados do telefone (APP_DADOS) e a sua subpasta data/.</summary>
     public string Pasta { get; } = Path.Combine(Path.GetTempPath(), "priratro-testes-" + Environment.ProcessId);
     public string Dados => Path.Combine(Pasta, "data");
@@ -49,7 +52,13 @@ public sealed class Ambiente
         var app = Servidor.Programa.Criar(new[] { "--urls", "http://127.0.0.1:0" });
         app.Use(async (HttpContext c, RequestDelegate proximo) =>
         {
-            if (Falhar != null && c.Request.Path.Value.Contains(Falhar)) throw new InvalidOperationException("Falha forçada no servidor.");
+            if (Falhar != null && c.Request.Path.Value.Contains(Falhar))
+            {
+                if (CorpoDaFalha == null) throw new InvalidOperationException("Falha forçada no servidor.");
+                c.Response.StatusCode = 502;
+                await c.Response.WriteAsync(CorpoDaFalha);
+                return;
+            }
             await proximo(c);
         });
         app.StartAsync().GetAwaiter().GetResult();

@@ -145,6 +145,16 @@ public class InicioTests(Ambiente amb)
         Assert.Contains("entry \"Matrícula\": 133", Tocar(t, "(OK)"));
         tela = Entrar(t, "Aluno", new[] { "dd/mm/aaaa", "12/04/2009" }, "XYZ999");
         Assert.Contains("Instituição não encontrada.", tela);
+
+        // A proxy's empty reply: the unexpected-error message, then the form again.
+        Tocar(t, "(OK)");
+        (Falhar, CorpoDaFalha) = ("/login", "");
+        try
+        {
+            Assert.Contains("=== Dialogo sobre LoginPage ===\nOcorreu um erro inesperado:", Tocar(t, "(ENTRAR)"));
+            Assert.DoesNotContain("Aguarde", Tocar(t, "(OK)"));
+        }
+        finally { (Falhar, CorpoDaFalha) = (null, null); }
     }
 
     [Fact]

@@ -93,6 +93,16 @@ public class PaginasAlunoTests(Ambiente amb)
         tela = Tocar(t, "(Incluir)");
         Assert.Contains("Dialogo sobre IncluirDependentePage", tela);
         Assert.Contains("Matrícula não encontrada.", tela);
+
+        // A reply that is not JSON: the page's own message.
+        Tocar(t, "(OK)");
+        (Falhar, CorpoDaFalha) = ("/dependentes", "<html>502 Bad Gateway</html>");
+        try
+        {
+            Assert.Contains("===\nOcorreu um erro inesperado tentando incluir o dependente.", Tocar(t, "(Incluir)"));
+            Assert.DoesNotContain("Aguarde", Tocar(t, "(OK)"));
+        }
+        finally { (Falhar, CorpoDaFalha) = (null, null); }
     }
 
     [Fact]
@@ -105,6 +115,13 @@ public class PaginasAlunoTests(Ambiente amb)
         Assert.Contains("<imagem>", tela);
         var foto = t.NoLaco(() => (Shell.Current.CurrentPage.BindingContext as TirarFotoPageViewModel).Imagem);
         Assert.NotNull(foto);
+        (Falhar, CorpoDaFalha) = ("/enviarfoto", "<html>502 Bad Gateway</html>");
+        try
+        {
+            Assert.Contains("===\nOcorreu um erro inesperado:", Tocar(t, "(Enviar)"));
+            Assert.DoesNotContain("Aguarde", Tocar(t, "(OK)"));
+        }
+        finally { (Falhar, CorpoDaFalha) = (null, null); }
         tela = Tocar(t, "(Enviar)");
         Assert.Contains("Sua foto foi enviada.", tela);
         Assert.Contains("=== CarteirinhaPage", Tocar(t, "(OK)"));

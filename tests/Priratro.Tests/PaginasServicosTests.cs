@@ -104,6 +104,23 @@ public class PaginasServicosTests(Ambiente amb)
         Assert.DoesNotContain("Pronto-Socorro Campinas", tela);
         tela = Tocar(t, "Hospital Central Paulista");
         Assert.Contains("Hospital Central Paulista\nHospital - São Paulo/SP", tela);
+
+        // Replies that are not JSON: the page's own message, and nothing of the earlier search left.
+        Tocar(t, "(OK)");
+        (Falhar, CorpoDaFalha) = ("/credenciados", "<html>502 Bad Gateway</html>");
+        try
+        {
+            tela = t.Executar($"pick {Num(t.Tela(), "picker \"Cidade\"")} Campinas");
+            Assert.Contains("===\nOcorreu um erro inesperado tentando acessar o servidor.", tela);
+            tela = Tocar(t, "(OK)");
+            Assert.DoesNotContain("Hospital Central Paulista", tela);
+            tela = t.Executar($"pick {Num(tela, "picker \"Estado\"")} Rio de Janeiro");
+            Assert.Contains("===\nOcorreu um erro inesperado tentando acessar o servidor.", tela);
+            tela = Tocar(t, "(OK)");
+            Assert.Contains("picker \"Cidade\":  {Campinas | São Paulo}", tela);
+            Assert.DoesNotContain("Aguarde", tela);
+        }
+        finally { (Falhar, CorpoDaFalha) = (null, null); }
     }
 
     [Fact]
@@ -148,6 +165,27 @@ public class PaginasServicosTests(Ambiente amb)
         tela = Abrir(t, "Tutorial de Inclusão");
         Assert.Contains("=== TutorialInclusaoPage: Tutorial de Inclusão", tela);
         Assert.Contains($"pdf: {Path.Combine(amb.Dados, "tutorial_inclusao.pdf")}", tela);
+    }
+
+    /// <summary>Um proxy responde com uma página que não é JSON: cada página mostra a sua mensagem de falha e tira o "Aguarde".</summary>
+    [Fact]
+    public void RespostaQueNaoEJson_MostraAMensagemDaPagina()
+    {
+        using var t = amb.Iniciar("Aluno");
+        CorpoDaFalha = "<html>502 Bad Gateway</html>";
+        try
+        {
+            foreach (var (caminho, item, mensagem) in new[] {
+                ("/credenciados/estados", "Rede Credenciada", "tentando acessar o servidor."),
+                ("/enem/anos", "Questões do Enem", "tentando acessar o servidor."),
+                ("/documentosreembolso", "Documentos para Reembolso", "tentando baixar o documento.") })
+            {
+                Falhar = caminho;
+                Assert.Contains("===\nOcorreu um erro inesperado " + mensagem, Abrir(t, item));
+                Assert.DoesNotContain("Aguarde", Tocar(t, "(OK)"));
+            }
+        }
+        finally { (Falhar, CorpoDaFalha) = (null, null); }
     }
 
     /// <summary>O servidor recusa (404 com Details) ou falha (500 com ExceptionMessage): a página mostra a mensagem no diálogo.</summary>

@@ -101,6 +101,12 @@ namespace MileZa
         private DateTime? ultimaAtualizacaoVideos = null;
         private DateTime? ultimaAtualizacaoProvas = null;
 
+        /// <summary>
+        /// The background pass of the last single-section Run. The next Run waits for it, so two
+        /// passes never share the connection and the stamps at once.
+        /// </summary>
+        private Task passe = Task.CompletedTask;
+
         public void ResetDatas(Elementos elemento = Elementos.Todos)
         {
             if (elemento == Elementos.Todos)
@@ -126,6 +132,8 @@ namespace MileZa
         public async Task<Resultados> Run(Elementos elemento = Elementos.Todos)
         {
             Resultados resultado = Resultados.Erro;
+            // A failure inside the earlier pass stays its own, as before.
+            try { await passe; } catch { }
             if (Connection.Table<Usuario>().FirstOrDefault() == null)
             {
                 return resultado;
@@ -318,10 +326,9 @@ namespace MileZa
             {
                 // This background pass runs only after a single-section Run. It checks the block
                 // status and refreshes every other section whose three-minute window has passed.
-                // StartNew with an async lambda returns a Task<Task> that is not awaited, so Run
-                // returns resultado without waiting for this pass, and exceptions thrown inside it
-                // do not reach the caller.
-                await Task.Factory.StartNew(async () =>
+                // Run returns resultado without waiting for this pass, and exceptions thrown inside
+                // it do not reach the caller; the next Run waits for it before it starts.
+                passe = Task.Factory.StartNew(async () =>
                 {
                     await UpdateBloqueado();
                     // The section chosen for this Run was handled in the foreground just above, so
@@ -398,7 +405,7 @@ namespace MileZa
                             ultimaAtualizacaoFrequencias = DateTime.Now;
                         }
                     }
-                });
+                }).Unwrap();
             }
             return resultado;
         }
@@ -813,8 +820,8 @@ namespace MileZa
                             }
                         }
                     }
-                    Connection.Commit();
                 }
+                Connection.Commit();
             }
             catch (Exception ex)
             {
@@ -1189,6 +1196,7 @@ namespace MileZa
             }
             catch (Exception ex)
             {
+                resultado = Resultados.Erro;
                 Connection.Rollback();
             }
             return resultado;

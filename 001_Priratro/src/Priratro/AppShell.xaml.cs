@@ -151,14 +151,14 @@ public partial class AppShell : Shell
             {
                 string erro = "";
 
-                if (ex.StatusCode.Equals(System.Net.HttpStatusCode.InternalServerError) || string.IsNullOrEmpty(ex.Content))
+                if (ex.StatusCode.Equals(System.Net.HttpStatusCode.InternalServerError) || ErroApi.Ler<ErroApi>(ex.Content) == null)
                 {
-                    var erroInterno = string.IsNullOrEmpty(ex.Content) ? null : JsonConvert.DeserializeObject<ErroInterno>(ex.Content);
+                    var erroInterno = ErroApi.Ler<ErroInterno>(ex.Content);
                     erro = $"Ocorreu um erro inesperado: {erroInterno?.ExceptionMessage}";
                 }
                 else
                 {
-                    var erroApi = JsonConvert.DeserializeObject<ErroApi>(ex.Content);
+                    var erroApi = ErroApi.Ler<ErroApi>(ex.Content);
                     erro = erroApi.Details;
                 }
 

@@ -29,18 +29,21 @@ namespace MileZa.Pages
             if(motivo == "1")
             {
                 btnReenviar.IsVisible = true;
+                btnRevalidar.IsVisible = true;
                 btnLoja.IsVisible = false;
                 lblTitulo.Text = "AVISO\n\nE-MAIL NÃO CONFIRMADO";
                 lblMensagem.Text = "Você ainda não confirmou o seu endereço de e-mail, até que o faça as funções do app ficarão indispoíveis.\n\nProcure em sua caixa de entrada pela mensagem de boas-vindas do app e clique no link de \"Ativar agora\". Se não encontrar a mensagem, verifique em sua caixa de Spam ou clique no botão \"Reenviar Email\" abaixo.\n\nCaso já tenha feito a ativação, clique no botão \"Revalidar Acesso\" abaixo.";
             }else if(motivo == "2")
             {
                 btnReenviar.IsVisible = false;
+                btnRevalidar.IsVisible = true;
                 btnLoja.IsVisible = false;
                 lblTitulo.Text = "AVISO\n\nPRAZO DE VIGÊNCIA EXPIRADO";
                 lblMensagem.Text = "A validade da Carteirinha Digital e do App Priratro estão sujeitos à regularidade da contratação do seguro escolar junto à respectiva instituição ou à permanência do respectivo usuário na base de dados fornecida por essa institução contratante.\n\nEm caso de dúvidas, procure a secretaria da sua escola ou faça contato pelo e-mail aplicativo@seguradora-escolar.example";
             }else if(motivo == "3")
             {
                 btnReenviar.IsVisible = false;
+                btnRevalidar.IsVisible = true;
                 btnLoja.IsVisible = false;
                 lblTitulo.Text = "AVISO\n\nPRAZO DE VIGÊNCIA EXPIRADO";
                 lblMensagem.Text = "A validade da Carteirinha Digital e do App Priratro estão sujeitos à regularidade da contratação do seguro escolar junto à respectiva instituição ou à permanência do respectivo usuário na base de dados fornecida por essa institução contratante.\n\nEm caso de dúvidas, procure a secretaria da sua escola ou faça contato pelo e-mail aplicativo@seguradora-escolar.example";
@@ -48,6 +51,8 @@ namespace MileZa.Pages
             {
                 btnReenviar.IsVisible = false;
                 btnRevalidar.IsVisible = false;
+                btnLoja.IsVisible = true;
+                lblTitulo.Text = "";
                 lblMensagem.Text = "AVISO\n\nNOVA VERSÃO DISPONÍVEL\n\nEstá disponível uma nova versão deste aplicativo n" + (Device.RuntimePlatform == "Android" ? "o Play Store" : "a Apple Store") + ", para que você continue usufruindo de suas funcionalidades é obrigatória que faça a atualização.";
             }
         }

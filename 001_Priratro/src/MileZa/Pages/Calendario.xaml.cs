@@ -49,7 +49,7 @@ namespace MileZa.Pages {
                         Mes.SelectedIndex = 0;
                     }
                 });
-            }).ConfigureAwait(false);
+            }).Unwrap().ContinueWith(Aguardar.FecharSeFalhou).ConfigureAwait(false);
         }
         
         public void OnMesSelected(object sender, EventArgs e) {

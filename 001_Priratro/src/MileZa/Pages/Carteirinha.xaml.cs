@@ -231,7 +231,9 @@ namespace MileZa.Pages
 
                             if (!String.IsNullOrEmpty(imagem))
                             {
-                                SKBitmap bitmap = SKBitmap.Decode(new MemoryStream(Convert.FromBase64String(imagem))).Resize(new SKSizeI(i2width, i2height), SKFilterQuality.High);
+                                using MemoryStream fonte = new MemoryStream(Convert.FromBase64String(imagem));
+                                using SKBitmap original = SKBitmap.Decode(fonte);
+                                using SKBitmap bitmap = original.Resize(new SKSizeI(i2width, i2height), SKFilterQuality.High);
 
                                 canvas.DrawBitmap(bitmap, i2x, i2y);
                                 canvas.Flush();
@@ -312,7 +314,7 @@ namespace MileZa.Pages
                                             {
                                                 palavras[j] = palavras[j].ToUpper();
                                             }
-                                            else if (!" da de do e dos das ".Contains(palavras[j]))
+                                            else if (!" da de do e dos das ".Split(' ').Contains(palavras[j]))
                                             {
                                                 palavras[j] = palavras[j].Substring(0, 1).ToUpper() + palavras[j].Substring(1);
                                             }
@@ -337,14 +339,14 @@ namespace MileZa.Pages
                                                 Int32 i3;
 
                                                 //Troca os nomes inter
-                                                i3 = " da de do e dos das ".Contains(partes[1].ToLower()) ? 3 : 2;
+                                                i3 = partes.Length > 1 && " da de do e dos das ".Split(' ').Contains(partes[1].ToLower()) ? 3 : 2;
 
                                                 regex = new Regex("^M{0,3}(CM|CD|D?C{0,3})(XC|XL|L?X{0,3})(IX|IV|V?I{0,3})$");
 
                                                 //Até o ultimo nome
                                                 while (medida > t3width && i3 < partes.Length - 1)
                                                 {
-                                                    if (!regex.IsMatch(partes[i3]) && !" da de do e dos das ".Contains(partes[i3].ToLower()) && partes[i3].Length > 2 && partes[i3].Substring(partes[i3].Length - 1) != ".")
+                                                    if (!regex.IsMatch(partes[i3]) && !" da de do e dos das ".Split(' ').Contains(partes[i3].ToLower()) && partes[i3].Length > 2 && partes[i3].Substring(partes[i3].Length - 1) != ".")
                                                     {
                                                         partes[i3] = partes[i3].Substring(0, 1) + ".";
                                                     }
@@ -356,7 +358,7 @@ namespace MileZa.Pages
 
                                                 if (medida > t3width)
                                                 {
-                                                    if (!regex.IsMatch(partes[1]) && !" da de do e dos das ".Contains(partes[1].ToLower()) && partes[1].Length > 2 && partes[1].Substring(partes[1].Length - 1) != ".")
+                                                    if (partes.Length > 1 && !regex.IsMatch(partes[1]) && !" da de do e dos das ".Split(' ').Contains(partes[1].ToLower()) && partes[1].Length > 2 && partes[1].Substring(partes[1].Length - 1) != ".")
                                                     {
                                                         partes[1] = partes[1].Substring(0, 1) + ".";
                                                         t3texto = String.Join(" ", partes);
@@ -412,7 +414,7 @@ namespace MileZa.Pages
                                                     {
                                                         partes[j3] = "Eng.";
                                                     }
-                                                    else if (" da de do e dos das ".Contains(partes[j3]))
+                                                    else if (" da de do e dos das ".Split(' ').Contains(partes[j3]))
                                                     {
                                                         partes[j3] = "";
                                                     }
@@ -472,10 +474,10 @@ namespace MileZa.Pages
 
                 canvas.Flush();
 
-                var image = surface.Snapshot();
+                using var image = surface.Snapshot();
                 var data = image.Encode();
-                var stream = data.AsStream();
-                return ImageSource.FromStream(() => stream);
+                // A new stream over the same data on each call, so the image can be loaded again.
+                return ImageSource.FromStream(() => data.AsStream());
             }
         }
     }

@@ -16,7 +16,7 @@ namespace MileZa.Pages
 
             this.Title = Titulo;
             
-            this.BackgroundColor = Color.FromHex(BackgroundColor);
+            this.BackgroundColor = (Color)conv.ConvertFromInvariantString(BackgroundColor);
             
             Navegador.BackgroundColor = (Color)conv.ConvertFromInvariantString(BackgroundColor);
             

@@ -13,7 +13,7 @@ namespace MileZa.Pages
             ColorTypeConverter conv = new ColorTypeConverter();
 
             this.Title = Titulo;
-            this.BackgroundColor = Color.FromHex(BackgroundColor);
+            this.BackgroundColor = (Color)conv.ConvertFromInvariantString(BackgroundColor);
             
             Navegador.BackgroundColor = (Color)conv.ConvertFromInvariantString(BackgroundColor);
             Navegador.Source = URL;

@@ -61,7 +61,7 @@ namespace MileZa.Pages
                         CrossMessage.Current.ShortAlert("Não foi possível atualizar o conteúdo, verifique sua conexão com a internet.");
                     }
                 });
-            }).ConfigureAwait(false);
+            }).Unwrap().ContinueWith(Aguardar.FecharSeFalhou).ConfigureAwait(false);
         }
 
         public void OnMesSelected(object sender, EventArgs e)
@@ -72,7 +72,7 @@ namespace MileZa.Pages
             for (int i = 1; i <= DateTime.DaysInMonth(Setting.Current.AnoLetivo, Mes.SelectedIndex + 1); i++)
             {
                 int mes = Array.IndexOf(meses, Mes.SelectedItem) + 1;
-                var data = new DateTime(DateTime.Today.Year, mes, i);
+                var data = new DateTime(Setting.Current.AnoLetivo, mes, i);
 
                 string Texto = "";
                 var data_ = data.ToString("yyyy-MM-dd");

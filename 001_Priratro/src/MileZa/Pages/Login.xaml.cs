@@ -230,7 +230,7 @@ namespace MileZa.Pages
                     string sNascimento = (nascimento.Text ?? "").Trim();
                     if (tipo != Usuario.Tipos.Corretor.GetHashCode())
                     {
-                        Nascimento = DateTime.ParseExact(sNascimento, "dd/MM/yyyy", CultureInfo.InvariantCulture);
+                        Nascimento = DateTime.ParseExact(sNascimento, "d/M/yyyy", CultureInfo.InvariantCulture);
                     }
                     string Matricula = (matricula.Text ?? "").Trim();
                     string CPF = (cpf.Text ?? "").Trim();
@@ -502,7 +502,7 @@ namespace MileZa.Pages
             int soma, resto;
             cpf = cpf.Trim();
             cpf = cpf.Replace(".", "").Replace("-", "");
-            if (cpf.Length != 11)
+            if (cpf.Length != 11 || !cpf.All(char.IsDigit))
                 return false;
             string tempCpf = cpf.Substring(0, 9);
             soma = 0;

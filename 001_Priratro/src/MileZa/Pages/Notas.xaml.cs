@@ -113,7 +113,7 @@ namespace MileZa.Pages
                         CrossMessage.Current.ShortAlert(
                             "Não foi possível atualizar o conteúdo, verifique sua conexão com a internet.");
                 });
-            }).ConfigureAwait(false);
+            }).Unwrap().ContinueWith(Aguardar.FecharSeFalhou).ConfigureAwait(false);
         }
     }
 }

@@ -56,7 +56,7 @@ namespace MileZa.Pages
                         CrossMessage.Current.ShortAlert("Não foi possível atualizar o conteúdo, verifique sua conexão com a internet.");
                     }
                 });
-            }).ConfigureAwait(false);
+            }).Unwrap().ContinueWith(Aguardar.FecharSeFalhou).ConfigureAwait(false);
         }
 
         private async void OnItemTapped(object sender, ItemTappedEventArgs e)

@@ -85,7 +85,7 @@ namespace MileZa.Pages
 						return;
 					});
 					return;
-				}).ConfigureAwait(false);
+				}).Unwrap().ContinueWith(Aguardar.FecharSeFalhou).ConfigureAwait(false);
 			}
 		}
 

@@ -95,7 +95,9 @@ namespace MileZa.Pages
                         int y = int.Parse(element.Attribute("y").Value.Replace("px", ""));
                         largura = int.Parse(element.Attribute("width").Value.Replace("px", ""));
                         altura = int.Parse(element.Attribute("height").Value.Replace("px", ""));
-                        var bitmap = SKBitmap.Decode(new System.IO.MemoryStream(System.Convert.FromBase64String(element.Attribute("source").Value))).Resize(new SKSizeI(largura, altura), SKFilterQuality.High);
+                        using var fonte = new System.IO.MemoryStream(System.Convert.FromBase64String(element.Attribute("source").Value));
+                        using var original = SKBitmap.Decode(fonte);
+                        using var bitmap = original.Resize(new SKSizeI(largura, altura), SKFilterQuality.High);
                         canvas.DrawBitmap(bitmap, x, y);
                         canvas.Flush();
                     }
@@ -160,7 +162,7 @@ namespace MileZa.Pages
                                         {
                                             words[index2] = words[index2].ToUpper();
                                         }
-                                        else if (!" da de do e dos das ".Contains(words[index2]))
+                                        else if (!" da de do e dos das ".Split(' ').Contains(words[index2]))
                                         {
                                             words[index2] = words[index2].Substring(0, 1).ToUpper() + words[index2].Substring(1);
                                         }
@@ -183,11 +185,11 @@ namespace MileZa.Pages
                                         if (name == "nome" || name == "pai" || name == "mae")
                                         {
                                             var words = text.Split();
-                                            int recuo = " da de do e dos das ".Contains(words[1].ToLower()) ? 3 : 2;
+                                            int recuo = words.Length > 1 && " da de do e dos das ".Split(' ').Contains(words[1].ToLower()) ? 3 : 2;
                                             regex = new System.Text.RegularExpressions.Regex("^M{0,3}(CM|CD|D?C{0,3})(XC|XL|L?X{0,3})(IX|IV|V?I{0,3})$");
                                             while (width > largura && recuo < words.Length - 1)
                                             {
-                                                if (!regex.IsMatch(words[recuo]) && !" da de do e dos das ".Contains(words[recuo].ToLower()) && words[recuo].Length > 2 && words[recuo].Substring(words[recuo].Length - 1) != ".")
+                                                if (!regex.IsMatch(words[recuo]) && !" da de do e dos das ".Split(' ').Contains(words[recuo].ToLower()) && words[recuo].Length > 2 && words[recuo].Substring(words[recuo].Length - 1) != ".")
                                                 {
                                                     words[recuo] = words[recuo].Substring(0, 1) + ".";
                                                 }
@@ -197,7 +199,7 @@ namespace MileZa.Pages
                                             }
                                             if (width > largura)
                                             {
-                                                if (!regex.IsMatch(words[1]) && !" da de do e dos das ".Contains(words[1].ToLower()) && words[1].Length > 2 && words[1].Substring(words[1].Length - 1) != ".")
+                                                if (words.Length > 1 && !regex.IsMatch(words[1]) && !" da de do e dos das ".Split(' ').Contains(words[1].ToLower()) && words[1].Length > 2 && words[1].Substring(words[1].Length - 1) != ".")
                                                 {
                                                     words[1] = words[1].Substring(0, 1) + ".";
                                                     text = string.Join(" ", words);
@@ -221,7 +223,7 @@ namespace MileZa.Pages
                                                 else if (words[index2] == "Bacharel") { words[index2] = "Bach."; }
                                                 else if (words[index2] == "Ciências") { words[index2] = "Ciên."; }
                                                 else if (words[index2] == "Engenharia") { words[index2] = "Eng."; }
-                                                else if (" da de do e dos das ".Contains(words[index2])) { words[index2] = ""; }
+                                                else if (" da de do e dos das ".Split(' ').Contains(words[index2])) { words[index2] = ""; }
 
                                                 index2++;
                                                 text = string.Join(" ", words);
@@ -270,9 +272,9 @@ namespace MileZa.Pages
                 }
 
                 canvas.Flush();
-                var data = surface.Snapshot().Encode();
-                var stream = data.AsStream();
-                cartao.Source = ImageSource.FromStream(() => stream);
+                using var imagem = surface.Snapshot();
+                var data = imagem.Encode();
+                cartao.Source = ImageSource.FromStream(() => data.AsStream());
             }
 
             if (Device.Idiom == TargetIdiom.Phone) {

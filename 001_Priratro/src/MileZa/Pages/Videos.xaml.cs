@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MileZa.Models;
@@ -69,7 +70,7 @@ namespace MileZa.Pages
                             CrossMessage.Current.ShortAlert("Não foi possível atualizar o conteúdo, verifique sua conexão com a internet.");
                         }
                     });
-                }).ConfigureAwait(false);
+                }).Unwrap().ContinueWith(Aguardar.FecharSeFalhou).ConfigureAwait(false);
             }
         }
         async void OnItemTapped(object sender, ItemTappedEventArgs e)

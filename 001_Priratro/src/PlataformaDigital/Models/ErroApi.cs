@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace PlataformaDigital.Models
 {
     /// <summary>
@@ -6,5 +8,14 @@ namespace PlataformaDigital.Models
     public class ErroApi
     {
         public string Details { get; set; }
+
+        /// <summary>
+        /// An error body read as T; null when it is empty or not JSON (a proxy's page, for one).
+        /// </summary>
+        public static T Ler<T>(string conteudo) where T : class
+        {
+            try { return JsonConvert.DeserializeObject<T>(conteudo ?? ""); }
+            catch (JsonException) { return null; }
+        }
     }
 }

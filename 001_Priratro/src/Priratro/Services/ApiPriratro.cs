@@ -44,8 +44,8 @@ static class ApiPriratro
             };
             throw await Refit.ApiException.Create(
                 "",
-                Result.RequestMessage,
-                Result.RequestMessage.Method,
+                new HttpRequestMessage(HttpMethod.Get, Endereco + "/1.0/configuracao"),
+                HttpMethod.Get,
                 response,
                 new Refit.RefitSettings(),
                 null
@@ -94,8 +94,8 @@ static class ApiPriratro
             };
             throw await Refit.ApiException.Create(
                 "",
-                Result.RequestMessage,
-                Result.RequestMessage.Method,
+                new HttpRequestMessage(HttpMethod.Post, $"{Endereco}/1.0/login?plataforma={plataforma}&versao={versao}"),
+                HttpMethod.Post,
                 response,
                 new Refit.RefitSettings(),
                 null
@@ -142,8 +142,8 @@ static class ApiPriratro
             };
             throw await Refit.ApiException.Create(
                 "",
-                Result.RequestMessage,
-                Result.RequestMessage.Method,
+                new HttpRequestMessage(HttpMethod.Post, $"{Endereco}/1.0/instituicoes/{instituicao}/usuarios/{usuario}/acesso?plataforma={plataforma}&versao={versao}"),
+                HttpMethod.Post,
                 response,
                 new Refit.RefitSettings(),
                 null
@@ -181,8 +181,8 @@ static class ApiPriratro
             };
             throw await Refit.ApiException.Create(
                 "",
-                Result.RequestMessage,
-                Result.RequestMessage.Method,
+                new HttpRequestMessage(HttpMethod.Get, Endereco + "/1.0/instituicoes/" + codigo),
+                HttpMethod.Get,
                 response,
                 new Refit.RefitSettings(),
                 null
@@ -226,8 +226,8 @@ static class ApiPriratro
             };
             throw await Refit.ApiException.Create(
                 "",
-                Result.RequestMessage,
-                Result.RequestMessage.Method,
+                new HttpRequestMessage(HttpMethod.Get, Endereco + "/1.0/instituicoes/" + CodigoInstituicao + "/segurados/" + Matricula),
+                HttpMethod.Get,
                 response,
                 new Refit.RefitSettings(),
                 null
@@ -271,8 +271,8 @@ static class ApiPriratro
             };
             throw await Refit.ApiException.Create(
                 "",
-                Result.RequestMessage,
-                Result.RequestMessage.Method,
+                new HttpRequestMessage(HttpMethod.Get, Endereco + "/1.0/instituicoes/" + instituicao + "/usuarios/" + codigo),
+                HttpMethod.Get,
                 response,
                 new Refit.RefitSettings(),
                 null
@@ -316,8 +316,8 @@ static class ApiPriratro
             };
             throw await Refit.ApiException.Create(
                 "",
-                Result.RequestMessage,
-                Result.RequestMessage.Method,
+                new HttpRequestMessage(HttpMethod.Get, Endereco + "/1.0/corretores/" + codigo),
+                HttpMethod.Get,
                 response,
                 new Refit.RefitSettings(),
                 null

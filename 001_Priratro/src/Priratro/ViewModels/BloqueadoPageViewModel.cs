@@ -46,6 +46,7 @@ namespace Priratro.ViewModels
             File.Delete(Path.Combine(FileSystem.AppDataDirectory, "data", "segurados.json"));
             File.Delete(Path.Combine(FileSystem.AppDataDirectory, "data", "cantina_segura.html"));
             File.Delete(Path.Combine(FileSystem.AppDataDirectory, "data", "notificacoes.json"));
+            File.Delete(Path.Combine(FileSystem.AppDataDirectory, "data", "calendario_pessoal.json"));
             // Resetting the counter gives the next user three profile prompts again, and writing
             // it keeps that after a restart.
             Global.Configuracao.TentativasCompletar = 0;

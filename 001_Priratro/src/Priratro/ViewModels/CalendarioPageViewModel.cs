@@ -138,8 +138,9 @@ namespace Priratro.ViewModels
             viewModel.Agenda = new Models.Agenda { Data = agenda.Data, Titulo = titulo };
             var result = await Application.Current.MainPage.ShowPopupAsync(janela) as Agenda;
 
-            // A null result or unchanged text leaves the notes and the file untouched.
-            if (result != null && !titulo.Equals(result.Titulo))
+            // A null result, unchanged text or blank text on a day with no note leaves the notes
+            // and the file untouched.
+            if (result != null && !titulo.Equals(result.Titulo) && (item != null || !string.IsNullOrEmpty(result.Titulo?.Trim())))
             {
                 // Blank text deletes the note and restores the institution title alone.
                 if (string.IsNullOrEmpty(result.Titulo?.Trim()) && item != null)

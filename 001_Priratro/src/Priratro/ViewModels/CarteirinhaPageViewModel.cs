@@ -116,10 +116,11 @@ namespace Priratro.ViewModels
                         // An image with an empty source is skipped.
                         if (!string.IsNullOrEmpty(source))
                         {
-                            MemoryStream imgStream = new(Convert.FromBase64String(source));
+                            using MemoryStream imgStream = new(Convert.FromBase64String(source));
                             // The decoded image is stretched to the element's width and height
                             // before being drawn at its x and y.
-                            SKBitmap img = SKBitmap.Decode(imgStream).Resize(new SKSizeI(width, height), SKFilterQuality.High);
+                            using SKBitmap decoded = SKBitmap.Decode(imgStream);
+                            using SKBitmap img = decoded.Resize(new SKSizeI(width, height), SKFilterQuality.High);
                             canvas.DrawBitmap(img, x1, y1);
                             canvas.Flush();
                         }
@@ -225,7 +226,7 @@ namespace Priratro.ViewModels
                                     continue;
                                 }
                                 // Connecting particles stay lowercase.
-                                if (" da de do e dos das ".Contains(partes[i]))
+                                if (" da de do e dos das ".Split(' ').Contains(partes[i]))
                                 {
                                     continue;
                                 }
@@ -263,9 +264,9 @@ namespace Priratro.ViewModels
                                     string[] partes = value.Split(' ');
                                     // Abbreviation starts at the third word, or at the fourth when
                                     // the second is a particle such as "da". The first and the
-                                    // last word are never shortened here. This assumes at least
-                                    // two words.
-                                    int i = " da de do e dos das ".Contains(partes[1].ToLower()) ? 3 : 2;
+                                    // last word are never shortened here, and a single word is
+                                    // left to the fallback below.
+                                    int i = partes.Length > 1 && " da de do e dos das ".Split(' ').Contains(partes[1].ToLower()) ? 3 : 2;
                                     rex = new(@"^M{0,3}(CM|CD|D?C{0,3})(XC|XL|L?X{0,3})(IX|IV|V?I{0,3})$");
                                     // Middle words are cut to an initial one at a time, left to
                                     // right, re-measuring after each. For example, "Ana Beatriz
@@ -275,7 +276,7 @@ namespace Priratro.ViewModels
                                     {
                                         // Roman numerals, particles, words of two letters or fewer
                                         // and words already ending in "." are left as they are.
-                                        if (!rex.IsMatch(partes[i]) && !" da de do e dos das ".Contains(partes[i].ToLower()) && partes[i].Length > 2 && partes[i].Substring(partes[i].Length - 1) != ".")
+                                        if (!rex.IsMatch(partes[i]) && !" da de do e dos das ".Split(' ').Contains(partes[i].ToLower()) && partes[i].Length > 2 && partes[i].Substring(partes[i].Length - 1) != ".")
                                         {
                                             partes[i] = partes[i].Substring(0, 1) + ".";
                                         }
@@ -285,7 +286,7 @@ namespace Priratro.ViewModels
                                     }
                                     // The second word is shortened only as a last resort, giving
                                     // for example "Ana B. C. M. Rocha".
-                                    if (tamanho > width && !rex.IsMatch(partes[1]) && !" da de do e dos das ".Contains(partes[1].ToLower()) && partes[1].Length > 2 && partes[1].Substring(partes[1].Length-1) != ".")
+                                    if (tamanho > width && partes.Length > 1 && !rex.IsMatch(partes[1]) && !" da de do e dos das ".Split(' ').Contains(partes[1].ToLower()) && partes[1].Length > 2 && partes[1].Substring(partes[1].Length-1) != ".")
                                     {
                                         partes[1] = partes[1].Substring(0, 1) + ".";
                                         value = string.Join(" ", partes);
@@ -343,7 +344,7 @@ namespace Priratro.ViewModels
                                         {
                                             partes[i] = "Eng.";
                                         }
-                                        else if (" da de do e dos das ".Contains(partes[i]))
+                                        else if (" da de do e dos das ".Split(' ').Contains(partes[i]))
                                         {
                                             partes[i] = "";
                                         }
@@ -387,9 +388,10 @@ namespace Priratro.ViewModels
                     }
                 }
                 canvas.Flush();
-                SKData data = surface.Snapshot().Encode();
-                Stream stream = data.AsStream();
-                return ImageSource.FromStream(() => stream);
+                using SKImage snapshot = surface.Snapshot();
+                SKData data = snapshot.Encode();
+                // Each call opens a new stream over the same data, so the image can be loaded again.
+                return ImageSource.FromStream(() => data.AsStream());
             }
         }
     }

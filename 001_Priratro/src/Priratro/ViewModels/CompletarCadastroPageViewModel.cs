@@ -72,10 +72,10 @@ namespace Priratro.ViewModels
             catch (ApiException ex)
             {
                 string m;
-                if (ex.StatusCode == HttpStatusCode.InternalServerError || string.IsNullOrEmpty(ex.Content))
-                    m = "Ocorreu um erro inesperado: " + JsonConvert.DeserializeObject<ErroInterno>(ex.Content ?? "")?.ExceptionMessage;
+                if (ex.StatusCode == HttpStatusCode.InternalServerError || ErroApi.Ler<ErroApi>(ex.Content) == null)
+                    m = "Ocorreu um erro inesperado: " + ErroApi.Ler<ErroInterno>(ex.Content)?.ExceptionMessage;
                 else
-                    m = JsonConvert.DeserializeObject<ErroApi>(ex.Content).Details;
+                    m = ErroApi.Ler<ErroApi>(ex.Content).Details;
                 await DialogoControl.Open(m, false);
             }
             catch (Exception ex)

@@ -19,7 +19,7 @@ namespace Priratro.ViewModels
             iniciado = true;
             // The broker is identified as on the production page: the login, UTF-8, in Base64.
             var b64 = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Global.Usuario.Login));
-            Url = $"https://www.corretora-portal.example/site/corretor/cotacaoapp?codigo={b64}";
+            Url = $"https://www.corretora-portal.example/site/corretor/cotacaoapp?codigo={Uri.EscapeDataString(b64)}";
             AguardarControl.Hide();
         }
     }

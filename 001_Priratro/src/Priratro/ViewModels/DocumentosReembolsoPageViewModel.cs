@@ -49,14 +49,13 @@ public partial class DocumentosReembolsoPageViewModel : BaseViewModel
 		catch (Exception erro)
 		{
 			var mensagem = "Ocorreu um erro inesperado tentando baixar o documento.";
-			if (erro is Refit.ApiException error)
+			if (erro is Refit.ApiException error && PlataformaDigital.Models.ErroApi.Ler<PlataformaDigital.Models.ErroApi>(error.Content) is { } erroApi)
 			{
 				// The error body is read as ErroApi first; ErroInterno's message is used only when
-				// Details is empty.
-				var erroApi = JsonConvert.DeserializeObject<PlataformaDigital.Models.ErroApi>(error.Content);
+				// Details is empty. A body that is empty or not JSON keeps the generic message.
 				if (string.IsNullOrEmpty(erroApi.Details))
 				{
-					var erroInterno = JsonConvert.DeserializeObject<PlataformaDigital.Models.ErroInterno>(error.Content);
+					var erroInterno = PlataformaDigital.Models.ErroApi.Ler<PlataformaDigital.Models.ErroInterno>(error.Content);
 					mensagem = $"Ocorreu um erro inesperado: {erroInterno.ExceptionMessage}";
 				}
 				else
@@ -80,7 +79,7 @@ public partial class DocumentosReembolsoPageViewModel : BaseViewModel
 		AguardarControl.Show("Aguarde");
 		try
 		{
-			var conteudo = await ApiPriratro.Service.GetDocumentoReembolso(Global.SeguradoCorrente.CodigoInstituicao, Documento.Id);
+			using var conteudo = await ApiPriratro.Service.GetDocumentoReembolso(Global.SeguradoCorrente.CodigoInstituicao, Documento.Id);
 			var data = await conteudo.ReadAsByteArrayAsync();
 
 #if ANDROID

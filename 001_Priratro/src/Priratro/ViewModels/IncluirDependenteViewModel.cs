@@ -66,13 +66,12 @@ namespace Priratro.ViewModels
                 catch (Exception ex)
                 {
                     string m = "Ocorreu um erro inesperado tentando incluir o dependente.";
-                    if (ex is ApiException)
+                    if (ex is ApiException && ErroApi.Ler<ErroApi>(((ApiException)ex).Content) is { } e)
                     {
                         var aex = (ApiException)ex;
-                        ErroApi e = JsonConvert.DeserializeObject<ErroApi>(aex.Content);
                         if (string.IsNullOrEmpty(e.Details))
                         {
-                            ErroInterno i = JsonConvert.DeserializeObject<ErroInterno>(aex.Content);
+                            ErroInterno i = ErroApi.Ler<ErroInterno>(aex.Content);
                             m = "Ocorreu um erro inesperado: " + i.ExceptionMessage;
                         }
                         else

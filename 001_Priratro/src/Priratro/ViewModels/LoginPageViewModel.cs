@@ -101,7 +101,7 @@ namespace Priratro.ViewModels
 
                     if (usuario.Tipo == 1 || usuario.Tipo == 2 || usuario.Tipo == 3)
                     {
-                        var s = await ApiPriratro.GetSegurado(usuario.CodigoInstituicao, Dados.Matricula.Value);
+                        var s = await ApiPriratro.GetSegurado(usuario.CodigoInstituicao, d.Matricula);
                         Global.Segurados = new List<Segurado>
                         {
                             s
@@ -182,14 +182,14 @@ namespace Priratro.ViewModels
                 catch (ApiException ex)
                 {
                     string m = "";
-                    if (ex.StatusCode == HttpStatusCode.InternalServerError || string.IsNullOrEmpty(ex.Content))
+                    if (ex.StatusCode == HttpStatusCode.InternalServerError || ErroApi.Ler<ErroApi>(ex.Content) == null)
                     {
-                        ErroInterno d = JsonConvert.DeserializeObject<ErroInterno>(ex.Content);
-                        m = "Ocorreu um erro inesperado: " + d.ExceptionMessage;
+                        ErroInterno d = ErroApi.Ler<ErroInterno>(ex.Content);
+                        m = "Ocorreu um erro inesperado: " + d?.ExceptionMessage;
                     }
                     else
                     {
-                        ErroApi d = JsonConvert.DeserializeObject<ErroApi>(ex.Content);
+                        ErroApi d = ErroApi.Ler<ErroApi>(ex.Content);
                         m = d.Details;
                     }
                     await DialogoControl.Open(m, false);

@@ -116,9 +116,11 @@ namespace Priratro.ViewModels
                     {
                         WebView wv = (WebView)m;
                         // Each WebView reports the larger of scrollHeight and offsetHeight of its
-                        // own outerDivMark. For example, "420" becomes HeightRequest 420.
+                        // own outerDivMark. For example, "420" becomes HeightRequest 420; a result
+                        // that is not a number leaves the height as it was.
                         string x = await wv.EvaluateJavaScriptAsync("function _(){var el = document.getElementById('outerDivMark');return Math.max( el.scrollHeight, el.offsetHeight );};_();");
-                        wv.HeightRequest = Convert.ToDouble(x);
+                        if (double.TryParse(x, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var altura))
+                            wv.HeightRequest = altura;
                     }
                 }
             });

@@ -66,14 +66,14 @@ public partial class QuestoesEnemPageViewModel : BaseViewModel
         catch (Exception ex)
         {
             var detalhe = "Ocorreu um erro inesperado tentando acessar o servidor.";
-            if(ex is ApiException aex)
+            if(ex is ApiException aex && ErroApi.Ler<ErroApi>(aex.Content) is { } erro)
             {
                 // An ApiException body is read as ErroApi first; if Details is empty, the same
-                // body is read as ErroInterno. Other exceptions keep the generic message.
-                var erro = JsonConvert.DeserializeObject<ErroApi>(aex.Content);
+                // body is read as ErroInterno. Other exceptions, and a body that is empty or not
+                // JSON, keep the generic message.
                 if (string.IsNullOrEmpty(erro.Details))
                 {
-                    var erroint = JsonConvert.DeserializeObject<ErroInterno>(aex.Content);
+                    var erroint = ErroApi.Ler<ErroInterno>(aex.Content);
                     detalhe = $"Ocorreu um erro inesperado: {erroint.ExceptionMessage}";
                 }
                 else detalhe = erro.Details;
@@ -99,7 +99,7 @@ public partial class QuestoesEnemPageViewModel : BaseViewModel
                 {
                     // Keeps the earlier discipline only if its key exists in the list loaded for
                     // the new year and area.
-                    Dados.Disciplina.Value = Disciplinas.FirstOrDefault(b => b.Key == Dados.Disciplina.Value.Value.Key);
+                    Dados.Disciplina.Value = Disciplinas.Where(b => b.Key == Dados.Disciplina.Value.Value.Key).Cast<KeyValuePair<int, string>?>().FirstOrDefault();
                     if (Dados.Disciplina.Value is not null)
                     {
                         // Subjects depend on year and area too, so they are reloaded for the kept
@@ -107,7 +107,7 @@ public partial class QuestoesEnemPageViewModel : BaseViewModel
                         var assuntos = await ApiPriratro.Service.GetAssuntosEnem(Dados.Ano.Value.Value.Key, Dados.Area.Value.Value.Key, Dados.Disciplina.Value.Value.Key);
                         Assuntos = new ObservableCollection<KeyValuePair<int, string>>(assuntos.Select(b => new KeyValuePair<int, string>(b.Id, b.Value)).ToList());
                         if(Dados.Assunto.Value is not null)
-                            Dados.Assunto.Value = Assuntos.FirstOrDefault(b => b.Key == Dados.Assunto.Value.Value.Key);
+                            Dados.Assunto.Value = Assuntos.Where(b => b.Key == Dados.Assunto.Value.Value.Key).Cast<KeyValuePair<int, string>?>().FirstOrDefault();
                     }
                     else
                     {
@@ -129,12 +129,11 @@ public partial class QuestoesEnemPageViewModel : BaseViewModel
                 Dados.Disciplina.Value = null;
                 Dados.Assunto.Value = null;
                 var detalhe = "Ocorreu um erro inesperado tentando acessar o servidor.";
-                if (ex is ApiException aex)
+                if (ex is ApiException aex && ErroApi.Ler<ErroApi>(aex.Content) is { } erro)
                 {
-                    var erro = JsonConvert.DeserializeObject<ErroApi>(aex.Content);
                     if (string.IsNullOrEmpty(erro.Details))
                     {
-                        var erroint = JsonConvert.DeserializeObject<ErroInterno>(aex.Content);
+                        var erroint = ErroApi.Ler<ErroInterno>(aex.Content);
                         detalhe = $"Ocorreu um erro inesperado: {erroint.ExceptionMessage}";
                     }
                     else detalhe = erro.Details;
@@ -170,19 +169,18 @@ public partial class QuestoesEnemPageViewModel : BaseViewModel
                 var assuntos = await ApiPriratro.Service.GetAssuntosEnem(Dados.Ano.Value.Value.Key, Dados.Area.Value.Value.Key, Dados.Disciplina.Value.Value.Key);
                 Assuntos = new ObservableCollection<KeyValuePair<int, string>>(assuntos.Select(b => new KeyValuePair<int, string>(b.Id, b.Value)).ToList());
                 if (Dados.Assunto.Value is not null)
-                    Dados.Assunto.Value = Assuntos.FirstOrDefault(b => b.Key == Dados.Assunto.Value.Value.Key);
+                    Dados.Assunto.Value = Assuntos.Where(b => b.Key == Dados.Assunto.Value.Value.Key).Cast<KeyValuePair<int, string>?>().FirstOrDefault();
             }
             catch (Exception ex)
             {
                 Assuntos = null;
                 Dados.Assunto.Value = null;
                 var detalhe = "Ocorreu um erro inesperado tentando acessar o servidor.";
-                if (ex is ApiException aex)
+                if (ex is ApiException aex && ErroApi.Ler<ErroApi>(aex.Content) is { } erro)
                 {
-                    var erro = JsonConvert.DeserializeObject<ErroApi>(aex.Content);
                     if (string.IsNullOrEmpty(erro.Details))
                     {
-                        var erroint = JsonConvert.DeserializeObject<ErroInterno>(aex.Content);
+                        var erroint = ErroApi.Ler<ErroInterno>(aex.Content);
                         detalhe = $"Ocorreu um erro inesperado: {erroint.ExceptionMessage}";
                     }
                     else detalhe = erro.Details;
@@ -222,12 +220,11 @@ public partial class QuestoesEnemPageViewModel : BaseViewModel
             catch (Exception ex)
             {
                 var detalhe = "Ocorreu um erro inesperado tentando acessar o servidor.";
-                if (ex is ApiException aex)
+                if (ex is ApiException aex && ErroApi.Ler<ErroApi>(aex.Content) is { } erro)
                 {
-                    var erro = JsonConvert.DeserializeObject<ErroApi>(aex.Content);
                     if (string.IsNullOrEmpty(erro.Details))
                     {
-                        var erroint = JsonConvert.DeserializeObject<ErroInterno>(aex.Content);
+                        var erroint = ErroApi.Ler<ErroInterno>(aex.Content);
                         detalhe = $"Ocorreu um erro inesperado: {erroint.ExceptionMessage}";
                     }
                     else detalhe = erro.Details;

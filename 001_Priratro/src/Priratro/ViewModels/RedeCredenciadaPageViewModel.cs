@@ -50,14 +50,14 @@ public partial class RedeCredenciadaPageViewModel : BaseViewModel
         catch (Exception ex)
         {
             var msg = "Ocorreu um erro inesperado tentando acessar o servidor.";
-            if (ex is ApiException exApi)
+            // A body that is empty or not JSON keeps the generic message.
+            if (ex is ApiException exApi && ErroApi.Ler<ErroApi>(exApi.Content) is { } erroapi)
             {
                 // The error body is first read as ErroApi. If it has no Details, the same body is
                 // read again as ErroInterno to show its ExceptionMessage.
-                var erroapi = JsonConvert.DeserializeObject<ErroApi>(exApi.Content);
                 if (string.IsNullOrEmpty(erroapi.Details))
                 {
-                    var erro = JsonConvert.DeserializeObject<ErroInterno>(exApi.Content);
+                    var erro = ErroApi.Ler<ErroInterno>(exApi.Content);
                     msg = "Ocorreu um erro inesperado: " + erro.ExceptionMessage;
                 }
                 else
@@ -83,12 +83,11 @@ public partial class RedeCredenciadaPageViewModel : BaseViewModel
         catch (Exception ex)
         {
             var msg = "Ocorreu um erro inesperado tentando acessar o servidor.";
-            if (ex is ApiException exApi)
+            if (ex is ApiException exApi && ErroApi.Ler<ErroApi>(exApi.Content) is { } erroapi)
             {
-                var erroapi = JsonConvert.DeserializeObject<ErroApi>(exApi.Content);
                 if (string.IsNullOrEmpty(erroapi.Details))
                 {
-                    var erro = JsonConvert.DeserializeObject<ErroInterno>(exApi.Content);
+                    var erro = ErroApi.Ler<ErroInterno>(exApi.Content);
                     msg = "Ocorreu um erro inesperado: " + erro.ExceptionMessage;
                 }
                 else
@@ -121,12 +120,11 @@ public partial class RedeCredenciadaPageViewModel : BaseViewModel
             Itens = null;
 
             var msg = "Ocorreu um erro inesperado tentando acessar o servidor.";
-            if (ex is ApiException exApi)
+            if (ex is ApiException exApi && ErroApi.Ler<ErroApi>(exApi.Content) is { } erroapi)
             {
-                var erroapi = JsonConvert.DeserializeObject<ErroApi>(exApi.Content);
                 if (string.IsNullOrEmpty(erroapi.Details))
                 {
-                    var erro = JsonConvert.DeserializeObject<ErroInterno>(exApi.Content);
+                    var erro = ErroApi.Ler<ErroInterno>(exApi.Content);
                     msg = "Ocorreu um erro inesperado: " + erro.ExceptionMessage;
                 }
                 else

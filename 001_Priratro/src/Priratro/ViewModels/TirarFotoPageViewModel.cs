@@ -172,20 +172,20 @@ namespace Priratro.ViewModels
       {
         string erro = "";
 
-        // A 500 or an empty body shows a generic message, with the server's ExceptionMessage when
-        // a body exists.
-        if (apiException.StatusCode == HttpStatusCode.InternalServerError || string.IsNullOrEmpty(apiException.Content))
+        // A 500 or a body that is empty or not JSON shows a generic message, with the server's
+        // ExceptionMessage when the body has one.
+        if (apiException.StatusCode == HttpStatusCode.InternalServerError || PlataformaDigital.Models.ErroApi.Ler<PlataformaDigital.Models.ErroApi>(apiException.Content) == null)
         {
-          var erroInterno = string.IsNullOrEmpty(apiException.Content) ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<PlataformaDigital.Models.ErroInterno>(apiException.Content);
+          var erroInterno = PlataformaDigital.Models.ErroApi.Ler<PlataformaDigital.Models.ErroInterno>(apiException.Content);
           erro = $"Ocorreu um erro inesperado: {erroInterno?.ExceptionMessage}";
         }
         else
         {
-          var erroApi = Newtonsoft.Json.JsonConvert.DeserializeObject<PlataformaDigital.Models.ErroApi>(apiException.Content);
+          var erroApi = PlataformaDigital.Models.ErroApi.Ler<PlataformaDigital.Models.ErroApi>(apiException.Content);
           // Without Details, the same body is read as an ErroInterno instead.
           if (string.IsNullOrEmpty(erroApi.Details))
           {
-            var erroInterno = Newtonsoft.Json.JsonConvert.DeserializeObject<PlataformaDigital.Models.ErroInterno>(apiException.Content);
+            var erroInterno = PlataformaDigital.Models.ErroApi.Ler<PlataformaDigital.Models.ErroInterno>(apiException.Content);
             erro = $"Ocorreu um erro inesperado: {erroInterno.ExceptionMessage}";
           }
           else
