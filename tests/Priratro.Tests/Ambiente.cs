@@ -37,6 +37,20 @@ public sealed class Ambiente
     /// <summary>Quando dado, a falha é a de um proxy: 502 com este corpo, que não é JSON (ou vazio).</summary>
     public static string CorpoDaFalha;
 
+    public const string PaginaDoProxy = "<html>502 Bad Gateway</html>";
+
+    /// <summary>Com as chamadas em caminho respondidas como por um proxy (corpo), a ação leva ao diálogo com a mensagem, e o OK tira o "Aguarde".</summary>
+    public static void ComoProxy(Telefone t, string caminho, string corpo, Func<string> acao, string mensagem)
+    {
+        (Falhar, CorpoDaFalha) = (caminho, corpo);
+        try
+        {
+            Assert.Contains(mensagem, acao());
+            Assert.DoesNotContain("Aguarde", Tocar(t, "(OK)"));
+        }
+        finally { (Falhar, CorpoDaFalha) = (null, null); }
+    }
+
     /// <summary>A pasta de dados do telefone (APP_DADOS) e a sua subpasta data/.</summary>
     public string Pasta { get; } = Path.Combine(Path.GetTempPath(), "priratro-testes-" + Environment.ProcessId);
     public string Dados => Path.Combine(Pasta, "data");

@@ -148,13 +148,7 @@ public class InicioTests(Ambiente amb)
 
         // A proxy's empty reply: the unexpected-error message, then the form again.
         Tocar(t, "(OK)");
-        (Falhar, CorpoDaFalha) = ("/login", "");
-        try
-        {
-            Assert.Contains("=== Dialogo sobre LoginPage ===\nOcorreu um erro inesperado:", Tocar(t, "(ENTRAR)"));
-            Assert.DoesNotContain("Aguarde", Tocar(t, "(OK)"));
-        }
-        finally { (Falhar, CorpoDaFalha) = (null, null); }
+        ComoProxy(t, "/login", "", () => Tocar(t, "(ENTRAR)"), "=== Dialogo sobre LoginPage ===\nOcorreu um erro inesperado:");
     }
 
     [Fact]

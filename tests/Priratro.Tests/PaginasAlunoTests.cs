@@ -96,13 +96,7 @@ public class PaginasAlunoTests(Ambiente amb)
 
         // A reply that is not JSON: the page's own message.
         Tocar(t, "(OK)");
-        (Falhar, CorpoDaFalha) = ("/dependentes", "<html>502 Bad Gateway</html>");
-        try
-        {
-            Assert.Contains("===\nOcorreu um erro inesperado tentando incluir o dependente.", Tocar(t, "(Incluir)"));
-            Assert.DoesNotContain("Aguarde", Tocar(t, "(OK)"));
-        }
-        finally { (Falhar, CorpoDaFalha) = (null, null); }
+        ComoProxy(t, "/dependentes", PaginaDoProxy, () => Tocar(t, "(Incluir)"), "===\nOcorreu um erro inesperado tentando incluir o dependente.");
     }
 
     [Fact]
@@ -115,13 +109,7 @@ public class PaginasAlunoTests(Ambiente amb)
         Assert.Contains("<imagem>", tela);
         var foto = t.NoLaco(() => (Shell.Current.CurrentPage.BindingContext as TirarFotoPageViewModel).Imagem);
         Assert.NotNull(foto);
-        (Falhar, CorpoDaFalha) = ("/enviarfoto", "<html>502 Bad Gateway</html>");
-        try
-        {
-            Assert.Contains("===\nOcorreu um erro inesperado:", Tocar(t, "(Enviar)"));
-            Assert.DoesNotContain("Aguarde", Tocar(t, "(OK)"));
-        }
-        finally { (Falhar, CorpoDaFalha) = (null, null); }
+        ComoProxy(t, "/enviarfoto", PaginaDoProxy, () => Tocar(t, "(Enviar)"), "===\nOcorreu um erro inesperado:");
         tela = Tocar(t, "(Enviar)");
         Assert.Contains("Sua foto foi enviada.", tela);
         Assert.Contains("=== CarteirinhaPage", Tocar(t, "(OK)"));

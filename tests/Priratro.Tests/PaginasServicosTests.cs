@@ -107,7 +107,7 @@ public class PaginasServicosTests(Ambiente amb)
 
         // Replies that are not JSON: the page's own message, and nothing of the earlier search left.
         Tocar(t, "(OK)");
-        (Falhar, CorpoDaFalha) = ("/credenciados", "<html>502 Bad Gateway</html>");
+        (Falhar, CorpoDaFalha) = ("/credenciados", PaginaDoProxy);
         try
         {
             tela = t.Executar($"pick {Num(t.Tela(), "picker \"Cidade\"")} Campinas");
@@ -172,20 +172,11 @@ public class PaginasServicosTests(Ambiente amb)
     public void RespostaQueNaoEJson_MostraAMensagemDaPagina()
     {
         using var t = amb.Iniciar("Aluno");
-        CorpoDaFalha = "<html>502 Bad Gateway</html>";
-        try
-        {
-            foreach (var (caminho, item, mensagem) in new[] {
-                ("/credenciados/estados", "Rede Credenciada", "tentando acessar o servidor."),
-                ("/enem/anos", "Questões do Enem", "tentando acessar o servidor."),
-                ("/documentosreembolso", "Documentos para Reembolso", "tentando baixar o documento.") })
-            {
-                Falhar = caminho;
-                Assert.Contains("===\nOcorreu um erro inesperado " + mensagem, Abrir(t, item));
-                Assert.DoesNotContain("Aguarde", Tocar(t, "(OK)"));
-            }
-        }
-        finally { (Falhar, CorpoDaFalha) = (null, null); }
+        foreach (var (caminho, item, mensagem) in new[] {
+            ("/credenciados/estados", "Rede Credenciada", "tentando acessar o servidor."),
+            ("/enem/anos", "Questões do Enem", "tentando acessar o servidor."),
+            ("/documentosreembolso", "Documentos para Reembolso", "tentando baixar o documento.") })
+            ComoProxy(t, caminho, PaginaDoProxy, () => Abrir(t, item), "===\nOcorreu um erro inesperado " + mensagem);
     }
 
     /// <summary>O servidor recusa (404 com Details) ou falha (500 com ExceptionMessage): a página mostra a mensagem no diálogo.</summary>

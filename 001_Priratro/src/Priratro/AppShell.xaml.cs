@@ -151,14 +151,13 @@ public partial class AppShell : Shell
             {
                 string erro = "";
 
-                if (ex.StatusCode.Equals(System.Net.HttpStatusCode.InternalServerError) || ErroApi.Ler<ErroApi>(ex.Content) == null)
+                if (ex.StatusCode.Equals(System.Net.HttpStatusCode.InternalServerError) || ErroApi.Ler<ErroApi>(ex.Content) is not { } erroApi)
                 {
                     var erroInterno = ErroApi.Ler<ErroInterno>(ex.Content);
                     erro = $"Ocorreu um erro inesperado: {erroInterno?.ExceptionMessage}";
                 }
                 else
                 {
-                    var erroApi = ErroApi.Ler<ErroApi>(ex.Content);
                     erro = erroApi.Details;
                 }
 

@@ -72,10 +72,10 @@ namespace Priratro.ViewModels
             catch (ApiException ex)
             {
                 string m;
-                if (ex.StatusCode == HttpStatusCode.InternalServerError || ErroApi.Ler<ErroApi>(ex.Content) == null)
+                if (ex.StatusCode == HttpStatusCode.InternalServerError || ErroApi.Ler<ErroApi>(ex.Content) is not { } erroApi)
                     m = "Ocorreu um erro inesperado: " + ErroApi.Ler<ErroInterno>(ex.Content)?.ExceptionMessage;
                 else
-                    m = ErroApi.Ler<ErroApi>(ex.Content).Details;
+                    m = erroApi.Details;
                 await DialogoControl.Open(m, false);
             }
             catch (Exception ex)

@@ -66,9 +66,8 @@ namespace Priratro.ViewModels
                 catch (Exception ex)
                 {
                     string m = "Ocorreu um erro inesperado tentando incluir o dependente.";
-                    if (ex is ApiException && ErroApi.Ler<ErroApi>(((ApiException)ex).Content) is { } e)
+                    if (ex is ApiException aex && ErroApi.Ler<ErroApi>(aex.Content) is { } e)
                     {
-                        var aex = (ApiException)ex;
                         if (string.IsNullOrEmpty(e.Details))
                         {
                             ErroInterno i = ErroApi.Ler<ErroInterno>(aex.Content);

@@ -182,15 +182,14 @@ namespace Priratro.ViewModels
                 catch (ApiException ex)
                 {
                     string m = "";
-                    if (ex.StatusCode == HttpStatusCode.InternalServerError || ErroApi.Ler<ErroApi>(ex.Content) == null)
+                    if (ex.StatusCode == HttpStatusCode.InternalServerError || ErroApi.Ler<ErroApi>(ex.Content) is not { } erroApi)
                     {
                         ErroInterno d = ErroApi.Ler<ErroInterno>(ex.Content);
                         m = "Ocorreu um erro inesperado: " + d?.ExceptionMessage;
                     }
                     else
                     {
-                        ErroApi d = ErroApi.Ler<ErroApi>(ex.Content);
-                        m = d.Details;
+                        m = erroApi.Details;
                     }
                     await DialogoControl.Open(m, false);
                 }

@@ -174,14 +174,13 @@ namespace Priratro.ViewModels
 
         // A 500 or a body that is empty or not JSON shows a generic message, with the server's
         // ExceptionMessage when the body has one.
-        if (apiException.StatusCode == HttpStatusCode.InternalServerError || PlataformaDigital.Models.ErroApi.Ler<PlataformaDigital.Models.ErroApi>(apiException.Content) == null)
+        if (apiException.StatusCode == HttpStatusCode.InternalServerError || PlataformaDigital.Models.ErroApi.Ler<PlataformaDigital.Models.ErroApi>(apiException.Content) is not { } erroApi)
         {
           var erroInterno = PlataformaDigital.Models.ErroApi.Ler<PlataformaDigital.Models.ErroInterno>(apiException.Content);
           erro = $"Ocorreu um erro inesperado: {erroInterno?.ExceptionMessage}";
         }
         else
         {
-          var erroApi = PlataformaDigital.Models.ErroApi.Ler<PlataformaDigital.Models.ErroApi>(apiException.Content);
           // Without Details, the same body is read as an ErroInterno instead.
           if (string.IsNullOrEmpty(erroApi.Details))
           {
