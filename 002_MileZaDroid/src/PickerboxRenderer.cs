@@ -90,7 +90,7 @@ namespace MileZa.Droid
                 // is shown by its ToString text.
                 if (_pickerbox.ItemsSource == null)
                 {
-                    items = (List<string>)_pickerbox.Items;
+                    items = _pickerbox.Items;
                 }
                 else
                 {

@@ -29,7 +29,7 @@ namespace MileZa.Droid.Renderers
             // Null on detach; each new element gets a fresh native viewer.
             if (e.NewElement != null)
             {
-                var view = Element as PDFView;
+                var view = Element;
 
                 Com.Github.Barteksc.Pdfviewer.PDFView viewer = new Com.Github.Barteksc.Pdfviewer.PDFView(context, null);
                 // Control stays null until this call, so it must precede FromFile below.
@@ -39,8 +39,8 @@ namespace MileZa.Droid.Renderers
                 if (view.Uri != null)
                 {
                     // Java.IO.File, so Uri is read as a local file path.
-                    File filee = new File(view.Uri);
-                    Control.FromFile(filee).Load();
+                    File file = new File(view.Uri);
+                    Control.FromFile(file).Load();
                 }
             }
         }
