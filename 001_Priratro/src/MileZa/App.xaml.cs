@@ -171,13 +171,12 @@ namespace MileZa
         /// </summary>
         public void AplicativoAcessado()
         {
-            var conn = Database.Connection;
-            var usuario = conn.Table<Usuario>().FirstOrDefault();
+            var usuario = Database.Connection.Table<Usuario>().FirstOrDefault();
             if (usuario != null)
             {
                 try
                 {
-                    var ret = Task.Run(() => new SoapClient().PostAsyncAsString(
+                    Task.Run(() => new SoapClient().PostAsyncAsString(
                         new Uri("https://api.example/aplicativo/v2/aplicativo.asmx"),
                         SoapClient.SoapVersion.Soap11,
                         "http://soap.example/",

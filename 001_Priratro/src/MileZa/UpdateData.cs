@@ -170,8 +170,6 @@ namespace MileZa
                 await UpdateLogo();
                 ultimaAtualizacaoLogo = DateTime.Now;
             }
-            Connection.Table<Aluno>();
-
             if (elemento == Elementos.Todos || (elemento == Elementos.Carteirinha))
             {
                 if (ultimaAtualizacaoCarteirinha == null || ((DateTime)ultimaAtualizacaoCarteirinha).AddMinutes(3) < DateTime.Now)
@@ -422,7 +420,7 @@ namespace MileZa
             Resultados resultado = Resultados.Mantido;
             try
             {
-                Parametro bloqq = Connection.Table<Parametro>().FirstOrDefault(_ => _.Nome == "BLOQUEADO");
+                Parametro parametroBloqueado = Connection.Table<Parametro>().FirstOrDefault(_ => _.Nome == "BLOQUEADO");
                 SoapClient soap = new SoapClient();
                 string retorno = await soap.PostAsyncAsString(new Uri(UrlServico), SoapClient.SoapVersion.Soap11, NamespaceServico, "Liberado",
                                                             new Dictionary<string, object>
@@ -448,7 +446,7 @@ namespace MileZa
                 {
                     resultado = Resultados.Bloqueado;
                     string mensagemBloqueio = dadosLiberado.Element("Dados").Value;
-                    if (bloqq == null)
+                    if (parametroBloqueado == null)
                     {
                         Connection.Insert(new Parametro()
                         {
@@ -458,12 +456,12 @@ namespace MileZa
                     }
                     else
                     {
-                        bloqq.Valor = mensagemBloqueio;
-                        Connection.Update(bloqq);
+                        parametroBloqueado.Valor = mensagemBloqueio;
+                        Connection.Update(parametroBloqueado);
                     }
                 }
-                else if (bloqq != null) {
-                    Connection.Delete(bloqq);
+                else if (parametroBloqueado != null) {
+                    Connection.Delete(parametroBloqueado);
                 }
                 Connection.Commit();
             }
@@ -1129,10 +1127,10 @@ namespace MileZa
                                                                 false, 90000);
                     XElement resultXml = XElement.Parse(retorno);
 
-                    XElement dadosNotificacoes = resultXml.Element("CircularesResult");
-                    if (dadosNotificacoes.Element("Sucesso").Value == "true")
+                    XElement dadosCirculares = resultXml.Element("CircularesResult");
+                    if (dadosCirculares.Element("Sucesso").Value == "true")
                     {
-                        foreach (XElement xcircular in dadosNotificacoes.Element("Dados").Elements("Circular"))
+                        foreach (XElement xcircular in dadosCirculares.Element("Dados").Elements("Circular"))
                         {
                             int id = int.Parse(xcircular.Element("Id").Value);
                             string data = xcircular.Element("Data").Value;

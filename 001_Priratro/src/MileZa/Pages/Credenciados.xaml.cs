@@ -41,12 +41,12 @@ namespace MileZa.Pages
                     new Dictionary<string, object>() { { "Authentication", new KeyValuePair<string, string>("Token", "YOUR_API_TOKEN") } },
                     false, 90000);
 
-                var request = XElement.Parse(xml).Element("EstadosCredenciadosResult");
+                var resultado = XElement.Parse(xml).Element("EstadosCredenciadosResult");
 
-                if (request.Element("Sucesso").Value == "true")
+                if (resultado.Element("Sucesso").Value == "true")
                 {
                     var estados = new List<string>();
-                    foreach (XElement item in request.Element("Dados").DescendantsAndSelf("Estado"))
+                    foreach (XElement item in resultado.Element("Dados").DescendantsAndSelf("Estado"))
                     {
                         estados.Add(item.Value);
                     }
@@ -101,12 +101,12 @@ namespace MileZa.Pages
                     new Dictionary<string, object>() { { "Authentication",new KeyValuePair<string,string>("Token", "YOUR_API_TOKEN") } },
                     false, 90000);
 
-                var request = XElement.Parse(xml).Element("CidadesCredenciadosResult");
+                var resultado = XElement.Parse(xml).Element("CidadesCredenciadosResult");
 
-                if (request.Element("Sucesso").Value == "true")
+                if (resultado.Element("Sucesso").Value == "true")
                 {
                     var cidades = new List<string>();
-                    foreach (XElement item in request.Element("Dados").DescendantsAndSelf("Cidade"))
+                    foreach (XElement item in resultado.Element("Dados").DescendantsAndSelf("Cidade"))
                     {
                         cidades.Add(item.Value);
                     }
@@ -148,12 +148,12 @@ namespace MileZa.Pages
                     new Dictionary<string, object>() { { "Authentication",new KeyValuePair<string,string>("Token", "YOUR_API_TOKEN") } },
                     false, 90000);
 
-                var request = XElement.Parse(xml).Element("CredenciadosResult");
+                var resultado = XElement.Parse(xml).Element("CredenciadosResult");
 
-                if (request.Element("Sucesso").Value == "true")
+                if (resultado.Element("Sucesso").Value == "true")
                 {
                     var list = new List<ListItem>();
-                    foreach (XElement item in request.Element("Dados").DescendantsAndSelf("Credenciado"))
+                    foreach (XElement item in resultado.Element("Dados").DescendantsAndSelf("Credenciado"))
                     {
                         var estado = item.Element("Estado").Value;
                         var cidade = item.Element("Cidade").Value;
@@ -181,12 +181,12 @@ namespace MileZa.Pages
         /// </summary>
         async void OnItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var list = (ListItem)((ListView)sender).SelectedItem;
-            var titulo = list.Titulo;
-            var p = list.Texto.IndexOf(".");
+            var item = (ListItem)((ListView)sender).SelectedItem;
+            var titulo = item.Titulo;
+            var p = item.Texto.IndexOf(".");
 
-            var tipo = list.Texto.Substring(0, p);
-            var cidade = list.Texto.Substring(p + 1);
+            var tipo = item.Texto.Substring(0, p);
+            var cidade = item.Texto.Substring(p + 1);
 
             ((ListView)sender).SelectedItem = null;
 

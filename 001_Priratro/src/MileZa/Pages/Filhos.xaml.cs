@@ -59,7 +59,7 @@ namespace MileZa.Pages
             var aluno = Database.Connection.Table<Aluno>().FirstOrDefault(_ => _.ID == idAluno);
 
             ((ListView)sender).SelectedItem = null;
-            Setting.Current.IdAlunoSelecionado = (int)idAluno;
+            Setting.Current.IdAlunoSelecionado = idAluno;
             Setting.Current.NomeAlunoSelecionado = aluno.Nome;
             await App.NavigateDetail(new Carteirinha());
         }

@@ -119,7 +119,7 @@ namespace MileZa.Pages
                 item.Novo = false;
 
                 int mes = Array.IndexOf(meses, Mes.SelectedItem) + 1;
-                string data = string.Format("{0:0000}-{1:00}-{2:00}", DateTime.Today.Year, mes, int.Parse(item.Id)); ;
+                string data = string.Format("{0:0000}-{1:00}-{2:00}", DateTime.Today.Year, mes, int.Parse(item.Id));
 
                 var frequencia = Database.Connection.Table<MileZa.Models.Frequencia>().First(_ => _.Data == data && _.IdAluno == Setting.Current.IdAlunoSelecionado);
                 frequencia.Novo = false;

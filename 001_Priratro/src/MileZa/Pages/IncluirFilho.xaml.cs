@@ -44,7 +44,7 @@ namespace MileZa.Pages
                         { "Codigo", usuario.CodigoInstituicao },
                         { "Tipo", (int)usuario.Tipo },
                         { "Matricula", Matricula },
-                        { "Nascimento", (DateTime?)Nascimento },
+                        { "Nascimento", Nascimento },
                         { "Nome", usuario.Nome },
                         { "CPF", usuario.Login },
                         { "Senha", "" },

@@ -47,8 +47,8 @@ namespace MileZa.Pages
             }
 
             var widthRatio = 0.87731093f;
-            var heightRatio = App.screenHeight * widthRatio;
-            AbsoluteLayout.SetLayoutBounds(imagem, new Rectangle((App.screenWidth - heightRatio) / 2f, 0d, heightRatio, App.screenHeight));
+            var width = App.screenHeight * widthRatio;
+            AbsoluteLayout.SetLayoutBounds(imagem, new Rectangle((App.screenWidth - width) / 2f, 0d, width, App.screenHeight));
 
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {

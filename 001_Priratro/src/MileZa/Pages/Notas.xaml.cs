@@ -30,8 +30,7 @@ namespace MileZa.Pages
 
             await Task.Factory.StartNew(async () =>
             {
-                var s = await UpdateData.Instance.Run(UpdateData.Elementos.Notas);
-                var resultado = s;
+                var resultado = await UpdateData.Instance.Run(UpdateData.Elementos.Notas);
 
                 Device.BeginInvokeOnMainThread(async () =>
                 {

@@ -34,8 +34,7 @@ namespace MileZa.Pages
 
 				await Task.Factory.StartNew(async () =>
 				{
-					var result = await UpdateData.Instance.Run(UpdateData.Elementos.Provas);
-					var resultado = result;
+					var resultado = await UpdateData.Instance.Run(UpdateData.Elementos.Provas);
 					var valores = new List<ListItem>();
 					if (Database.Connection.Table<Models.Prova>().FirstOrDefault() != null)
 					{
@@ -78,13 +77,11 @@ namespace MileZa.Pages
 
 						await PopupNavigation.Instance.PopAllAsync(true);						
 
-						if (resultado == default(UpdateData.Resultados))
+						if (resultado == UpdateData.Resultados.Erro)
 						{
 							CrossMessage.Current.ShortAlert("Não foi possível atualizar o conteúdo, verifique sua conexão com a internet.");
 						}
-						return;
 					});
-					return;
 				}).Unwrap().ContinueWith(Aguardar.FecharSeFalhou).ConfigureAwait(false);
 			}
 		}
@@ -135,10 +132,10 @@ namespace MileZa.Pages
 							{
 								prova.Novo = false;
 								item.Novo = false;
-								var test = ((Menu)App.MasterPage.Master).MenuItems.FirstOrDefault(_ => _.Id == Menu.MenuItemId.Prova);
-								if (test.Novos > 0)
+								var menuItem = ((Menu)App.MasterPage.Master).MenuItems.FirstOrDefault(_ => _.Id == Menu.MenuItemId.Prova);
+								if (menuItem.Novos > 0)
 								{
-									test.Novos--;
+									menuItem.Novos--;
 								}
 							}
 
@@ -163,10 +160,10 @@ namespace MileZa.Pages
 					{
 						prova.Novo = false;
 						item.Novo = false;
-						var test = ((Menu)App.MasterPage.Master).MenuItems.FirstOrDefault(_ => _.Id == Menu.MenuItemId.Prova);
-						if (test.Novos > 0)
+						var menuItem = ((Menu)App.MasterPage.Master).MenuItems.FirstOrDefault(_ => _.Id == Menu.MenuItemId.Prova);
+						if (menuItem.Novos > 0)
 						{
-							test.Novos--;
+							menuItem.Novos--;
 						}
 
 						Database.Connection.Update(prova);

@@ -233,7 +233,7 @@ namespace MileZa.Pages
                 var ano = (Ano.SelectedItem).ToString();
                 var area = (Area.SelectedItem as KeyValueItem).Id;
                 var area_nome = (Area.SelectedItem as KeyValueItem).Value;
-                int? disciplina = (Disciplina.SelectedItem == null) ? null : (int?)(Disciplina.SelectedItem as KeyValueItem).Id;
+                int? disciplina = (Disciplina.SelectedItem == null) ? null : (Disciplina.SelectedItem as KeyValueItem).Id;
 
                 await App.NavigateDetail(new QuestoesEnem(ano, area, area_nome, disciplina, (Disciplina.SelectedItem as KeyValueItem)?.Value, Assunto.SelectedItem?.ToString()));
             }

@@ -139,7 +139,7 @@ namespace MileZa.Pages
                         }
 
                         string fontfamily = element.Attribute("font-family").Value;
-                        UInt32 color = (uint)0xFF000000 | Convert.ToUInt32(element.Attribute("color").Value.Replace("#", ""), 16);
+                        UInt32 color = 0xFF000000 | Convert.ToUInt32(element.Attribute("color").Value.Replace("#", ""), 16);
 
                         System.IO.Stream fontdata = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("MileZa.Resources.Fonts." + fontfamily + ".ttf");
                         using (var paint = new SKPaint())
@@ -259,7 +259,7 @@ namespace MileZa.Pages
                         largura = int.Parse(element.Attribute("width").Value.Replace("px", ""));
                         altura = int.Parse(element.Attribute("height").Value.Replace("px", ""));
 
-                        UInt32 color = (uint)0xFF000000 | Convert.ToUInt32(element.Attribute("color").Value.Replace("#", ""), 16);
+                        UInt32 color = 0xFF000000 | Convert.ToUInt32(element.Attribute("color").Value.Replace("#", ""), 16);
 
                         using (var paint = new SKPaint())
                         {

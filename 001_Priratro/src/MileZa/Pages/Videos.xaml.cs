@@ -38,8 +38,8 @@ namespace MileZa.Pages
                     {
                         // Data is text in the fixed "yyyy-MM-dd HH:mm" form, so sorting the text
                         // descending gives newest first.
-                        System.Collections.Generic.List<Models.Video> db = Database.Connection.Table<Models.Video>().OrderByDescending(_ => _.Data).ToList();
-                        foreach (Models.Video video in db)
+                        System.Collections.Generic.List<Models.Video> videos = Database.Connection.Table<Models.Video>().OrderByDescending(_ => _.Data).ToList();
+                        foreach (Models.Video video in videos)
                         {
                             // ParseExact throws if any stored Data differs from this exact format.
                             DateTime d = DateTime.ParseExact(video.Data, "yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
@@ -79,14 +79,14 @@ namespace MileZa.Pages
             int id = int.Parse(item.Id);
             string titulo = item.Titulo;
             // First throws if the tapped Id has no row in the table.
-            Models.Video db = Database.Connection.Table<Models.Video>().First(_ => _.Id == id);
-            string url = db.URL;
-            if (db.Novo)
+            Models.Video video = Database.Connection.Table<Models.Video>().First(_ => _.Id == id);
+            string url = video.URL;
+            if (video.Novo)
             {
-                db.Novo = false;
+                video.Novo = false;
                 item.Novo = false;
                 // Saving the cleared flag keeps the marker off on later loads as well.
-                _ = Database.Connection.Update(db);
+                _ = Database.Connection.Update(video);
 
                 //Atualiza contador do menu
                 Menu.MenuItem menuItem = ((Menu)App.MasterPage.Master).MenuItems.FirstOrDefault(_ => _.Id == Menu.MenuItemId.Video);
