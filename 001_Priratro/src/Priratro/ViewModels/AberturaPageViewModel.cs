@@ -83,15 +83,15 @@ public partial class AberturaPageViewModel : BaseViewModel
                             // the column order of the SELECT.
                             usuario = new Usuario()
                             {
-                                Tipo = Convert.ToInt32(leitorDados.GetInt32(8)),
-                                CodigoInstituicao = Convert.ToString(leitorDados.GetString(2)),
+                                Tipo = leitorDados.GetInt32(8),
+                                CodigoInstituicao = leitorDados.GetString(2),
 
-                                Login = Convert.ToString(leitorDados.GetString(0)),
-                                Senha = Convert.ToString(leitorDados.GetString(1)),
-                                Nome = Convert.ToString(leitorDados.GetString(4)),
-                                Email = Convert.ToString(leitorDados.GetString(5)),
-                                Telefone = Convert.ToString(leitorDados.GetString(6)),
-                                Susep = Convert.ToString(leitorDados.GetString(7)),
+                                Login = leitorDados.GetString(0),
+                                Senha = leitorDados.GetString(1),
+                                Nome = leitorDados.GetString(4),
+                                Email = leitorDados.GetString(5),
+                                Telefone = leitorDados.GetString(6),
+                                Susep = leitorDados.GetString(7),
                             };
 
                             Global.Usuario = usuario;
@@ -102,29 +102,29 @@ public partial class AberturaPageViewModel : BaseViewModel
                             // no column for the mural, so ExibeMural is always false here.
                             Instituicao instituicao = new()
                             {
-                                Codigo = Convert.ToString(leitorDados.GetString(2)),
-                                Logo = Convert.ToString(leitorDados.GetString(9)),
-                                Site = Convert.ToString(leitorDados.GetString(3)),
+                                Codigo = leitorDados.GetString(2),
+                                Logo = leitorDados.GetString(9),
+                                Site = leitorDados.GetString(3),
 
-                                TemPriratro = Convert.ToBoolean(leitorDados.GetBoolean(10)),
-                                TemEducacional = Convert.ToBoolean(leitorDados.GetBoolean(11)),
-                                ExibeSite = Convert.ToBoolean(leitorDados.GetBoolean(12)),
-                                ExibeCantinaSegura = Convert.ToBoolean(leitorDados.GetBoolean(13)),
-                                ExibeEnem = Convert.ToBoolean(leitorDados.GetBoolean(14)),
-                                ExibeCalendario = Convert.ToBoolean(leitorDados.GetBoolean(15)),
-                                ExibeProtecoes = Convert.ToBoolean(leitorDados.GetBoolean(16)),
-                                ExibeRede = Convert.ToBoolean(leitorDados.GetBoolean(17)),
-                                ExibeCircular = Convert.ToBoolean(leitorDados.GetBoolean(21)),
-                                ExibeMaterial = Convert.ToBoolean(leitorDados.GetBoolean(22)),
+                                TemPriratro = leitorDados.GetBoolean(10),
+                                TemEducacional = leitorDados.GetBoolean(11),
+                                ExibeSite = leitorDados.GetBoolean(12),
+                                ExibeCantinaSegura = leitorDados.GetBoolean(13),
+                                ExibeEnem = leitorDados.GetBoolean(14),
+                                ExibeCalendario = leitorDados.GetBoolean(15),
+                                ExibeProtecoes = leitorDados.GetBoolean(16),
+                                ExibeRede = leitorDados.GetBoolean(17),
+                                ExibeCircular = leitorDados.GetBoolean(21),
+                                ExibeMaterial = leitorDados.GetBoolean(22),
                                 ExibeMural = false,
-                                ExibeNotificacao = Convert.ToBoolean(leitorDados.GetBoolean(23)),
-                                ExibeNotas = Convert.ToBoolean(leitorDados.GetBoolean(25)),
-                                ExibeFrequencia = Convert.ToBoolean(leitorDados.GetBoolean(24)),
-                                ExibeVideos = Convert.ToBoolean(leitorDados.GetBoolean(26)),
-                                ExibeProvas = Convert.ToBoolean(leitorDados.GetBoolean(27)),
-                                ExibeSelfie = Convert.ToBoolean(leitorDados.GetBoolean(19)),
-                                ExibeDocumentosReembolso = Convert.ToBoolean(leitorDados.GetBoolean(18)),
-                                ExibeBoasVindas = Convert.ToBoolean(leitorDados.GetBoolean(20)),
+                                ExibeNotificacao = leitorDados.GetBoolean(23),
+                                ExibeNotas = leitorDados.GetBoolean(25),
+                                ExibeFrequencia = leitorDados.GetBoolean(24),
+                                ExibeVideos = leitorDados.GetBoolean(26),
+                                ExibeProvas = leitorDados.GetBoolean(27),
+                                ExibeSelfie = leitorDados.GetBoolean(19),
+                                ExibeDocumentosReembolso = leitorDados.GetBoolean(18),
+                                ExibeBoasVindas = leitorDados.GetBoolean(20),
                             };
 
                             Global.Instituicao = instituicao;
@@ -159,17 +159,17 @@ public partial class AberturaPageViewModel : BaseViewModel
                                 // Criar o objeto.
                                 Segurado aluno = new()
                                 {
-                                    CodigoInstituicao = Convert.ToString(leitorDados.GetString(1)),
-                                    Matricula = Convert.ToString(leitorDados.GetString(4)),
-                                    Nome = Convert.ToString(leitorDados.GetString(5)),
-                                    Turma = Convert.ToString(leitorDados.GetString(6)),
+                                    CodigoInstituicao = leitorDados.GetString(1),
+                                    Matricula = leitorDados.GetString(4),
+                                    Nome = leitorDados.GetString(5),
+                                    Turma = leitorDados.GetString(6),
                                     DataNascimento = DateTime.ParseExact(leitorDados.GetString(7), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
-                                    Carteirinha = new Carteirinha() { Frente = Convert.ToString(leitorDados.GetString(8)), Verso = Convert.ToString(leitorDados.GetString(9)) },
+                                    Carteirinha = new Carteirinha() { Frente = leitorDados.GetString(8), Verso = leitorDados.GetString(9) },
                                 };
 
                                 // The active flag is restored from the legacy column. The server
                                 // check later refreshes it.
-                                aluno.Ativo = Convert.ToBoolean(leitorDados.GetBoolean(12));
+                                aluno.Ativo = leitorDados.GetBoolean(12);
 
                                 alunos.Add(aluno);
                             }
@@ -212,7 +212,7 @@ public partial class AberturaPageViewModel : BaseViewModel
                                     var anotacao = new Agenda()
                                     {
                                         Data = data,
-                                        Titulo = Convert.ToString(leitorDados.GetString(1)),
+                                        Titulo = leitorDados.GetString(1),
                                     };
 
                                     anotacoes.Add(anotacao);
@@ -318,7 +318,7 @@ public partial class AberturaPageViewModel : BaseViewModel
             { }
 
             // recuperar as informações do usuário
-            if (Global.Usuario.Tipo != 3)
+            if (Global.Usuario.Tipo != (int)Login.TipoUsuario.Responsável)
             {
                 try
                 {
@@ -327,7 +327,7 @@ public partial class AberturaPageViewModel : BaseViewModel
 
                     // Types 1 to 3 are loaded through the institution user endpoint. Any other
                     // type is loaded as a broker.
-                    if (Global.Usuario.Tipo == 1 || Global.Usuario.Tipo == 2 || Global.Usuario.Tipo == 3)
+                    if (Global.Usuario.Tipo == (int)Login.TipoUsuario.Aluno || Global.Usuario.Tipo == (int)Login.TipoUsuario.Funcionario || Global.Usuario.Tipo == (int)Login.TipoUsuario.Responsável)
                     {
                         // tratar o login (substituir ponto para ~)
                         usuario = await ApiPriratro.GetUsuario(Global.Usuario.CodigoInstituicao, Global.Usuario.Login.Replace(".", "~"));
@@ -356,7 +356,7 @@ public partial class AberturaPageViewModel : BaseViewModel
 
 
             // verificar se o aluno que o usuário usa agora está ativo
-            if (Global.Usuario.Tipo == 1 || Global.Usuario.Tipo == 2 || Global.Usuario.Tipo == 3)
+            if (Global.Usuario.Tipo == (int)Login.TipoUsuario.Aluno || Global.Usuario.Tipo == (int)Login.TipoUsuario.Funcionario || Global.Usuario.Tipo == (int)Login.TipoUsuario.Responsável)
             {
                 if (Global.Segurados != null)
                 {
@@ -423,7 +423,7 @@ public partial class AberturaPageViewModel : BaseViewModel
                 {
                     // Only whether this call succeeds matters. Any failure, including a network
                     // error, sends the broker to the blocked page.
-                    Usuario corretor = await ApiPriratro.GetCorretor(Global.Usuario.Login);
+                    await ApiPriratro.GetCorretor(Global.Usuario.Login);
                 }
                 catch
                 {

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
 using PlataformaDigital.ViewModels;
+using Priratro.Models;
 using System.Threading.Tasks;
 
 namespace Priratro.ViewModels
@@ -31,8 +32,8 @@ namespace Priratro.ViewModels
                 {
                     // Types 1 and 2 go to the card, type 3 to dependents, and any other type to
                     // the main page.
-                    if (Global.Usuario.Tipo == 1 || Global.Usuario.Tipo == 2) await Shell.Current.GoToAsync("//CarteirinhaPage");
-                    else if (Global.Usuario.Tipo == 3) await Shell.Current.GoToAsync("//DependentesPage");
+                    if (Global.Usuario.Tipo == (int)Login.TipoUsuario.Aluno || Global.Usuario.Tipo == (int)Login.TipoUsuario.Funcionario) await Shell.Current.GoToAsync("//CarteirinhaPage");
+                    else if (Global.Usuario.Tipo == (int)Login.TipoUsuario.Responsável) await Shell.Current.GoToAsync("//DependentesPage");
                     else await Shell.Current.GoToAsync("//PrincipalPage");
                 }
             }

@@ -171,7 +171,7 @@ namespace Priratro.ViewModels
                         }
                         string fontfamily = element.Attribute("font-family").Value;
                         // The alpha byte is forced to opaque, so "#1A2B3C" becomes 0xFF1A2B3C.
-                        uint cor = (uint)0xff000000 | Convert.ToUInt32(element.Attribute("color").Value.Replace("#", ""), 16);
+                        uint cor = 0xff000000 | Convert.ToUInt32(element.Attribute("color").Value.Replace("#", ""), 16);
                         Stream fontfile = null;
                         // A font embedded in the card is preferred, matched on family name without
                         // regard to case. Next comes a packaged file named after the family. If
@@ -380,7 +380,7 @@ namespace Priratro.ViewModels
                         int y1 = int.Parse(element.Attribute("y").Value.Replace("px", ""));
                         width = int.Parse(element.Attribute("width").Value.Replace("px", ""));
                         height = int.Parse(element.Attribute("height").Value.Replace("px", ""));
-                        uint cor = (uint)0xff000000 | Convert.ToUInt32(element.Attribute("color").Value.Replace("#", ""), 16);
+                        uint cor = 0xff000000 | Convert.ToUInt32(element.Attribute("color").Value.Replace("#", ""), 16);
                         using SKPaint rect = new();
                         rect.IsAntialias = true;
                         rect.Color = new SKColor(cor);

@@ -105,8 +105,8 @@ namespace Priratro.ViewModels
         {
             File.WriteAllText(Path.Combine(FileSystem.AppDataDirectory, "data", "usuario.json"), JsonConvert.SerializeObject(Global.Usuario));
 
-            if (Global.Usuario.Tipo == 1 || Global.Usuario.Tipo == 2) await Shell.Current.GoToAsync("//CarteirinhaPage");
-            else if (Global.Usuario.Tipo == 3) await Shell.Current.GoToAsync("//DependentesPage");
+            if (Global.Usuario.Tipo == (int)Login.TipoUsuario.Aluno || Global.Usuario.Tipo == (int)Login.TipoUsuario.Funcionario) await Shell.Current.GoToAsync("//CarteirinhaPage");
+            else if (Global.Usuario.Tipo == (int)Login.TipoUsuario.Responsável) await Shell.Current.GoToAsync("//DependentesPage");
             else await Shell.Current.GoToAsync("//PrincipalPage");
         }
     }

@@ -26,8 +26,8 @@ public partial class ImagemPageViewModel : BaseViewModel
 		// The lowercased extension without its dot becomes the MIME subtype, e.g. "foto.PNG" gives
 		// image/png. A path without an extension throws here.
 		var extensao = Path.GetExtension(value).Substring(1).ToLower();
-		var byteArray = Convert.ToBase64String(File.ReadAllBytes(value));
+		var base64 = Convert.ToBase64String(File.ReadAllBytes(value));
 		// The image is inlined as a data URI, so it renders as HTML text.
-		Texto = $"<img src=\"data:image/{extensao};base64,{byteArray}\" style=\"display: inline; height: auto; max-width: 100%;\" />";
+		Texto = $"<img src=\"data:image/{extensao};base64,{base64}\" style=\"display: inline; height: auto; max-width: 100%;\" />";
 	}
 }

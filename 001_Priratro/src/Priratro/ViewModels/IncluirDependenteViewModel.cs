@@ -66,15 +66,15 @@ namespace Priratro.ViewModels
                 catch (Exception ex)
                 {
                     string m = "Ocorreu um erro inesperado tentando incluir o dependente.";
-                    if (ex is ApiException aex && ErroApi.Ler<ErroApi>(aex.Content) is { } e)
+                    if (ex is ApiException aex && ErroApi.Ler<ErroApi>(aex.Content) is { } erroApi)
                     {
-                        if (string.IsNullOrEmpty(e.Details))
+                        if (string.IsNullOrEmpty(erroApi.Details))
                         {
-                            ErroInterno i = ErroApi.Ler<ErroInterno>(aex.Content);
-                            m = "Ocorreu um erro inesperado: " + i.ExceptionMessage;
+                            ErroInterno erroInterno = ErroApi.Ler<ErroInterno>(aex.Content);
+                            m = "Ocorreu um erro inesperado: " + erroInterno.ExceptionMessage;
                         }
                         else
-                            m = e.Details;
+                            m = erroApi.Details;
                     }
                     await DialogoControl.Open(m, false);
                 }

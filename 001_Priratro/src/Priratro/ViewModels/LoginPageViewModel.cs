@@ -70,16 +70,15 @@ namespace Priratro.ViewModels
                 AguardarControl.Show("Aguarde");
                 try
                 {
-                    var httpClient = new HttpClient();
                     var plataforma = DeviceInfo.Platform == DevicePlatform.Android ? 1 : 2;
                     var versao = AppInfo.Current.Version.ToString();
 
-                    var d = new Credencial
+                    var credencial = new Credencial
                     {
                         CodigoInstituicao = Dados.CodigoPriratro.Value.Trim(),
                         Tipo = (int)Dados.Tipo.Value,
                         Matricula = Dados.Matricula.Value?.Trim(),
-                        DataNascimento = Dados.Tipo.Value != 4 ? DateTime.ParseExact(Dados.DataNascimento.Value.Trim(), "dd'/'MM'/'yyyy", System.Globalization.CultureInfo.InvariantCulture) : null,
+                        DataNascimento = Dados.Tipo.Value != (int)Login.TipoUsuario.Corretor ? DateTime.ParseExact(Dados.DataNascimento.Value.Trim(), "dd'/'MM'/'yyyy", System.Globalization.CultureInfo.InvariantCulture) : null,
                         CpfAluno = Dados.CpfAluno.Value?.Trim(),
                         NomeResponsavel = Dados.NomeResponsavel.Value?.Trim(),
                         CpfResponsavel = Dados.CpfResponsavel.Value?.Trim(),
@@ -90,7 +89,7 @@ namespace Priratro.ViewModels
                         Senha = Dados.Senha.Value?.Trim()
                     };
 
-                    var usuario = await ApiPriratro.PostCredencial(d, plataforma, versao);
+                    var usuario = await ApiPriratro.PostCredencial(credencial, plataforma, versao);
                     Global.Usuario = usuario;
 
                     var instituicao = await ApiPriratro.GetInstituicao(usuario.CodigoInstituicao);
@@ -99,9 +98,9 @@ namespace Priratro.ViewModels
 
                     (Application.Current.MainPage as AppShell).PreparaMenu();
 
-                    if (usuario.Tipo == 1 || usuario.Tipo == 2 || usuario.Tipo == 3)
+                    if (usuario.Tipo == (int)Login.TipoUsuario.Aluno || usuario.Tipo == (int)Login.TipoUsuario.Funcionario || usuario.Tipo == (int)Login.TipoUsuario.Responsável)
                     {
-                        var s = await ApiPriratro.GetSegurado(usuario.CodigoInstituicao, d.Matricula);
+                        var s = await ApiPriratro.GetSegurado(usuario.CodigoInstituicao, credencial.Matricula);
                         Global.Segurados = new List<Segurado>
                         {
                             s
@@ -184,8 +183,8 @@ namespace Priratro.ViewModels
                     string m = "";
                     if (ex.StatusCode == HttpStatusCode.InternalServerError || ErroApi.Ler<ErroApi>(ex.Content) is not { } erroApi)
                     {
-                        ErroInterno d = ErroApi.Ler<ErroInterno>(ex.Content);
-                        m = "Ocorreu um erro inesperado: " + d?.ExceptionMessage;
+                        ErroInterno erroInterno = ErroApi.Ler<ErroInterno>(ex.Content);
+                        m = "Ocorreu um erro inesperado: " + erroInterno?.ExceptionMessage;
                     }
                     else
                     {

@@ -76,10 +76,8 @@ public partial class MateriaisComplementaresPageViewModel : BaseViewModel
 
                 File.WriteAllBytes(arquivo, dados);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex;
-
                 // An empty path tells the step below to push no page. The wait indicator is still
                 // hidden afterwards.
                 arquivo = "";

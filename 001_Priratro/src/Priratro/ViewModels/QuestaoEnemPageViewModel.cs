@@ -36,7 +36,7 @@ namespace Priratro.ViewModels
             Ordem = 1;
             // A new object is built instead of editing the list item, so revisiting a question
             // never wraps its HTML twice.
-            var q1 = new QuestaoEnem
+            Questao = new QuestaoEnem
             {
                 Ano = Questoes[0].Ano,
                 IdArea = Questoes[0].IdArea,
@@ -49,7 +49,6 @@ namespace Priratro.ViewModels
                 AlternativaE = "<div id='outerDivMark'>" + Questoes[0].AlternativaE + "</div>",
                 Resposta = Questoes[0].Resposta
             };
-            Questao = q1;
         }
 
         [RelayCommand]
@@ -58,7 +57,7 @@ namespace Priratro.ViewModels
             // Stop at the last question, keeping Ordem within 1..Questoes.Count.
             if (Ordem == Questoes.Count) return;
             Ordem += 1;
-            var q1 = new QuestaoEnem
+            Questao = new QuestaoEnem
             {
                 Ano = Questoes[Ordem-1].Ano,
                 IdArea = Questoes[Ordem-1].IdArea,
@@ -71,7 +70,6 @@ namespace Priratro.ViewModels
                 AlternativaE = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaE + "</div>",
                 Resposta = Questoes[Ordem-1].Resposta
             };
-            Questao = q1;
         }
 
         [RelayCommand]
@@ -80,7 +78,7 @@ namespace Priratro.ViewModels
             // Stop at the first question.
             if (Ordem == 1) return;
             Ordem -= 1;
-            var q1 = new QuestaoEnem
+            Questao = new QuestaoEnem
             {
                 Ano = Questoes[Ordem-1].Ano,
                 IdArea = Questoes[Ordem-1].IdArea,
@@ -93,7 +91,6 @@ namespace Priratro.ViewModels
                 AlternativaE = "<div id='outerDivMark'>" + Questoes[Ordem-1].AlternativaE + "</div>",
                 Resposta = Questoes[Ordem-1].Resposta
             };
-            Questao = q1;
         }
 
         #endregion
@@ -106,15 +103,15 @@ namespace Priratro.ViewModels
             // page measured is whichever is current when the delay ends.
             Application.Current.Dispatcher.DispatchDelayed(TimeSpan.FromSeconds(3), async () =>
             {
-                var i = Shell.Current.CurrentPage as ContentPage;
+                var pagina = Shell.Current.CurrentPage as ContentPage;
                 // A page that is not a ContentPage, or has no content, has nothing to resize.
-                if (i?.Content is null) return;
-                var w = i.Content.GetVisualTreeDescendants();
-                foreach (var m in w)
+                if (pagina?.Content is null) return;
+                var tree = pagina.Content.GetVisualTreeDescendants();
+                foreach (var item in tree)
                 {
-                    if(m is WebView)
+                    if(item is WebView)
                     {
-                        WebView wv = (WebView)m;
+                        WebView wv = (WebView)item;
                         // Each WebView reports the larger of scrollHeight and offsetHeight of its
                         // own outerDivMark. For example, "420" becomes HeightRequest 420; a result
                         // that is not a number leaves the height as it was.

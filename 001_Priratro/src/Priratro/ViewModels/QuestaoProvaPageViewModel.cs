@@ -31,7 +31,7 @@ namespace Priratro.ViewModels
 
             Ordem = 1;
 
-            var questaoTemp = new QuestaoProva
+            Questao = new QuestaoProva
             {
                 Numero = questoes[0].Numero,
                 Ordem = questoes[0].Ordem,
@@ -44,7 +44,6 @@ namespace Priratro.ViewModels
                 Resposta = questoes[0].Resposta,
                 Gabarito = questoes[0].Gabarito,
             };
-            Questao = questaoTemp;
         }
 
         [RelayCommand]
@@ -54,7 +53,7 @@ namespace Priratro.ViewModels
                 return;
             Ordem += 1;
 
-            var questaoTemp = new QuestaoProva
+            Questao = new QuestaoProva
             {
                 Numero = questoes[Ordem - 1].Numero,
                 Ordem = questoes[Ordem - 1].Ordem,
@@ -67,7 +66,6 @@ namespace Priratro.ViewModels
                 Resposta = questoes[Ordem - 1].Resposta,
                 Gabarito = questoes[Ordem - 1].Gabarito,
             };
-            Questao = questaoTemp;
         }
 
         [RelayCommand]
@@ -78,7 +76,7 @@ namespace Priratro.ViewModels
             else
                 Ordem -= 1;
 
-            var questaoTemp = new QuestaoProva
+            Questao = new QuestaoProva
             {
                 Numero = questoes[Ordem - 1].Numero,
                 Ordem = questoes[Ordem - 1].Ordem,
@@ -91,7 +89,6 @@ namespace Priratro.ViewModels
                 Resposta = questoes[Ordem - 1].Resposta,
                 Gabarito = questoes[Ordem - 1].Gabarito,
             };
-            Questao = questaoTemp;
         }
 
         partial void OnQuestaoChanged(QuestaoProva value)

@@ -26,7 +26,7 @@ namespace Priratro.ViewModels
       else
         iniciado = true;
 
-      string arquivo = Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "data", $"tutorial_inclusao.pdf");
+      string arquivo = Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "data", "tutorial_inclusao.pdf");
       // Download errors are ignored, so a file saved by an earlier run at the same path is still
       // shown.
       try
