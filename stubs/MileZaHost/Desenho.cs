@@ -76,7 +76,7 @@ public sealed partial class Telefone
                 Escolha(recuo, p.Title, p.Items, p.SelectedIndex, i => p.SelectedIndex = i);
                 break;
             case Pickerbox p:
-                if (ligados.Add(p)) p.PropertyChanged += (_, a) => { if (a.PropertyName == "_triggleTap") AbrirLista(p.Placeholder, Opcoes(p), i => p.SelectedIndex = i); };
+                if (ligados.Add(p)) p.PropertyChanged += (_, a) => { if (a.PropertyName == Pickerbox._triggleTapProperty.PropertyName) AbrirLista(p.Placeholder, Opcoes(p), i => p.SelectedIndex = i); };
                 Escolha(recuo, p.Placeholder, Opcoes(p), p.SelectedIndex, i => p.SelectedIndex = i);
                 break;
             case WebView w:

@@ -40,9 +40,9 @@ public sealed partial class Telefone : IDisposable
         DispatcherProvider.SetCurrent(laco);
         new Aparelho(() => Application.Current?.GetType().Assembly);
         mauiApp = criar();
-        var app = (Application)mauiApp.Services.GetRequiredService<IApplication>();
+        var app = mauiApp.Services.GetRequiredService<IApplication>();
         var servicos = new Servicos(mauiApp.Services.CreateScope().ServiceProvider, this);
-        janela = (Window)((IApplication)app).CreateWindow(new ActivationState(new MauiContext(servicos)));
+        janela = (Window)app.CreateWindow(new ActivationState(new MauiContext(servicos)));
         janela.Handler = new JanelaHandler(new MauiContext(servicos));
         ((IWindow)janela).Created();
         ((IWindow)janela).Activated();
@@ -63,7 +63,7 @@ public sealed partial class Telefone : IDisposable
             (shellVisto.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent();
         foreach (var p in new[] { janela.Page, (janela.Page as Shell)?.CurrentPage }.Concat(janela.Navigation.ModalStack))
             if (p != null) p.IsPlatformEnabled = true;
-        foreach (var w in ((IVisualTreeElement)shellVisto?.CurrentPage)?.GetVisualTreeDescendants().OfType<WebView>() ?? [])
+        foreach (var w in shellVisto?.CurrentPage?.GetVisualTreeDescendants().OfType<WebView>() ?? [])
             w.Handler ??= new NavegadorHandler();
     }
 

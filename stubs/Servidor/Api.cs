@@ -31,7 +31,7 @@ public static class Api
         api.MapPost("/login", (Dados d, Credencial c) => Entrar(d, c));
         api.MapGet("/instituicoes/{inst}", (Dados d, string inst) =>
             d.Instituicao(inst) is { } i ? Results.Ok(Sem(i, "Seguradora", "Avaliacoes", "Carteirinha", "AnoCarteirinha", "Protecoes", "BoasVindas"))
-            : Erro(404, "Instituição não encontrada."));
+            : NaoInstituicao());
         api.MapGet("/instituicoes/{inst}/usuarios/{usuario}", (Dados d, string inst, string usuario) =>
             Vista(UsuarioDe(d, inst, usuario, 1, 2, 3)));
         api.MapPost("/instituicoes/{inst}/usuarios/{usuario}", (Dados d, string inst, string usuario, Credencial c) =>

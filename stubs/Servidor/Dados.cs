@@ -139,7 +139,7 @@ public class Dados
 
     /// <summary>A record meant for a class (Turma) reaches its students; one without Turma reaches the whole institution.</summary>
     public static bool ParaTurma(string codigoInstituicao, string turma, Segurado segurado) =>
-        string.Equals(codigoInstituicao, segurado.CodigoInstituicao, StringComparison.OrdinalIgnoreCase) && (turma == null || turma == segurado.Turma);
+        Igual(codigoInstituicao, segurado.CodigoInstituicao) && (turma == null || turma == segurado.Turma);
 }
 
 public class Configuracao
