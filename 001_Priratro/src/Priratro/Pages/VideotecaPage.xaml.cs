@@ -1,0 +1,6 @@
+namespace Priratro.Pages;
+
+public partial class VideotecaPage : ContentPage
+{
+    public VideotecaPage() => InitializeComponent();
+}
