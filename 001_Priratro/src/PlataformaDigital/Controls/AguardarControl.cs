@@ -25,7 +25,7 @@ namespace PlataformaDigital.Controls
 
         public static void Hide()
         {
-            (aviso?.Parent as Element)?.RemoveLogicalChild(aviso);
+            aviso?.Parent?.RemoveLogicalChild(aviso);
             aviso = null;
         }
 

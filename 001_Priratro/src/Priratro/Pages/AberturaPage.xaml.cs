@@ -7,7 +7,7 @@ namespace Priratro.Pages;
 
 public partial class AberturaPage : ContentPage
 {
-    public AberturaPage(CommunityToolkit.Maui.Core.ICameraProvider cameraProvider)
+    public AberturaPage(ICameraProvider cameraProvider)
 	{
         InitializeComponent();
         Global.CameraProvider = cameraProvider;

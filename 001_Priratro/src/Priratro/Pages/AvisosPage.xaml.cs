@@ -4,11 +4,6 @@ using Priratro;
 
 namespace Priratro.Pages;
 
-// Parte C#: Codebehind e Construtor
-
-//Comunicados...
-
-
 public partial class AvisosPage : ContentPage {
 	public AvisosPage(){
 		InitializeComponent();

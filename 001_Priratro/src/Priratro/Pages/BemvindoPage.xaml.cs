@@ -9,7 +9,7 @@ namespace Priratro.Pages
     {
           public BemvindoPage()
     {
-        InitializeComponent(); // <- com source generator ativo
+        InitializeComponent();
     }
     }
 }

@@ -1,6 +1,6 @@
 namespace Priratro.Pages;
 
-public partial class CarteirinhaPage : global::Microsoft.Maui.Controls.ContentPage
+public partial class CarteirinhaPage : ContentPage
 {
     public CarteirinhaPage()
     {

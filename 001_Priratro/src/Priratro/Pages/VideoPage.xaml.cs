@@ -1,7 +1,7 @@
 namespace Priratro.Pages;
 
-using global::PlataformaDigital.Converters;
-using global::Priratro.ViewModels;
+using PlataformaDigital.Converters;
+using Priratro.ViewModels;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class VideoPage : ContentPage

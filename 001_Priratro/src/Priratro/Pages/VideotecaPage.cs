@@ -1,6 +1,0 @@
-namespace Priratro.Pages;
-
-public partial class VideotecaPage : global::Microsoft.Maui.Controls.ContentPage
-{
-    public VideotecaPage() => InitializeComponent();
-}
