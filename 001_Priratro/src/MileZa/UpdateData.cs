@@ -132,7 +132,7 @@ namespace MileZa
         public async Task<Resultados> Run(Elementos elemento = Elementos.Todos)
         {
             Resultados resultado = Resultados.Erro;
-            // A failure inside the earlier pass stays its own, as before.
+            // A failure inside the earlier pass is not passed on to this Run.
             try { await passe; } catch { }
             if (Connection.Table<Usuario>().FirstOrDefault() == null)
             {
